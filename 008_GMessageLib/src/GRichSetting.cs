@@ -1,0 +1,414 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+
+namespace GMessageLib
+{
+	public partial class GRichSetting : UserControl
+	{
+		#region コンストラクタ
+		public GRichSetting()
+		{
+			InitializeComponent();
+		}
+		#endregion
+
+		#region イベントハンドラ
+
+		/// <summary>
+		/// リッチテキストボックスフォントコンボボックスの変更イベント
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnFontSelectionIndexChanged(object sender, System.EventArgs e)
+		{
+			String	hName = (String)m_hToolComboFont.SelectedItem;
+			FontFamily font = new FontFamily(hName);
+
+			// The family is replaced and the current size is kept.
+			m_hRich.SelectionFont = new Font(font, m_hRich.SelectionFont.Size);
+		}
+
+		/// <summary>
+		/// リッチテキストボックスのサイズコンボボックスの変更イベント
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnSizeSelectionIndexChanged(object sender, System.EventArgs e)
+		{
+			// Choosing a list item also changes Text, so OnSizeTextChanged may apply the same size
+			// again. The items are whole numbers, so the conversion does not depend on the decimal
+			// separator.
+			float fSize = System.Convert.ToSingle(m_hToolComboSize.SelectedItem);
+
+			// Family and style are taken from the current selection so that only the size changes.
+			Font hFont = new Font(m_hRich.SelectionFont.FontFamily, fSize, m_hRich.SelectionFont.Style);
+			m_hRich.SelectionFont = hFont;
+		}
+
+		/// <summary>
+		/// 独自にサイズを指定できるようにするコンボボックスのテキスト変更イベント
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnSizeTextChanged(object sender, EventArgs e)
+		{
+			String hString = m_hToolComboSize.Text;
+
+			float fSize;
+			// This fires on every keystroke, so typing "14" first applies size 1 and then 14. Text
+			// that does not parse, or a size of zero or less, is ignored because the Font
+			// constructor rejects sizes that are not positive.
+			if (!float.TryParse(hString, out fSize) || fSize <= 0)
+			{
+				return;
+			}
+
+			// Family and style come from the current selection, so only the size changes.
+			Font hFont = new Font(m_hRich.SelectionFont.FontFamily, fSize, m_hRich.SelectionFont.Style);
+			m_hRich.SelectionFont = hFont;
+		}
+
+		/// <summary>
+		/// ボールド変更ボタンのクリック時の変更イベント
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnBoldBtnClick(object sender, EventArgs e)
+		{
+			Font	hFont = m_hRich.SelectionFont;
+			FontStyle	nStyle = hFont.Style;
+
+			// CheckOnClick is set on this button, so CheckState has already toggled when Click
+			// fires. The handler reads the new state instead of flipping it again.
+			if (m_hToolBtnBold.CheckState == CheckState.Checked)
+			{
+				// Only the Bold flag changes. For example, Italic|Underline becomes
+				// Bold|Italic|Underline.
+				nStyle |= FontStyle.Bold;
+			}
+			else
+			{
+				// Clearing Bold from Bold|Italic leaves Italic.
+				nStyle &= ~FontStyle.Bold;
+			}
+
+			m_hRich.SelectionFont = new Font(hFont.FontFamily, hFont.Size, nStyle);
+		}
+
+		/// <summary>
+		/// イタリック変更ボタンのクリック時の変更イベント
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnItalicBtnClick(object sender, EventArgs e)
+		{
+			Font hFont = m_hRich.SelectionFont;
+			FontStyle nStyle = hFont.Style;
+
+			// CheckState has already toggled by the time Click fires, as with the bold button.
+			if (m_hToolBtnItalic.CheckState == CheckState.Checked)
+			{
+				nStyle |= FontStyle.Italic;
+			}
+			else
+			{
+				// Only the Italic flag is removed, so bold and underline are kept.
+				nStyle &= ~FontStyle.Italic;
+			}
+
+			m_hRich.SelectionFont = new Font(hFont.FontFamily, hFont.Size, nStyle);
+		}
+
+		/// <summary>
+		/// 下線変更ボタンのクリック時の変更イベント
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnUnderBtnClick(object sender, EventArgs e)
+		{
+			Font hFont = m_hRich.SelectionFont;
+			FontStyle nStyle = hFont.Style;
+
+			// CheckState has already toggled by the time Click fires, as with the bold button.
+			if (m_hToolBtnUnder.CheckState == CheckState.Checked)
+			{
+				nStyle |= FontStyle.Underline;
+			}
+			else
+			{
+				// Only the Underline flag is removed, so the other styles are kept.
+				nStyle &= ~FontStyle.Underline;
+			}
+
+			m_hRich.SelectionFont = new Font(hFont.FontFamily, hFont.Size, nStyle);
+		}
+
+		/// <summary>
+		/// リッチテキストボックス変更をユーザーコンポーネントに教えるイベント
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		protected void OnRichSelectionChanged(object sender, EventArgs e)
+		{
+			// Passes the selection change on unchanged, ignoring sender and e.
+			RichSelectChanged();
+		}
+		#endregion
+
+		#region アクセサ
+		/// <summary>
+		/// Indexes 0 to 15 follow the order of the colour drop-down items, from black to white. Any
+		/// other index, such as -1 or 16, returns red.
+		/// </summary>
+		protected Color GetComboColor(int nIndex)
+		{
+			// The default value is always overwritten by the switch below.
+			Color hColor = new Color();
+
+			// Keep these cases in the same order as the drop-down items and their OnColor...Click
+			// handlers when a colour is added or moved.
+			switch (nIndex)
+			{
+				case 0:
+					hColor = Color.Black;
+					break;
+				case 1:
+					hColor = Color.Brown;
+					break;
+				case 2:
+					hColor = Color.Green;
+					break;
+				case 3:
+					hColor = Color.Olive;
+					break;
+				case 4:
+					hColor = Color.Navy;
+					break;
+				case 5:
+					hColor = Color.Purple;
+					break;
+				case 6:
+					hColor = Color.Teal;
+					break;
+				case 7:
+					hColor = Color.Gray;
+					break;
+				case 8:
+					hColor = Color.Silver;
+					break;
+				case 9:
+					hColor = Color.Red;
+					break;
+				case 10:
+					hColor = Color.Lime;
+					break;
+				case 11:
+					hColor = Color.Yellow;
+					break;
+				case 12:
+					hColor = Color.Blue;
+					break;
+				case 13:
+					hColor = Color.Fuchsia;
+					break;
+				case 14:
+					hColor = Color.Cyan;
+					break;
+				case 15:
+					hColor = Color.White;
+					break;
+
+				default:
+					hColor = Color.Red;
+					break;
+			}
+
+			return hColor;
+		}
+		#endregion
+
+		#region リッチテキストボックスカラーコンボのイベント
+
+		/// <summary>
+		/// 黒色をリッチテキストボックスの選択文字に適用する処理
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnColorBlackClick(object sender, EventArgs e)
+		{
+			Color hColor = Color.Black;
+			// SelectionColor applies to the selected text, or to text typed at the caret when
+			// nothing is selected.
+			m_hRich.SelectionColor = hColor;
+		}
+
+		/// <summary>
+		/// 茶色をリッチテキストボックスの選択文字に適用する処理
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnColorBrownClick(object sender, EventArgs e)
+		{
+			Color hColor = Color.Brown;
+			m_hRich.SelectionColor = hColor;
+		}
+
+		/// <summary>
+		/// 緑をリッチテキストボックスの選択文字に適用する処理
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnColorGreenClick(object sender, EventArgs e)
+		{
+			Color hColor = Color.Green;
+			m_hRich.SelectionColor = hColor;
+		}
+
+		/// <summary>
+		/// オリーブをリッチテキストボックスの選択文字に適用する処理
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnColorOliveClick(object sender, EventArgs e)
+		{
+			Color hColor = Color.Olive;
+			m_hRich.SelectionColor = hColor;
+		}
+
+		/// <summary>
+		/// 紺色をリッチテキストボックスの選択文字に適用する処理
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnColorNavyClick(object sender, EventArgs e)
+		{
+			Color hColor = Color.Navy;
+			m_hRich.SelectionColor = hColor;
+		}
+
+		/// <summary>
+		/// 紫をリッチテキストボックスの選択文字に適用する処理
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnColorPurpleClick(object sender, EventArgs e)
+		{
+			Color hColor = Color.Purple;
+			m_hRich.SelectionColor = hColor;
+		}
+
+		/// <summary>
+		/// 青緑をリッチテキストボックスの選択文字に適用する処理
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnColorTealClick(object sender, EventArgs e)
+		{
+			Color hColor = Color.Teal;
+			m_hRich.SelectionColor = hColor;
+		}
+
+		/// <summary>
+		/// 灰色をリッチテキストボックスの選択文字に適用する処理
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnColorGrayClick(object sender, EventArgs e)
+		{
+			Color hColor = Color.Gray;
+			m_hRich.SelectionColor = hColor;
+		}
+
+		/// <summary>
+		/// 銀色をリッチテキストボックスの選択文字に適用する処理
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnColorSilverClick(object sender, EventArgs e)
+		{
+			Color hColor = Color.Silver;
+			m_hRich.SelectionColor = hColor;
+		}
+
+		/// <summary>
+		/// 赤色をリッチテキストボックスの選択文字に適用する処理
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnColorRedClick(object sender, EventArgs e)
+		{
+			Color hColor = Color.Red;
+			m_hRich.SelectionColor = hColor;
+		}
+
+		/// <summary>
+		/// ライム色をリッチテキストボックスの選択文字に適用する処理
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnColorLimeClick(object sender, EventArgs e)
+		{
+			Color hColor = Color.Lime;
+			m_hRich.SelectionColor = hColor;
+		}
+
+		/// <summary>
+		/// 黄色をリッチテキストボックスの選択文字に適用する処理
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnColorYellowClick(object sender, EventArgs e)
+		{
+			Color hColor = Color.Yellow;
+			m_hRich.SelectionColor = hColor;
+		}
+
+		/// <summary>
+		/// 青色をリッチテキストボックスの選択文字に適用する処理
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnColorBlueClick(object sender, EventArgs e)
+		{
+			Color hColor = Color.Blue;
+			m_hRich.SelectionColor = hColor;
+		}
+
+		/// <summary>
+		/// 赤紫をリッチテキストボックスの選択文字に適用する処理
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnColorFuchsiaClick(object sender, EventArgs e)
+		{
+			Color hColor = Color.Fuchsia;
+			m_hRich.SelectionColor = hColor;
+		}
+
+		/// <summary>
+		/// 水色をリッチテキストボックスの選択文字に適用する処理
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnColorCyanClick(object sender, EventArgs e)
+		{
+			Color hColor = Color.Cyan;
+			m_hRich.SelectionColor = hColor;
+		}
+
+		/// <summary>
+		/// 白色をリッチテキストボックスの選択文字に適用する処理
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnColorWhiteClick(object sender, EventArgs e)
+		{
+			Color hColor = Color.White;
+			m_hRich.SelectionColor = hColor;
+		}
+		#endregion
+
+    }
+}
