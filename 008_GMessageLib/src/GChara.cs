@@ -262,5 +262,21 @@ namespace GMessageLib
         private void OnContextPreClick(object sender, EventArgs e) {
             CharaContextSelect(3);
         }
+
+        /// <summary>
+        /// 枠なしウィンドウを左ボタンでドラッグして動かす
+        /// </summary>
+        private void OnMouseDown(object sender, MouseEventArgs e) {
+            if (e.Button == MouseButtons.Left) {
+                m_hPointMouse = new Point(e.X, e.Y);
+            }
+        }
+
+        private void OnMouseMove(object sender, MouseEventArgs e) {
+            if (e.Button == MouseButtons.Left && m_hPointMouse != null) {
+                Point hPoint = (Point)m_hPointMouse;
+                this.Location = new Point(this.Left + e.X - hPoint.X, this.Top + e.Y - hPoint.Y);
+            }
+        }
     }
 }

@@ -4,6 +4,11 @@ using System.Collections;
 namespace GMessageLib
 {
 	/// <summary>
+	/// コレクションの追加・削除の通知
+	/// </summary>
+	public delegate void CollectionChange(int index, object value);
+
+	/// <summary>
 	/// 追加・削除をイベントで通知するコレクション
 	/// </summary>
 	public class GCollectionWithEvent : CollectionBase

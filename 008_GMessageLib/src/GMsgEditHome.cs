@@ -1609,6 +1609,91 @@ namespace GMessageLib
 		{
 			//未対応
 		}
+
+		/// <summary>
+		/// ファイルに関連付けられたアイコンを取得する（取れなければ既定のアイコン）
+		/// </summary>
+		/// <param name="p_sFile">ファイルのパス</param>
+		/// <returns>アイコン</returns>
+		private Icon GetIconFromFile(string p_sFile)
+		{
+			try
+			{
+				Icon hIcon = Icon.ExtractAssociatedIcon(p_sFile);
+				if(hIcon != null)
+				{
+					return hIcon;
+				}
+			}
+			catch(Exception e)
+			{
+				GTrace.TraceWarning(0, "アイコンの取得に失敗しました。{0}", e.Message);
+			}
+			return SystemIcons.WinLogo;
+		}
+
+		/// <summary>
+		/// 添付ファイルを関連付けられたプログラムで開く
+		/// </summary>
+		/// <param name="p_sFile">ファイルのパス</param>
+		private void OpenAttachFile(string p_sFile)
+		{
+			try
+			{
+				System.Diagnostics.Process.Start(p_sFile);
+			}
+			catch(Exception e)
+			{
+				MessageBox.Show(String.Format("ファイルを開けませんでした。{0}",e.Message),"GeniusMessenger", MessageBoxButtons.OK,MessageBoxIcon.Warning);
+			}
+		}
+
+		/// <summary>
+		/// 添付ファイルリストのダブルクリック、カーソル下のファイルを開く
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnAttachListMouseDoubleClick(object sender, System.Windows.Forms.MouseEventArgs e)
+		{
+			ListViewItem item = m_hListAttach.GetItemAt(e.X, e.Y);
+			if(item != null)
+			{
+				OpenAttachFile(item.SubItems[1].Text);
+			}
+		}
+
+		/// <summary>
+		/// 添付ファイルリストのコンテキストメニュー、開く
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnAttachOpenClick(object sender, System.EventArgs e)
+		{
+			foreach(ListViewItem item in m_hListAttach.SelectedItems)
+			{
+				OpenAttachFile(item.SubItems[1].Text);
+			}
+		}
+
+		/// <summary>
+		/// 添付ファイルリストのコンテキストメニュー、エクスプローラで開く（Windowsのみ）
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void OnAttachExplorerClick(object sender, System.EventArgs e)
+		{
+			if(m_hListAttach.SelectedItems.Count == 1)
+			{
+				try
+				{
+					System.Diagnostics.Process.Start("explorer.exe", "/select," + m_hListAttach.SelectedItems[0].SubItems[1].Text);
+				}
+				catch(Exception a)
+				{
+					MessageBox.Show(String.Format("エクスプローラを開けませんでした。{0}",a.Message),"GeniusMessenger", MessageBoxButtons.OK,MessageBoxIcon.Warning);
+				}
+			}
+		}
 		
 		//
 		//リッチテキストのコンテキストメニュ

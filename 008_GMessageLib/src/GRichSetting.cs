@@ -12,6 +12,22 @@ namespace GMessageLib
 		{
 			InitializeComponent();
 		}
+
+		/// <summary>
+		/// 書式を設定するリッチテキストボックスを受け取る
+		/// </summary>
+		/// <param name="p_hRich">対象のリッチテキストボックス</param>
+		public GRichSetting(RichTextBox p_hRich)
+		{
+			InitializeComponent();
+
+			m_hRich = p_hRich;
+			foreach (FontFamily hFamily in FontFamily.Families)
+			{
+				m_hToolComboFont.Items.Add(hFamily.Name);
+			}
+			m_hRich.SelectionChanged += new EventHandler(OnRichSelectionChanged);
+		}
 		#endregion
 
 		#region イベントハンドラ
@@ -154,6 +170,34 @@ namespace GMessageLib
 		{
 			// Passes the selection change on unchanged, ignoring sender and e.
 			RichSelectChanged();
+		}
+
+		/// <summary>
+		/// 選択範囲のフォント、サイズ、太字・斜体・下線をツールバーに表示する
+		/// </summary>
+		protected void RichSelectChanged()
+		{
+			Font hFont = m_hRich.SelectionFont;
+
+			// The combo handlers would apply the shown values back to the selection.
+			m_hToolComboFont.SelectedIndexChanged -= new EventHandler(OnFontSelectionIndexChanged);
+			m_hToolComboSize.SelectedIndexChanged -= new EventHandler(OnSizeSelectionIndexChanged);
+			m_hToolComboSize.TextChanged -= new EventHandler(OnSizeTextChanged);
+			try
+			{
+				// A selection of mixed fonts has no SelectionFont.
+				m_hToolComboFont.SelectedIndex = (hFont == null) ? -1 : m_hToolComboFont.Items.IndexOf(hFont.FontFamily.Name);
+				m_hToolComboSize.Text = (hFont == null) ? "" : hFont.Size.ToString();
+				m_hToolBtnBold.Checked = (hFont != null) && hFont.Bold;
+				m_hToolBtnItalic.Checked = (hFont != null) && hFont.Italic;
+				m_hToolBtnUnder.Checked = (hFont != null) && hFont.Underline;
+			}
+			finally
+			{
+				m_hToolComboFont.SelectedIndexChanged += new EventHandler(OnFontSelectionIndexChanged);
+				m_hToolComboSize.SelectedIndexChanged += new EventHandler(OnSizeSelectionIndexChanged);
+				m_hToolComboSize.TextChanged += new EventHandler(OnSizeTextChanged);
+			}
 		}
 		#endregion
 

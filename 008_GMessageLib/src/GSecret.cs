@@ -189,5 +189,35 @@ namespace GMessageLib
 			m_hSecretContextMenu.ResumeLayout(false);
 			this.ResumeLayout(false);
 		}
+
+		private void OnContextPassClick(object sender, EventArgs e)
+		{
+			SecretContextSelect(0);
+		}
+
+		private void OnContextBackClick(object sender, EventArgs e)
+		{
+			SecretContextSelect(1);
+		}
+
+		/// <summary>
+		/// 枠なしウィンドウを左ボタンでドラッグして動かす
+		/// </summary>
+		private void OnMouseDown(object sender, MouseEventArgs e)
+		{
+			if (e.Button == MouseButtons.Left)
+			{
+				m_hPointMouse = new Point(e.X, e.Y);
+			}
+		}
+
+		private void OnMouseMove(object sender, MouseEventArgs e)
+		{
+			if (e.Button == MouseButtons.Left && m_hPointMouse != null)
+			{
+				Point hPoint = (Point)m_hPointMouse;
+				this.Location = new Point(this.Left + e.X - hPoint.X, this.Top + e.Y - hPoint.Y);
+			}
+		}
 	}
 }

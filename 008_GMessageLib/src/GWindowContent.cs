@@ -4,6 +4,15 @@ using System.Windows.Forms;
 namespace GMessageLib
 {
 	/// <summary>
+	/// 自動隠し窓のドック位置
+	/// </summary>
+	public enum GState
+	{
+		DockLeft,
+		DockRight
+	}
+
+	/// <summary>
 	/// ウィンドウ①
 	/// </summary>
 	public class GWindowContent : ContainerControl
