@@ -23,7 +23,14 @@ namespace GMessageLib
 			Rich		= 4,	//リッチテキストエディタ
 			TextNoEdit	= 3,	//テキストエディタ(編集不可)
 			HtmlNoEdit	= 2,	//ウェブブラウザ(編集不可)
-			Html		= 0		//ウェブブラウザ&テキストエディタ
+			Html		= 0,	//ウェブブラウザ&テキストエディタ
+
+			EBT_TEXT				= Text,
+			EBT_TEXT_NOIMG			= TextNoEdit,
+			EBT_SIMPLE_HTML			= Html,
+			EBT_SIMPLE_HTML_NOIMG	= HtmlNoEdit,
+			EBT_RICHTEXT			= Rich,
+			EBT_RICHTEXT_NOIMG		= RichNoEdit
 		}
 
 

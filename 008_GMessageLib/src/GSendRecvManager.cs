@@ -320,6 +320,37 @@ namespace GMessageLib
 			return true;
 		}
 
+		/// <summary>
+		/// 送受信ログビューア用に、保存したメッセージのインデックスを
+		/// Data\&lt;user&gt;\Root\{Send|Receive}\&lt;yyyyMM&gt;\glist.gdx の末尾に追加する。
+		/// </summary>
+		/// <param name="p_hIndex">保存したメッセージのインデックス</param>
+		/// <param name="p_nSendRecv">0:送信 1:受信</param>
+		/// <returns>成功/失敗</returns>
+		public static bool AppendLogIndex( GSendRecvIndex p_hIndex , int p_nSendRecv )
+		{
+			string	sPath = System.IO.Path.GetDirectoryName( Assembly.GetExecutingAssembly().Location );
+			sPath = sPath + "\\Data\\" + Environment.UserName + "\\Root\\" + (p_nSendRecv == 0 ? "Send" : "Receive") + "\\" + DateTime.Now.ToString("yyyyMM");
+			try
+			{
+				lock( typeof(GSendRecvManager) )
+				{
+					Directory.CreateDirectory( sPath );
+					using( FileStream hFile = new FileStream( sPath + "\\glist.gdx" , FileMode.Append, FileAccess.Write, FileShare.Read ) )
+					using( BinaryWriter hWriter = new BinaryWriter( hFile ) )
+					{
+						p_hIndex.WriteBytes( hWriter );
+					}
+				}
+			}
+			catch( Exception e )
+			{
+				GTrace.TraceError(0, "ログインデックスの書き込みでエラーが発生しました。{0}", e.Message);
+				return false;
+			}
+			return true;
+		}
+
 		#endregion
 
 		#region 受信メッセージのヘッダの解析
