@@ -116,7 +116,7 @@ namespace GMessenger.Tests
 			int nOffset = 0, nSize = 0;
 			string sFileName = null;
 			Assert.True(GSendRecvManager.SaveData("X-GMessenger-From: a(b)\r\n", "本文です", &nOffset, &nSize, ref sFileName, 1));
-			GSendRecvIndex hIndex = new GSendRecvIndex { m_sMsgID = "1", m_sFrom = "a", m_sTo = "b", m_sDate = "d", m_sFileName = sFileName, m_sPluginName = "GMPNChikan.gpl", m_sAttachDir = "", m_nFileOffset = nOffset, m_nFileSize = nSize, m_nSendRecv = 1 };
+			GSendRecvIndex hIndex = new GSendRecvIndex { m_sMsgID = "1", m_sFrom = "a", m_sTo = "b", m_sDate = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), m_sFileName = sFileName, m_sPluginName = "GMPNChikan.gpl", m_sAttachDir = "", m_nFileOffset = nOffset, m_nFileSize = nSize, m_nSendRecv = 1 };
 			string sHeader = null, sBody = null;
 			Assert.True(GSendRecvManager.GetData(ref sHeader, ref sBody, hIndex));
 			Assert.Equal("X-GMessenger-From: a(b)", sHeader);

@@ -32,6 +32,8 @@ public class GBalloon : Form
         m_hMsgEditHome.BorderStyle = BorderStyle.None;
 
         this.Controls.Add(m_hMsgEditHome);
+        // Lay the control out for the default size too; a later resize lays it out again.
+        OnResize(this, EventArgs.Empty);
     }
 
     public void SetHeader(string sHeader) {
