@@ -418,7 +418,7 @@ namespace GMessageLib
 					m_hAttachImage.Images.Add( icon );
 
 					//ファイルのパスからファイル名を取得
-					int	n_find = str_file_full.LastIndexOf('\\');
+					int	n_find = str_file_full.LastIndexOfAny(new char[] { '\\', '/' });
 					string s_file_name = str_file_full.Substring(n_find+1);
 
 					//ファイル名の登録
@@ -537,7 +537,7 @@ namespace GMessageLib
 					{
 						if(String.Compare(item.SubItems[1].Text, s, true) == 0)
 						{
-							string a = s.Substring(s.LastIndexOf('\\') + 1);
+							string a = s.Substring(s.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
 							String Caption = "[" + a + "] は、すでに登録されております。";
 							MessageBox.Show(Caption, "GeniusMessenger", MessageBoxButtons.OK,MessageBoxIcon.Information);
 							b_exist = true;
@@ -575,7 +575,7 @@ namespace GMessageLib
 					m_hAttachImage.Images.Add( icon );
 
 					//ファイルのパスからファイル名を取得
-					int	n_find = s.LastIndexOf('\\');
+					int	n_find = s.LastIndexOfAny(new char[] { '\\', '/' });
 					string s_file_name = s.Substring(n_find+1);
 
 					//ファイル名の登録

@@ -343,7 +343,7 @@ namespace GMessageLib
                     int nPos;
 
                     sFullPath = aSubDirArray[i];
-                    nPos = sFullPath.LastIndexOf('\\');
+                    nPos = sFullPath.LastIndexOfAny(new char[] { '\\', '/' });
                     sPath = sFullPath.Substring(nPos + 1);
 
                     // The node key is the full directory path and the text is only the last path

@@ -970,10 +970,10 @@ namespace GMessageLib
 						{
 							int		nLastSlash;
 
-							// Only the part after the last backslash is kept as the target name.
+							// Only the part after the last path separator is kept as the target name.
 							// Two sources with the same name overwrite each other because of the
 							// overwrite flag.
-							nLastSlash = oFName.LastIndexOf('\\');
+							nLastSlash = oFName.LastIndexOfAny(new char[] { '\\', '/' });
 							sFName = oFName.Substring( nLastSlash + 1);
 							sFileName = sPath + "\\" + sFName;
 							File.Copy( oFName, sFileName , true );
@@ -1043,9 +1043,9 @@ namespace GMessageLib
 							// the new folder.
 							string	sAttName = System.IO.Path.GetFileName( Convert.ToString( p_hListAttName[nCnt] ) );
 							sFileName = sPath + "\\" + sAttName;
-							// The trailing backslash stops a sibling folder whose name merely
+							// The trailing separator stops a sibling folder whose name merely
 							// starts with the same text from passing the prefix test.
-							string	sFullDir = System.IO.Path.GetFullPath( sPath ).TrimEnd( '\\' ) + "\\";
+							string	sFullDir = System.IO.Path.GetFullPath( sPath + "\\" );
 							if( !System.IO.Path.GetFullPath( sFileName ).StartsWith( sFullDir, StringComparison.OrdinalIgnoreCase ) )
 							{
 								throw new IOException( "添付ファイル名が不正です。" + sAttName );

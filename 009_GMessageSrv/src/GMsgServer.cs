@@ -143,6 +143,113 @@ namespace GMessageSrv
 
 
         /// <summary>
+        /// 非同期受信のコールバック-データを受信した時に呼ばれる
+        /// </summary>
+        private static void RecvDataCallback(System.IAsyncResult ar)
+        {
+            GMessageLib.GTrace.TraceDebug("GMsgServer::RecvDataCallback start");
+            GMessageLib.GRcvData hRcvData = (GMessageLib.GRcvData)ar.AsyncState;
+            try
+            {
+                int nRecvSize = hRcvData.Sock.EndReceive(ar);
+                if (nRecvSize <= 0)
+                {
+                    // 切断された
+                    hRcvData.Sock.Close();
+                    return;
+                }
+                hRcvData.RcvData.Write(hRcvData.RcvBuff, 0, nRecvSize);
+
+                // GReceiverと同じく、そろったパケットを1つずつ切り出して処理
+                while (hRcvData.RcvData.Length >= GMessageLib.GMsgHeader.GetSize())
+                {
+                    byte[] abyAllData = hRcvData.RcvData.ToArray();
+                    GMessageLib.GMsgHeader stHeader = new GMessageLib.GMsgHeader();
+                    stHeader.SetBytes(abyAllData);
+                    if (stHeader.m_nSize < GMessageLib.GMsgHeader.GetSize())
+                    {
+                        // ヘッダーサイズ未満のサイズは不正なので受信終了
+                        GMessageLib.GTrace.TraceError(0, "受信パケットのサイズが不正です。{0}", stHeader.m_nSize);
+                        hRcvData.Sock.Close();
+                        return;
+                    }
+                    if (abyAllData.Length < stHeader.m_nSize)
+                    {
+                        break;
+                    }
+                    byte[] abyPacket = new byte[stHeader.m_nSize];
+                    Array.Copy(abyAllData, abyPacket, stHeader.m_nSize);
+                    hRcvData.RcvData = new System.IO.MemoryStream();
+                    hRcvData.RcvData.Write(abyAllData, stHeader.m_nSize, abyAllData.Length - stHeader.m_nSize);
+
+                    if (RecvServerProc(hRcvData, abyPacket))
+                    {
+                        // 終了(ソケットは閉じられた)。接続テストはメッセージが無い
+                        if (hRcvData.MessageHead != null)
+                        {
+                            SaveRecvMessage(hRcvData);
+                        }
+                        return;
+                    }
+                }
+
+                // 続きを受信
+                hRcvData.Sock.BeginReceive(hRcvData.RcvBuff, 0, hRcvData.RcvBuff.Length, SocketFlags.None, new AsyncCallback(RecvDataCallback), hRcvData);
+            }
+            catch (Exception e)
+            {
+                GMessageLib.GTrace.TraceError(0, "受信のコールバック関数でエラーが発生しました。{0}", e.Message);
+                hRcvData.Sock.Close();
+            }
+            finally
+            {
+                GMessageLib.GTrace.TraceDebug("GMsgServer::RecvDataCallback end");
+            }
+        }
+
+        /// <summary>
+        /// 受信したメッセージを保存してキャラクタに表示させる
+        /// </summary>
+        private static unsafe void SaveRecvMessage(GMessageLib.GRcvData p_hRcvData)
+        {
+            GMessageLib.GSendRecvIndex hIndex = GMessageLib.GSendRecvManager.AnalyzeRecvHeader(p_hRcvData.MessageHead);
+            if (hIndex == null)
+            {
+                return;
+            }
+            hIndex.m_nAddress = p_hRcvData.Address;
+            hIndex.m_sAttachDir = "";
+
+            int nFileOffset = 0;
+            int nFileSize = 0;
+            string sFileName = null;
+            // 同時に届いたメッセージが同じログファイルに書き込まないように
+            lock (typeof(GMsgServer))
+            {
+                if (p_hRcvData.ArrayAttach.Count > 0)
+                {
+                    GMessageLib.GSendRecvManager.SaveAttachForReceiveLog(p_hRcvData.ArrayAttach, p_hRcvData.ArrayAttachFileName, ref hIndex.m_sAttachDir);
+                }
+                if (!GMessageLib.GSendRecvManager.SaveData(p_hRcvData.MessageHead, p_hRcvData.MessageBody, &nFileOffset, &nFileSize, ref sFileName, 1))
+                {
+                    return;
+                }
+            }
+            hIndex.m_nFileOffset = nFileOffset;
+            hIndex.m_nFileSize = nFileSize;
+            hIndex.m_sFileName = sFileName;
+            GMessageLib.GSendRecvManager.AppendHistoryIndex(hIndex, 20);
+            GMessageLib.GSendRecvManager.AppendLogIndex(hIndex, 1);
+
+            GMessageLib.GTrace.TraceInformation("受信メッセージを表示するスレッド起動");
+            GMessageLib.GCharaManager hRef = new GMessageLib.GCharaManager(hIndex, p_hRcvData.MessageHead, p_hRcvData.MessageBody);
+            System.Threading.Thread hThread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(GMessageLib.GCharaManager.CharaStartThread));
+            hThread.SetApartmentState(System.Threading.ApartmentState.STA);
+            hThread.IsBackground = true;
+            hThread.Start(hRef);
+        }
+
+        /// <summary>
         /// メッセージ受信処理
         /// </summary>
         private static bool RecvServerProc(GMessageLib.GRcvData p_hRcvData, byte[] p_hData)

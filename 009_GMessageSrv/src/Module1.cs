@@ -1,0 +1,45 @@
+internal class Module1 {
+	public const uint SWP_NOSIZE = 0x0001;
+	public const uint SWP_NOMOVE = 0x0002;
+
+	public enum ShowWindowCommand {
+		Normal = 1
+	}
+
+	[System.Runtime.InteropServices.DllImport("USER32.dll", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall, EntryPoint = "ShowWindow")]
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	public static extern int ShowWindow(int p0, int p1);
+
+	[System.Runtime.InteropServices.DllImport("USER32.dll", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall, EntryPoint = "SetWindowPos")]
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	public static extern int SetWindowPos(int p0, int p1, int p2, int p3, int p4, int p5, uint p6);
+
+	[System.Runtime.InteropServices.DllImport("USER32.dll", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall, EntryPoint = "SetForegroundWindow")]
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	public static extern int SetForegroundWindow(int p0);
+
+	[System.Runtime.InteropServices.DllImport("KERNEL32.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall, EntryPoint = "GetLastError")]
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	public static extern uint GetLastError();
+
+	[System.STAThread]
+	internal static int Main(string[] args) {
+		System.Windows.Forms.Application.EnableVisualStyles();
+		System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(defaultValue: false);
+		global::GMessageLib.GSystemProfile gSystemProfile = new global::GMessageLib.GSystemProfile();
+		// If settings fail to load, tracing falls back to a fixed directory and level so the error
+		// can still be logged.
+		if (!global::GMessageLib.GConfig.GetSystemProfile(ref gSystemProfile)) {
+			global::GMessageLib.GTrace.SetTraceDirectory(".\\Trace");
+			global::GMessageLib.GTrace.SetTraceLogLevel(1);
+			global::GMessageLib.GTrace.TraceError(0, "システム設定情報読み込みでエラーが発生しました。");
+			return -1;
+		}
+		global::GMessageLib.GTrace.SetTraceDirectory(gSystemProfile.TraceDirectory);
+		global::GMessageLib.GTrace.SetTraceLogLevel(gSystemProfile.TraceLevel);
+		global::GMessageLib.GTrace.TraceInformation("ψGenius Messenger サーバ起動。");
+		System.Windows.Forms.Application.Run(new global::GMessageSrv.GServer(gSystemProfile.PortNumber));
+		global::GMessageLib.GTrace.TraceInformation("ψGenius Messenger サーバ終了。");
+		return 0;
+	}
+}
