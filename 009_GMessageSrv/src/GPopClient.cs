@@ -314,6 +314,129 @@ namespace GMessageSrv
 		}
 
 		/// <summary>
+		/// 今回取得したメールごとのデータ(GPopData)
+		/// </summary>
+		public ArrayList PopDatas
+		{
+			get{ return m_hArrayPopData; }
+		}
+
+		/// <summary>
+		/// UIDLの一覧を取得し、前回分に無いものを新着とする
+		/// </summary>
+		public bool GetUIDL()
+		{
+			GMessageLib.GTrace.TraceDebug("GPopClient::GetUIDL start");
+			try{
+			try{
+				string sList = null;
+				if ( Command( "UIDL", true, ref sList ) == false ){
+					return false;
+				}
+
+				m_hArrayPopData = new ArrayList();
+				m_hArrayUIDL = new ArrayList();
+				// 1行が「番号 UIDL」
+				foreach ( string sLine in sList.Split( new string[]{"\r\n"}, StringSplitOptions.RemoveEmptyEntries ) ){
+					string[] hArraySplit = sLine.Split(' ');
+					GPopData hPopData = new GPopData();
+					hPopData.m_nIndex = Convert.ToInt32( hArraySplit[0] );
+					hPopData.m_sUIDL = hArraySplit[1];
+					// 前回分はGetPreviousUIDLで昇順に並んでいる
+					hPopData.m_bNew = ( m_hArrayPrevUIDL == null || m_hArrayPrevUIDL.BinarySearch( hPopData.m_sUIDL ) < 0 );
+					m_hArrayPopData.Add( hPopData );
+					m_hArrayUIDL.Add( hPopData.m_sUIDL );
+				}
+				m_hArrayUIDL.Sort();
+			}
+			catch(Exception e){
+				GMessageLib.GTrace.TraceError(0,"UIDLの取得に失敗しました。{0}", e.Message );
+				return false;
+			}
+			}
+			finally{
+				GMessageLib.GTrace.TraceDebug("GPopClient::GetUIDL end");
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// メールのヘッダだけを取得する
+		/// </summary>
+		public bool Top( int p_nIndex, ref string p_sHeader )
+		{
+			return Command( String.Format( "TOP {0} 0", p_nIndex ), true, ref p_sHeader );
+		}
+
+		/// <summary>
+		/// メール全体を取得する
+		/// </summary>
+		public bool Retr( int p_nIndex, ref string p_sMail )
+		{
+			return Command( String.Format( "RETR {0}", p_nIndex ), true, ref p_sMail );
+		}
+
+		/// <summary>
+		/// メールを削除する（QUITで確定する）
+		/// </summary>
+		public bool Dele( int p_nIndex )
+		{
+			string sDummy = null;
+			return Command( String.Format( "DELE {0}", p_nIndex ), false, ref sDummy );
+		}
+
+		/// <summary>
+		/// 送信者がアドレス帳(address.xml)に登録されているかどうか
+		/// </summary>
+		public bool IsAddressBookSender( string p_sAddress )
+		{
+			// アドレス帳が書き換わっていたら読み直す
+			DateTime dtAddress = GMessageLib.GConfig.GetAddressXmlLastWriteTime();
+			if ( dtAddress != m_dtAddress ){
+				m_hAddresses = null;
+				GMessageLib.GConfig.GetAddressList( ref m_hAddresses );
+				m_dtAddress = dtAddress;
+			}
+			if ( m_hAddresses != null ){
+				for ( int nCnt = 0; nCnt < m_hAddresses.Length; nCnt++ ){
+					if ( String.Compare( m_hAddresses[nCnt].EmailAddress, p_sAddress, true ) == 0 ){
+						return true;
+					}
+				}
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// コマンドを送って応答を読む。複数行の応答は「.」だけの行までを、行頭の「.」を一つ外してつなげる
+		/// </summary>
+		private bool Command( string p_sCommand, bool p_bMultiLine, ref string p_sText )
+		{
+			try{
+				m_hPopWriter.WriteLine( p_sCommand );
+
+				string sRecv = m_hPopReader.ReadLine();
+				if ( sRecv == null || IsOK(sRecv) == false ){
+					GMessageLib.GTrace.TraceError(0,"{0}コマンドに失敗しました。[{1}]", p_sCommand, sRecv );
+					return false;
+				}
+
+				if ( p_bMultiLine ){
+					StringBuilder hText = new StringBuilder();
+					while ( ( sRecv = m_hPopReader.ReadLine() ) != "." ){
+						hText.Append( sRecv.StartsWith(".") ? sRecv.Substring(1) : sRecv ).Append("\r\n");
+					}
+					p_sText = hText.ToString();
+				}
+			}
+			catch(Exception e){
+				GMessageLib.GTrace.TraceError(0,"{0}コマンドでエラーが発生しました。{1}", p_sCommand, e.Message );
+				return false;
+			}
+			return true;
+		}
+
+		/// <summary>
 		/// POP3受信データがOKかどうか
 		/// </summary>
 		protected bool IsOK(string p_sRecv) {
