@@ -362,10 +362,6 @@ namespace GMessenger
                 }
             }
 
-            // Set before asking so that a plain close reports Cancel; a successful save inside the
-            // Yes path replaces it with OK.
-            DialogResult = DialogResult.Cancel;                    
-
             if (bChanged == true)
             {
                 DialogResult dResult = MessageBox.Show("変更されていますが保存しますか？", "GeniusMessenger", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);

@@ -498,7 +498,7 @@ namespace GMessenger {
             while (index < strArray.Length) {
                int num2;
                string str2 = strArray[index];
-               if ((num2 = str2.LastIndexOf('\\')) >= 0) {
+               if ((num2 = str2.LastIndexOfAny(new char[] { '\\', '/' })) >= 0) {
                   str2 = str2.Substring(num2 + 1);
                }
                p_hList.Items.Add(str2);

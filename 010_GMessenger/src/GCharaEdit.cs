@@ -326,9 +326,8 @@ namespace GMessenger {
 							int iCnt = m_hArrayCharaIndex.Length;
 							String sIdxTarget = sPluginDir+"\\chara.gdx";
 							foreach( String sFullName in asFileNames ) {
-								int iPos = sFullName.LastIndexOf( '\\' );
-								String sName = sFullName.Substring(iPos+1);
-								String sCurDir = sFullName.Substring(0,iPos);
+								String sName = Path.GetFileName( sFullName );
+								String sCurDir = Path.GetDirectoryName( sFullName );
 								bool bFind = false;
 								foreach( GCharaIndex c in m_hArrayCharaIndex ) {
 									// Duplicates are matched by file name only, ignoring case and
@@ -338,8 +337,9 @@ namespace GMessenger {
 								String sTarget = sPluginDir+"\\"+sName;
 								if( !bFind ) {
 									// A file picked from inside the plug-in folder is already in
-									// place, so it is registered without copying.
-									if( String.Compare( sPluginDir, sCurDir, true ) != 0 ) {
+									// place, so it is registered without copying (GetFullPath
+									// evens out the separators of the two paths).
+									if( String.Compare( Path.GetFullPath( sPluginDir ), sCurDir, true ) != 0 ) {
 										File.Copy( sFullName, sTarget, true );
 									}
 									GCharaIndex cIndex = new GCharaIndex();
@@ -356,7 +356,7 @@ namespace GMessenger {
 										}
 									}
 								} else {
-									if( String.Compare( sFullName, sTarget, true ) == 0 ) {
+									if( String.Compare( sFullName, Path.GetFullPath( sTarget ), true ) == 0 ) {
 										MessageBox.Show( sName+"はすでに登録されてますよ。", "GeniusMessenger", MessageBoxButtons.OK, MessageBoxIcon.Asterisk );
 									} else {
 										MessageBox.Show( sName+"はすでに登録されてます。一旦メッセンジャを終了して上書きしてください。", "GeniusMessenger", MessageBoxButtons.OK, MessageBoxIcon.Asterisk );

@@ -63,12 +63,88 @@ namespace GMessenger
         private System.Windows.Forms.ToolStrip m_hToolStrip;
         private System.Windows.Forms.ToolStripButton m_hToolStripButtonSend;
         private System.Windows.Forms.ImageList m_hImageListPanel;
-        private IContainer m_hComponents;
+        private GDocMan m_hDocMan;
 
         void ex()
         {
-            if (m_hComponents != null)
-                m_hComponents.Dispose();
+            if (components != null)
+                components.Dispose();
+        }
+
+        public GForm()
+        {
+            try
+            {
+                InitializeComponent();
+
+                GConfig.GetPrivateProfile(ref m_hPrivateProfile);
+                // 個人情報がまだ無いときは、ユーザ名だけの既定で始める
+                if (m_hPrivateProfile == null)
+                {
+                    m_hPrivateProfile = new GPrivateProfile();
+                    m_hPrivateProfile.Name = Environment.UserName;
+                    m_hPrivateProfile.SmtpPortNumber = 25;
+                }
+                m_sFrom = m_hPrivateProfile.Name;
+                GConfig.GetPopSetting(ref m_hPopSetting);
+                GConfig.GetGMailSetting(ref m_hGMailSetting);
+
+                // The buttons must exist before their image list is set, see ImageListTabButtons.
+                m_hTabCtrl = new GTabCtrl();
+                m_hTabCtrl.SetButton();
+                m_hTabCtrl.ImageListTabButtons = m_hImgListTabButtons;
+                m_hTabCtrl.ImageListTab = m_hImageListPage;
+                m_hTabCtrl.Dock = DockStyle.Fill;
+                m_hTabCtrl.TabPageChange += new GTabCtrl.CtrlPageHandler(OnTabChanged);
+                m_hToolStripContainer.ContentPanel.Controls.Add(m_hTabCtrl);
+
+                m_hAddressPanel = new GAddressPanel(this);
+                m_hAddressPanel.ListSelectChanged += new GAddressPanel.AddressPanelListHandler(OnAddressListSelectedChanged);
+                m_hHistoryPanel = new GHistoryPanel();
+                m_hCharaPanel = new GCharaPanel(this);
+                m_hCharaPanel.CharaPanelSelectedChanged += new GCharaPanel.CharPanelSelectedChangedHandler(OnCharaPanelSelectedChanged);
+                m_hAAPanel = new GAsciiArtPanel();
+                m_hAAPanel.AsciiDoubleClick += new GAsciiArtPanel.AsciiDoubleClickHandler(OnAsciiDoubleClick);
+
+                // GDocMan docks its side panels after the tab control, so the tab control fills
+                // what they leave.
+                m_hDocMan = new GDocMan(m_hToolStripContainer.ContentPanel);
+                m_hDocMan.AddContent(m_hDocMan.Contents.Add(m_hAddressPanel, "アドレス", m_hImageListPanel, 0, 180), GState.DockLeft);
+                m_hDocMan.AddContent(m_hDocMan.Contents.Add(m_hCharaPanel, "キャラクタ", m_hImageListPanel, 2, 180), GState.DockLeft);
+                m_hDocMan.AddContent(m_hDocMan.Contents.Add(m_hHistoryPanel, "履歴", m_hImageListPanel, 1, 220), GState.DockRight);
+                m_hDocMan.AddContent(m_hDocMan.Contents.Add(m_hAAPanel, "AA", m_hImageListPanel, 3, 220), GState.DockRight);
+
+                // The first tab comes before the panels are filled: its empty selection would
+                // otherwise clear the saved recipients that ReadAddressList(true) restores.
+                m_hTabCtrl.AddTabPage(GMsgEditHome.GMsgEditBodyType.Text);
+                m_hAddressPanel.ReadAddressList(true);
+                m_hHistoryPanel.ReadHistory();
+                m_hCharaPanel.SetChara();
+
+                hHisPanelDelegate = new HistoryPanelDelegate(HistoryPanelReload);
+
+                // キャラクタの引用（GCharaManager）と同じ名前の登録メッセージ。Windows のみ。
+                try
+                {
+                    unsafe
+                    {
+                        fixed (char* pName = GCharaManager.m_sQuoteMessageName)
+                        {
+                            m_nMsg = Module1.RegisterWindowMessageW(pName);
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    GTrace.TraceError(0, "引用メッセージの登録に失敗しました。{0}", new object[] { e.Message });
+                }
+
+                m_bInitializeSuccess = true;
+            }
+            catch (Exception e)
+            {
+                GTrace.TraceError(0, "メイン画面の初期化でエラーが発生しました。{0}", new object[] { e.Message });
+            }
         }
 
         public GHistoryPanel HistoryPanel
@@ -141,7 +217,7 @@ namespace GMessenger
             {
                 try
                 {
-                    // Frees m_hComponents. The finally block makes sure base.Dispose runs even if
+                    // Frees components. The finally block makes sure base.Dispose runs even if
                     // that throws.
                     ex();
                 }
@@ -777,6 +853,14 @@ namespace GMessenger
                     }
                 }
             }
+        }
+
+        private void OnBtnHelpClick(object sender, System.EventArgs e)
+        {
+            MessageBox.Show(Application.ProductName + "\r\nVersion " + Assembly.GetExecutingAssembly().GetName().Version.ToString(),
+                "Genius Messenger",
+                MessageBoxButtons.OK,
+                MessageBoxIcon.Information);
         }
 
         private void OnFormShown(object sender, System.EventArgs e)

@@ -3,6 +3,8 @@ using System.Web.Mail;
 using System.Text;
 using System.Net;
 using System.Net.Sockets;
+using System.Net.Security;
+using System.IO;
 using System.Windows.Forms;
 using System.Threading;
 using System.Collections;
@@ -16,6 +18,11 @@ namespace GMessenger
 	/// </summary>
 	public partial class GMessageSender : IDisposable
 	{
+		/// <summary>
+		/// 字送りの速さ(X-GMessenger-Speed)
+		/// </summary>
+		private const int SPEED = 10;
+
 		/// <summary>
 		/// コンストラクタ
 		/// </summary>
@@ -459,7 +466,7 @@ namespace GMessenger
 					GMsgHeader st_Header = new GMsgHeader();
 					st_Header.SetBytes(pBytes);
 
-					if(st_Header.m_nType != 1)
+					if(st_Header.m_nType != 0)
 					{
 						// 状態異常
 						GTrace.TraceError(0,"メッセージ送信時の接続でエラーが返されました。");
@@ -496,7 +503,7 @@ namespace GMessenger
 					// ヘッダ情報取得
 					st_Header.SetBytes(pBytes);
 
-					if(st_Header.m_nType != 1)
+					if(st_Header.m_nType != 0)
 					{
 						string sStatusMessage = enc.GetString(pBytes, GMsgHeader.GetSize(), st_Header.m_nSize-GMsgHeader.GetSize());
 
@@ -569,7 +576,7 @@ namespace GMessenger
 							// ヘッダ情報取得
 							st_Header.SetBytes(pBytes);
 
-							if(st_Header.m_nType != 1)
+							if(st_Header.m_nType != 0)
 							{
 								string sStatusMessage = enc.GetString(pBytes, GMsgHeader.GetSize(), st_Header.m_nSize-GMsgHeader.GetSize());
 
@@ -681,7 +688,7 @@ namespace GMessenger
 					GMsgHeader st_Header = new GMsgHeader();
 					st_Header.SetBytes(pBytes);
 
-					if(st_Header.m_nType != 1)
+					if(st_Header.m_nType != 0)
 					{
 						// 状態異常
 						GTrace.TraceError(0,"接続でエラーが返されました。");
@@ -725,6 +732,352 @@ namespace GMessenger
 			hParam.m_hArrayReturn.Add("");
 		}
 
+		/// <summary>
+		/// 送信処理スレッド
+		/// </summary>
+		/// <remarks>
+		/// 処理内容
+		///　① メッセージヘッダの生成と添付ファイルの読み込み
+		///　② 宛先ごとに送信スレッド(TCP:SendMsgThread/SMTP:SmtpMsgThread)を開始して結果を表示
+		///　③ 送信したメッセージをログと履歴に保存
+		/// </remarks>
+		/// <returns>なし</returns>
+		static private unsafe void SendThread(object p_hObj)
+		{
+			GTrace.TraceDebug("GMessageSender::SendThread start");
+			GMessageThreadParam hParam = (GMessageThreadParam)p_hObj;
+			try
+			{
+				GPrivateProfile hProfile = hParam.m_hForm.PrivateProfile;
+
+				// 宛先 名前(アドレス),名前(アドレス)...
+				string sTo = "";
+				for(int i=0; i<hParam.m_hAddresses.Length; i++)
+				{
+					GAddress hAddress = hParam.m_hAddresses[i];
+					if(sTo != "")
+						sTo += ",";
+					sTo += hAddress.Name + "(" + (hAddress.SendDefault == 2 ? hAddress.EmailAddress : hAddress.SendDefault == 1 ? hAddress.IPSecondary : hAddress.IPPrimary) + ")";
+				}
+
+				// メッセージヘッダ(受信側はGSendRecvManager.AnalyzeRecvHeaderで読む)
+				string sHead = "X-GMessenger-Id: " + Guid.NewGuid().ToString("N") + "\r\n"
+					+ "X-GMessenger-From: " + hProfile.Name + "(" + hProfile.EmailAddress + ")\r\n"
+					+ "X-GMessenger-To: " + sTo + "\r\n"
+					+ "X-GMessenger-Size: " + hParam.m_nWidth + "," + hParam.m_nHeight + "\r\n"
+					+ "X-GMessenger-Plugin: " + hParam.m_sPluginName + "\r\n"
+					+ "X-GMessenger-Speed: " + SPEED + "\r\n"
+					+ "X-GMessenger-Hosyu: " + (hParam.m_bSecret ? 1 : 0) + "\r\n"
+					+ "X-GMessenger-Date: " + DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + "\r\n"
+					+ "X-GMessenger-BodyType: " + hParam.m_nBodyType + "\r\n"
+					+ "X-GMessenger-MsgType: 0\r\n";
+
+				// 添付ファイル読み込み
+				byte[][] hArrayAttachByte = null;
+				string[] hArrayFileName = null;
+				if(hParam.m_hArrayAttach != null)
+				{
+					hArrayAttachByte = new byte[hParam.m_hArrayAttach.Length][];
+					hArrayFileName = new string[hParam.m_hArrayAttach.Length];
+					for(int i=0; i<hParam.m_hArrayAttach.Length; i++)
+					{
+						hArrayAttachByte[i] = File.ReadAllBytes(hParam.m_hArrayAttach[i]);
+						hArrayFileName[i] = Path.GetFileName(hParam.m_hArrayAttach[i]);
+					}
+				}
+
+				// 宛先リストのサイズ分のスレッドを用意
+				Thread[] hArrayThread = new Thread[hParam.m_hAddresses.Length];
+				// スレッドの返却値
+				ArrayList[] hArrayReturn = new ArrayList[hParam.m_hAddresses.Length];
+
+				// 宛先単位で(再送信は選択された宛先だけ)
+				for(int i=0; i<hParam.m_hAddresses.Length; i++)
+				{
+					if(hParam.m_hReSendSelects != null && Array.IndexOf(hParam.m_hReSendSelects, i) < 0)
+						continue;
+
+					// 送信開始をダイアログに表示
+					object[] obj = {i, 0, "送信中.."};
+					hParam.m_hSendResult.Invoke(hParam.m_hSendResult.hModifySendListDelegate, obj);
+
+					hArrayReturn[i] = new ArrayList();
+					Thread hThread;
+					// SendDefault 2 はメール、それ以外はTCP(0 プライマリ、1 セカンダリ)
+					if(hParam.m_hAddresses[i].SendDefault == 2)
+					{
+						GSmtpMessageThreadParam hSmtpParam = new GSmtpMessageThreadParam();
+						hSmtpParam.m_sFrom = hProfile.EmailAddress;
+						hSmtpParam.m_hArrayListTo = new ArrayList();
+						hSmtpParam.m_hArrayListTo.Add(hParam.m_hAddresses[i].EmailAddress);
+						hSmtpParam.m_sMailHeader = sHead;
+						hSmtpParam.m_sMailBody = hParam.m_sBody;
+						hSmtpParam.m_sServer = hProfile.SmtpServer;
+						hSmtpParam.m_nPortNumber = hProfile.SmtpPortNumber;
+						hSmtpParam.m_bSmtpAuth = hProfile.IsSmtpAuth;
+						hSmtpParam.m_bSmtpSSL = hProfile.IsSmtpOverSSL;
+						hSmtpParam.m_sUser = hProfile.SmtpUser;
+						hSmtpParam.m_sPassword = hProfile.SmtpPassword;
+						hSmtpParam.m_hArrayAttachByte = hArrayAttachByte;
+						hSmtpParam.m_hArrayFileName = hArrayFileName;
+						hSmtpParam.m_sBoundary = "GMessenger_" + Guid.NewGuid().ToString("N");
+						hSmtpParam.m_hArrayReturn = hArrayReturn[i];
+
+						hThread = new Thread(new ParameterizedThreadStart(SmtpMsgThread));
+						hThread.IsBackground = true;
+						hThread.Start(hSmtpParam);
+					}
+					else
+					{
+						GSendMessageThreadParam hSendParam = new GSendMessageThreadParam();
+						hSendParam.m_hAddress = hParam.m_hAddresses[i];
+						hSendParam.m_sMsgHead = sHead;
+						hSendParam.m_sMsgBody = hParam.m_sBody;
+						hSendParam.m_hArrayAttachByte = hArrayAttachByte;
+						hSendParam.m_hArrayFileName = hArrayFileName;
+						hSendParam.m_hArrayReturn = hArrayReturn[i];
+
+						hThread = new Thread(new ParameterizedThreadStart(SendMsgThread));
+						hThread.IsBackground = true;
+						hThread.Start(hSendParam);
+					}
+					hArrayThread[i] = hThread;
+				}
+
+				// 最大待ち時間 60[sec]
+				bool bStopFlag = false;
+				bool bSuccess = false;
+				bool[] bThreadFlag = new bool[hArrayThread.Length];
+				for(int n=0; n<600; n++)
+				{
+					// ConnectThreadと同じく自分でメッセージを処理しながら待つ
+					Application.DoEvents();
+					Thread.Sleep(100);
+
+					// 中止確認
+					bStopFlag = (bool)hParam.m_hSendResult.Invoke(hParam.m_hSendResult.hIsStopDelegate);
+
+					// スレッドの終了確認
+					bool bEndFlag = true;
+					for(int j=0; j<hArrayThread.Length; j++)
+					{
+						if(hArrayThread[j] == null || bThreadFlag[j] == true)
+							continue;
+						if(hArrayThread[j].IsAlive == true)
+						{
+							bEndFlag = false;
+							continue;
+						}
+						bThreadFlag[j] = true;
+
+						// 空文字は成功、それ以外は失敗の理由
+						string sMessage = (string)hArrayReturn[j][0];
+						if(sMessage == "")
+							bSuccess = true;
+						object[] obj = {j,
+										   sMessage == "" ? 1 : 2,
+										   sMessage == "" ? "送信成功" : "送信失敗。" + sMessage};
+						hParam.m_hSendResult.Invoke(hParam.m_hSendResult.hModifySendListDelegate, obj);
+					}
+
+					if(bEndFlag == true || bStopFlag == true)
+						break;
+				}
+
+				// 中止または時間切れで終わっていないものは強制終了
+				for(int j=0; j<hArrayThread.Length; j++)
+				{
+					if(hArrayThread[j] == null || bThreadFlag[j] == true)
+						continue;
+					hArrayThread[j].Abort();
+					object[] obj = {j,
+									   bStopFlag == true ? 3 : 2,
+									   bStopFlag == true ? "中断しました。" : "送信失敗。なかなか終わらなかったので強制終了しました。"};
+					hParam.m_hSendResult.Invoke(hParam.m_hSendResult.hModifySendListDelegate, obj);
+				}
+
+				// 送信したメッセージを保存
+				if(bSuccess == true)
+				{
+					GSendRecvIndex hIndex = GSendRecvManager.AnalyzeRecvHeader(sHead);
+					hIndex.m_nSendRecv = 0;
+					hIndex.m_sAttachDir = "";
+					if(hParam.m_hArrayAttach != null)
+						GSendRecvManager.SaveAttachForSendLog(hParam.m_hArrayAttach, ref hIndex.m_sAttachDir);
+					string sFileName = null;
+					int nFileOffset = 0;
+					int nFileSize = 0;
+					GSendRecvManager.SaveData(sHead, hParam.m_sBody, &nFileOffset, &nFileSize, ref sFileName, 0);
+					hIndex.m_sFileName = sFileName;
+					hIndex.m_nFileOffset = nFileOffset;
+					hIndex.m_nFileSize = nFileSize;
+					GSendRecvManager.AppendHistoryIndex(hIndex, 20);
+					GSendRecvManager.AppendLogIndex(hIndex, 0);
+
+					// 履歴パネルを再読み込み
+					hParam.m_hForm.Invoke(hParam.m_hForm.hHisPanelDelegate);
+				}
+			}
+			catch(Exception hException)
+			{
+				string sAlert = string.Format("送信でエラーが発生しました。{0}", hException.Message);
+				GTrace.TraceError(0, sAlert);
+				try
+				{
+					object[] hParams = {sAlert,
+										   2};
+					hParam.m_hSendResult.Invoke(hParam.m_hSendResult.hAlertDelegate, hParams);
+				}
+				catch(Exception)
+				{
+					// パラメータエラー。ダイアログがなくなったと考える
+					Trace.TraceWarning("送信ダイアログがないよ。");
+				}
+			}
+			finally
+			{
+				// どの終わり方でもダイアログを閉じられるようにする
+				try
+				{
+					// 終了信号を送信
+					hParam.m_hSendResult.Invoke(hParam.m_hSendResult.hEndAllThreadDelegate);
+				}
+				catch(Exception)
+				{
+					// パラメータエラー。ダイアログがなくなったと考える
+					Trace.TraceWarning("送信ダイアログがないよ。");
+				}
+
+				GTrace.TraceDebug("GMessageSender::SendThread end");
+			}
+		}
+
+		/// <summary>
+		/// SMTP送信操作スレッド
+		/// </summary>
+		/// <remarks>
+		/// 接続(SSL) EHLO AUTH MAIL FROM RCPT TO
+		/// DATA(ヘッダ・本文・添付ファイルをMIMEマルチパートで) QUIT
+		/// </remarks>
+		/// <returns>なし</returns>
+		static private void SmtpMsgThread(object p_hObj)
+		{
+			GTrace.TraceDebug("GMessageSender::SmtpMsgThread start");
+
+			GSmtpMessageThreadParam hParam = (GSmtpMessageThreadParam)p_hObj;
+			string sResult;
+			try
+			{
+				using(TcpClient hClient = new TcpClient(hParam.m_sServer, hParam.m_nPortNumber))
+				{
+					Stream hStream = hClient.GetStream();
+					if(hParam.m_bSmtpSSL)
+					{
+						SslStream hSslStream = new SslStream(hStream);
+						hSslStream.AuthenticateAsClient(hParam.m_sServer);
+						hStream = hSslStream;
+					}
+					StreamReader hReader = new StreamReader(hStream, Encoding.ASCII);
+					StreamWriter hWriter = new StreamWriter(hStream, Encoding.ASCII);
+					hWriter.NewLine = "\r\n";
+					hWriter.AutoFlush = true;
+
+					sResult = SmtpCommand(hWriter, hReader, null, "220");
+					if(sResult == "")
+						sResult = SmtpCommand(hWriter, hReader, "EHLO " + Dns.GetHostName(), "250");
+					if(sResult == "" && hParam.m_bSmtpAuth)
+						sResult = SmtpCommand(hWriter, hReader, "AUTH PLAIN " + Convert.ToBase64String(Encoding.UTF8.GetBytes("\0" + hParam.m_sUser + "\0" + hParam.m_sPassword)), "235");
+					if(sResult == "")
+						sResult = SmtpCommand(hWriter, hReader, "MAIL FROM:<" + hParam.m_sFrom + ">", "250");
+					foreach(string sTo in hParam.m_hArrayListTo)
+					{
+						if(sResult == "")
+							sResult = SmtpCommand(hWriter, hReader, "RCPT TO:<" + sTo + ">", "250");
+					}
+					if(sResult == "")
+						sResult = SmtpCommand(hWriter, hReader, "DATA", "354");
+					if(sResult == "")
+					{
+						// メールヘッダとメッセンジャーのヘッダ(ASCII以外はRFC2047で)
+						hWriter.WriteLine("From: <" + hParam.m_sFrom + ">");
+						hWriter.WriteLine("To: <" + string.Join(">, <", (string[])hParam.m_hArrayListTo.ToArray(typeof(string))) + ">");
+						hWriter.WriteLine("Date: " + DateTime.UtcNow.ToString("r"));
+						hWriter.WriteLine("Subject: Genius Messenger");
+						hWriter.WriteLine("MIME-Version: 1.0");
+						foreach(string sLine in hParam.m_sMailHeader.Split(new string[]{"\r\n"}, StringSplitOptions.RemoveEmptyEntries))
+						{
+							int nTok = sLine.IndexOf(": ");
+							hWriter.WriteLine(sLine.Substring(0, nTok + 2) + MimeWord(sLine.Substring(nTok + 2)));
+						}
+						hWriter.WriteLine("Content-Type: multipart/mixed; boundary=\"" + hParam.m_sBoundary + "\"");
+						hWriter.WriteLine();
+
+						// 本文(UTF-8をBase64で)
+						hWriter.WriteLine("--" + hParam.m_sBoundary);
+						hWriter.WriteLine("Content-Type: text/plain; charset=utf-8");
+						hWriter.WriteLine("Content-Transfer-Encoding: base64");
+						hWriter.WriteLine();
+						hWriter.WriteLine(Convert.ToBase64String(Encoding.UTF8.GetBytes(hParam.m_sMailBody), Base64FormattingOptions.InsertLineBreaks));
+
+						// 添付ファイル(Base64で)
+						for(int i=0; hParam.m_hArrayAttachByte != null && i<hParam.m_hArrayAttachByte.Length; i++)
+						{
+							hWriter.WriteLine("--" + hParam.m_sBoundary);
+							hWriter.WriteLine("Content-Type: application/octet-stream; name=\"" + MimeWord(hParam.m_hArrayFileName[i]) + "\"");
+							hWriter.WriteLine("Content-Disposition: attachment; filename=\"" + MimeWord(hParam.m_hArrayFileName[i]) + "\"");
+							hWriter.WriteLine("Content-Transfer-Encoding: base64");
+							hWriter.WriteLine();
+							hWriter.WriteLine(Convert.ToBase64String(hParam.m_hArrayAttachByte[i], Base64FormattingOptions.InsertLineBreaks));
+						}
+						hWriter.WriteLine("--" + hParam.m_sBoundary + "--");
+						sResult = SmtpCommand(hWriter, hReader, ".", "250");
+					}
+					if(sResult == "")
+						SmtpCommand(hWriter, hReader, "QUIT", "221");
+				}
+			}
+			catch(Exception hEx)
+			{
+				sResult = string.Format("メールの送信でエラーが発生しました。{0}", hEx.Message);
+				GTrace.TraceError(0, sResult);
+			}
+			finally
+			{
+				GTrace.TraceDebug("GMessageSender::SmtpMsgThread end");
+			}
+
+			// スレッドの返却値取得用リストに返却値を追加
+			hParam.m_hArrayReturn.Add(sResult);
+		}
+
+		/// <summary>
+		/// SMTPコマンドを送信して応答コードを確認する(コマンドがnullなら応答だけ読む)
+		/// </summary>
+		/// <returns>成功="" / 失敗=エラー内容</returns>
+		static private string SmtpCommand(StreamWriter p_hWriter, StreamReader p_hReader, string p_sCommand, string p_sCode)
+		{
+			if(p_sCommand != null)
+				p_hWriter.WriteLine(p_sCommand);
+
+			string[] hArraySplit = null;
+			string sReceive = p_hReader.ReadLine();
+			if(Module1.GMSmtpReceive(ref hArraySplit, ref sReceive, p_hReader) == true && hArraySplit[0] == p_sCode)
+				return "";
+
+			GTrace.TraceError(0, "SMTPサーバからエラーが返されました。{0}", sReceive);
+			return "SMTPサーバからエラーが返されました。" + sReceive;
+		}
+
+		/// <summary>
+		/// ASCII以外を含む文字列をメールヘッダ用にRFC2047(UTF-8 Base64)で符号化する
+		/// </summary>
+		static private string MimeWord(string p_sText)
+		{
+			if(Encoding.UTF8.GetByteCount(p_sText) == p_sText.Length)
+				return p_sText;
+			return "=?UTF-8?B?" + Convert.ToBase64String(Encoding.UTF8.GetBytes(p_sText)) + "?=";
+		}
+
 		#region IDisposable メンバ
 
 		protected virtual void Dispose(bool b)
@@ -739,4 +1092,13 @@ namespace GMessenger
 
 		#endregion
 	}
+
+	/// <summary>
+	/// 送信スレッド(SendMsgThread)のデリゲート
+	/// </summary>
+	public delegate void SendMessageThreadDelegate(object p_hObj);
+	/// <summary>
+	/// SMTP送信スレッド(SmtpMsgThread)のデリゲート
+	/// </summary>
+	public delegate void SmtpMessageThreadDelegate(object p_hObj);
 }

@@ -504,7 +504,7 @@ namespace GMessenger
 				m_hListResult.Enabled				= false;
 				m_bStop								= false;
 
-				GMessageLib.GMessageSender	hSender = new GMessageSender();
+				GMessageSender	hSender = new GMessageSender();
 				hSender.Send( m_hAddresses , m_nWidth , m_nHeight , m_sBody , m_sPluginName , m_nBodyType , m_hArrayAttach , m_bSecret , m_hForm , this , null );
 				m_bCanClose							= false;
 			}
@@ -738,7 +738,7 @@ namespace GMessenger
 						arraindex[ii] = indexes[ii];
 					}
 
-					GMessageLib.GMessageSender	hSender = new GMessageSender();
+					GMessageSender	hSender = new GMessageSender();
 
 					hSender.Send( m_hAddresses , m_nWidth , m_nHeight , m_sBody , m_sPluginName , m_nBodyType , m_hArrayAttach , m_bSecret , m_hForm , this , arraindex );
 					m_bCanClose						= false;
@@ -771,7 +771,7 @@ namespace GMessenger
 					arraindex[ii] = indexes[ii];
 				}
 
-				GMessageLib.GMessageSender	hSender = new GMessageSender();
+				GMessageSender	hSender = new GMessageSender();
 				hSender.ConnectTest( m_hAddresses , m_hForm , this , arraindex );
 				m_bCanClose							= false;
 			}

@@ -45,6 +45,11 @@ internal class Module1 {
 	}
 
 	[System.STAThread]
+	static int Main(string[] args) {
+		return main(args);
+	}
+
+	[System.STAThread]
 	internal static int main(string[] args) {
 		System.Windows.Forms.Application.EnableVisualStyles();
 		System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(defaultValue: false);

@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using GMessageLib;
+using Xunit;
+
+namespace GMessenger.Tests
+{
+	/// <summary>
+	/// GMessenger's main window as Module1.main builds it, and the dialogs its panels and menus open.
+	/// </summary>
+	public class GMessengerTests
+	{
+		static object Field(object p_hObject, string p_sName)
+		{
+			return p_hObject.GetType().GetField(p_sName, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(p_hObject);
+		}
+
+		static void Click(object p_hForm, string p_sButton)
+		{
+			object hButton = Field(p_hForm, p_sButton);
+			if (hButton is ToolStripItem) ((ToolStripItem)hButton).PerformClick(); else ((Button)hButton).PerformClick();
+		}
+
+		static KeyValuePair<string, Action<Form>> On(string p_sFormType, Action<Form> p_hAction)
+		{
+			return new KeyValuePair<string, Action<Form>>(p_sFormType, p_hAction);
+		}
+
+		/// <summary>
+		/// Runs p_hAction; each time the top visible form is of the next step's type, that step
+		/// runs on it (modal dialogs included). After 20 s the top form is closed so nothing hangs.
+		/// The setting file the job writes, if any, is put back afterwards.
+		/// </summary>
+		static void RunWithDialogs(string p_sSettingFile, Action p_hAction, params KeyValuePair<string, Action<Form>>[] p_hSteps)
+		{
+			// The same path GConfig writes, so it is the same file with or without MONO_IOMAP.
+			string sPath = Path.GetDirectoryName(typeof(GConfig).Assembly.Location) + "\\Data\\" + Environment.UserName + "\\Setting\\" + (p_sSettingFile ?? "-");
+			byte[] hOld = File.Exists(sPath) ? File.ReadAllBytes(sPath) : null;
+			Queue<KeyValuePair<string, Action<Form>>> hSteps = new Queue<KeyValuePair<string, Action<Form>>>(p_hSteps);
+			DateTime dtEnd = DateTime.Now.AddSeconds(20);
+			using (Timer hTimer = new Timer())
+			{
+				hTimer.Interval = 50;
+				hTimer.Tick += delegate
+				{
+					Form hTop = null;
+					foreach (Form f in Application.OpenForms)
+						if (f.Visible) hTop = f;
+					if (hTop == null)
+						return;
+					if (DateTime.Now > dtEnd)
+						hTop.Close();
+					// A step may open a nested dialog, whose loop only ticks the timer again once
+					// this tick has returned: so the step is posted, not run here.
+					else if (hSteps.Count > 0 && hTop.GetType().Name == hSteps.Peek().Key)
+						hTop.BeginInvoke(hSteps.Dequeue().Value, hTop);
+				};
+				hTimer.Start();
+				try
+				{
+					p_hAction();
+				}
+				finally
+				{
+					hTimer.Stop();
+					if (hOld != null) File.WriteAllBytes(sPath, hOld); else File.Delete(sPath);
+				}
+			}
+			Assert.Empty(hSteps);
+		}
+
+		[Fact]
+		public void MainWindowBuildsWithItsFourPanelsAndATab()
+		{
+			using (GForm hForm = new GForm())
+			{
+				Assert.True(hForm.IsInitializeSuccess);
+				Assert.Single(hForm.TabCtrl.TabPages);
+				Control hAddressPanel = (Control)Field(hForm, "m_hAddressPanel");
+				foreach (string sPanel in new string[] { "m_hAddressPanel", "m_hHistoryPanel", "m_hCharaPanel", "m_hAAPanel" })
+					Assert.Same(hForm, ((Control)Field(hForm, sPanel)).FindForm());
+
+				// Touching the address tab on the left strip slides its window out.
+				hForm.Show();
+				GAutoPanel hLeft = null;
+				foreach (Control c in hForm.TabCtrl.Parent.Controls)
+					if (c is GAutoPanel && c.Dock == DockStyle.Left) hLeft = (GAutoPanel)c;
+				hLeft.Refresh();
+				Assert.False(hAddressPanel.Parent.Parent.Visible);
+				typeof(Control).GetMethod("OnMouseMove", BindingFlags.NonPublic | BindingFlags.Instance)
+					.Invoke(hLeft, new object[] { new MouseEventArgs(MouseButtons.None, 0, 10, 10, 0) });
+				Assert.True(hAddressPanel.Visible && hAddressPanel.Parent.Parent.Visible);
+			}
+		}
+
+		[Fact]
+		public void AddressAddedInTheBookIsListedAndSelectingItFillsTheHeader()
+		{
+			string sName = "テスト宛先" + DateTime.Now.Ticks % 1000;
+			using (GForm hForm = new GForm())
+			{
+				object hPanel = Field(hForm, "m_hAddressPanel");
+				ListBox hList = (ListBox)Field(hPanel, "m_hListAddress");
+				RunWithDialogs("address.xml",
+					delegate { Click(hPanel, "m_hToolStripEdit"); },
+					On("GAddressBook", f => Click(f, "m_hToolStripBtnAdd")),
+					On("GAddressEdit", f =>
+					{
+						((TextBox)Field(f, "m_hTextName")).Text = sName;
+						((TextBox)Field(f, "m_hTextPrimaryIP")).Text = "127.0.0.1";
+						Click(f, "m_hBtnOK");
+					}),
+					On("GAddressBook", f =>
+					{
+						ListView hBook = (ListView)Field(f, "m_hAddressList");
+						hBook.Items[hBook.Items.Count - 1].Selected = true;
+						Click(f, "m_hToolStripBtnPanelAdd");
+						f.Close();
+					}));
+
+				int nIndex = hList.FindStringExact(sName);
+				Assert.True(nIndex >= 0);
+				hList.SetSelected(nIndex, true);
+				string sHeader = ((GMsgEditHome)hForm.TabCtrl.TabPages[0].Ctrl).HeaderText;
+				Assert.Contains(sName, sHeader.Split('\n')[1]);
+			}
+		}
+
+		[Fact]
+		public void AddressEditRefusesAnEmptyOrTakenName()
+		{
+			GAddressCollection hAddresses = new GAddressCollection();
+			GAddress hTaken = new GAddress();
+			hTaken.Name = "Taro";
+			hAddresses.AddAddress(hTaken);
+			using (GAddressEdit hEdit = new GAddressEdit(hAddresses))
+			{
+				hEdit.Show();
+				((TextBox)Field(hEdit, "m_hTextPrimaryIP")).Text = "127.0.0.1";
+				foreach (string sName in new string[] { " ", "Taro" })
+				{
+					((TextBox)Field(hEdit, "m_hTextName")).Text = sName;
+					RunWithDialogs(null, delegate { Click(hEdit, "m_hBtnOK"); }, On("MessageBoxForm", f => f.Close()));
+					Assert.NotEqual(DialogResult.OK, hEdit.DialogResult);
+				}
+				((TextBox)Field(hEdit, "m_hTextName")).Text = "Hanako";
+				Click(hEdit, "m_hBtnOK");
+				Assert.Equal(DialogResult.OK, hEdit.DialogResult);
+			}
+		}
+
+		[Fact]
+		public void AsciiArtEditStaysOpenWhenItsCloseIsCancelled()
+		{
+			using (GAsciiArtEdit hEdit = new GAsciiArtEdit(0, null, null))
+			{
+				RunWithDialogs(null, delegate { hEdit.ShowDialog(); },
+					On("GAsciiArtEdit", f => { ((TextBox)Field(f, "m_hAAText")).Text = "(^_^)"; Click(f, "m_hBtnCancel"); }),
+					On("MessageBoxForm", f => f.DialogResult = DialogResult.Cancel),
+					On("GAsciiArtEdit", f => f.Close()));
+			}
+		}
+
+		[Fact]
+		public void ProfileEditsReachPrivateProfileXml()
+		{
+			using (GForm hForm = new GForm())
+			{
+				GPrivateProfile hSaved = null;
+				RunWithDialogs("privateprofile.xml",
+					delegate
+					{
+						Click(hForm, "m_hToolStripMenuItemProfile");
+						GConfig.GetPrivateProfile(ref hSaved);
+					},
+					On("GProfile", f =>
+					{
+						((TextBox)Field(f, "m_hTextName")).Text = "花子";
+						((TextBox)Field(f, "m_hTextMailAddress")).Text = "hanako@localhost";
+						((CheckBox)Field(f, "m_hChkUseSmtp")).Checked = true;
+						((TextBox)Field(f, "m_hTextSmtpServer")).Text = "localhost";
+						((TextBox)Field(f, "m_hTextSmtpPort")).Text = "2525";
+						((CheckBox)Field(f, "m_hChkSmtpAuth")).Checked = true;
+						((TextBox)Field(f, "m_hTextSmtpUser")).Text = "hanako";
+						((TextBox)Field(f, "m_hTextSmtpPassword")).Text = "pass";
+						Click(f, "m_hBtnOK");
+					}));
+
+				Assert.Equal("花子", hSaved.Name);
+				Assert.Equal("hanako@localhost", hSaved.EmailAddress);
+				Assert.True(hSaved.UseSmtp && hSaved.IsSmtpAuth && !hSaved.IsSmtpOverSSL);
+				Assert.Equal("localhost", hSaved.SmtpServer);
+				Assert.Equal(2525, hSaved.SmtpPortNumber);
+				Assert.Equal("hanako", hSaved.SmtpUser);
+				Assert.Equal("pass", hSaved.SmtpPassword);
+				Assert.StartsWith("花子", ((GMsgEditHome)hForm.TabCtrl.TabPages[0].Ctrl).HeaderText);
+			}
+		}
+	}
+}
