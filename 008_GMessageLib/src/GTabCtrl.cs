@@ -1041,6 +1041,7 @@ namespace GMessageLib
 			{
 				GTabPage page = TabPages[m_nPageSelected];
 				TabPages.Remove(page);
+				page.Ctrl.Dispose();
 			}
 		}
 		private void OnAddButtonUp(GTabCtrl.GTabButton sender)
