@@ -199,7 +199,8 @@ namespace GMessenger.Tests
 			GServerConfig hConfig = null;
 			Assert.True(GConfig.GetServerConfig(ref hConfig));
 			Assert.Equal(!bSound, hConfig.Sound);
-			hSound.PerformClick();
+			// Left off: the characters of the other tests would play the door sound on a machine with no sound device.
+			if (hSound.Checked) hSound.PerformClick();
 
 			Field<ToolStripMenuItem>(hForm, "m_hQuitToolStripMenuItem").PerformClick();
 			Application.DoEvents();

@@ -47,8 +47,9 @@ namespace GMessenger.Tests
 				hTimer.Tick += delegate
 				{
 					Form hTop = null;
+					// Characters shown by other tests' threads stay open: only this thread's dialogs count.
 					foreach (Form f in Application.OpenForms)
-						if (f.Visible) hTop = f;
+						if (f.Visible && !f.InvokeRequired) hTop = f;
 					if (hTop == null)
 						return;
 					if (DateTime.Now > dtEnd)
@@ -116,7 +117,8 @@ namespace GMessenger.Tests
 					On("GAddressBook", f =>
 					{
 						ListView hBook = (ListView)Field(f, "m_hAddressList");
-						hBook.Items[hBook.Items.Count - 1].Selected = true;
+						foreach (ListViewItem hItem in hBook.Items)
+							hItem.Selected = hItem.Text == sName;
 						Click(f, "m_hToolStripBtnPanelAdd");
 						f.Close();
 					}));
