@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using GMessageLib;
 using Xunit;
+using static GMessenger.Tests.TestSupport;
 
 namespace GMessenger.Tests
 {
@@ -12,11 +13,6 @@ namespace GMessenger.Tests
 	/// </summary>
 	public class GMessageLibTests
 	{
-		static string DataDir()
-		{
-			return Path.Combine(Path.GetDirectoryName(typeof(GConfig).Assembly.Location), "Data", Environment.UserName);
-		}
-
 		[Fact]
 		public void EveryListedPluginOpensAndRunsItsFrames()
 		{

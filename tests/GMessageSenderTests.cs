@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using GMessageLib;
 using GMessageSrv;
 using Xunit;
+using static GMessenger.Tests.TestSupport;
 
 namespace GMessenger.Tests
 {
@@ -19,28 +20,9 @@ namespace GMessenger.Tests
 	/// </summary>
 	public class GMessageSenderTests
 	{
-		static string DataDir()
-		{
-			return Path.Combine(Path.GetDirectoryName(typeof(GConfig).Assembly.Location), "Data", Environment.UserName);
-		}
-
 		static GSendRecvIndex[] LogList(string p_sSendRecv)
 		{
 			return GSendRecvManager.LoadIndex(Path.Combine(DataDir(), "Root", p_sSendRecv, DateTime.Now.ToString("yyyyMM")), null) ?? new GSendRecvIndex[0];
-		}
-
-		static int FreePort()
-		{
-			TcpListener hListener = new TcpListener(IPAddress.Loopback, 0);
-			hListener.Start();
-			int nPort = ((IPEndPoint)hListener.LocalEndpoint).Port;
-			hListener.Stop();
-			return nPort;
-		}
-
-		static T Field<T>(object p_hObj, string p_sName)
-		{
-			return (T)p_hObj.GetType().GetField(p_sName, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(p_hObj);
 		}
 
 		// The main window as Main makes it; its handle must exist for the history reload.

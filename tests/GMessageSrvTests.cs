@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using GMessageLib;
 using GMessageSrv;
 using Xunit;
+using static GMessenger.Tests.TestSupport;
 
 namespace GMessenger.Tests
 {
@@ -17,11 +18,6 @@ namespace GMessenger.Tests
 	/// </summary>
 	public class GMessageSrvTests
 	{
-		static string DataDir()
-		{
-			return Path.Combine(Path.GetDirectoryName(typeof(GConfig).Assembly.Location), "Data", Environment.UserName);
-		}
-
 		static string ReceiveListDir()
 		{
 			return Path.Combine(DataDir(), "Root", "Receive", DateTime.Now.ToString("yyyyMM"));
@@ -30,15 +26,6 @@ namespace GMessenger.Tests
 		static GSendRecvIndex[] ReceiveList()
 		{
 			return GSendRecvManager.LoadIndex(ReceiveListDir(), null) ?? new GSendRecvIndex[0];
-		}
-
-		static int FreePort()
-		{
-			TcpListener hListener = new TcpListener(IPAddress.Loopback, 0);
-			hListener.Start();
-			int nPort = ((IPEndPoint)hListener.LocalEndpoint).Port;
-			hListener.Stop();
-			return nPort;
 		}
 
 		static Socket Connect(int p_nPort)
@@ -60,11 +47,6 @@ namespace GMessenger.Tests
 			GMsgHeader stHeader = new GMsgHeader();
 			stHeader.SetBytes(hBytes);
 			return stHeader.m_nType;
-		}
-
-		static T Field<T>(object p_hObj, string p_sName)
-		{
-			return (T)p_hObj.GetType().GetField(p_sName, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(p_hObj);
 		}
 
 		[Fact]
