@@ -107,6 +107,7 @@ namespace GMessenger.Tests
 			Assert.Equal(sBody + "\r\n", sSavedBody);
 			Assert.Equal("me@example.com", hRecv.m_sFrom);
 			Assert.Equal(hAttach, File.ReadAllBytes(Path.Combine(DataDir(), "Log", "Receive", "Attach", hRecv.m_sAttachDir.Replace('\\', '/'), "送信添付.bin")));
+			EndShows(1);
 		}
 
 		[Fact]

@@ -117,6 +117,7 @@ namespace GMessenger.Tests
 				Assert.True(GSendRecvManager.GetData(ref sHeader, ref sBodyBack, hIndex));
 				Assert.Equal(sBody + "\r\n", sBodyBack);
 				Assert.Equal(hAttach, File.ReadAllBytes(Path.Combine(DataDir(), "Log", "Receive", "Attach", hIndex.m_sAttachDir.Replace('\\', Path.DirectorySeparatorChar), "添付.bin")));
+				EndShows(1);
 			}
 		}
 

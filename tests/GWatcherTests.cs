@@ -10,6 +10,7 @@ using System.Threading;
 using GMessageLib;
 using GMessageSrv;
 using Xunit;
+using static GMessenger.Tests.TestSupport;
 
 namespace GMessenger.Tests
 {
@@ -198,6 +199,7 @@ namespace GMessenger.Tests
 				Assert.Equal(1, hNotices.Count);
 				Assert.Equal(2, hPop.Commands.Count(x => x.StartsWith("TOP")));
 				Assert.Equal(2, hPop.Commands.Count(x => x == "QUIT"));
+				EndShows(1);
 			}
 		}
 
@@ -221,6 +223,7 @@ namespace GMessenger.Tests
 					Assert.False(InHistory(sUnknown));
 					Assert.Equal(new[] { "DELE 1" }, hPop.Commands.Where(x => x.StartsWith("DELE")));
 					Assert.Equal("QUIT", hPop.Commands.Last());
+					EndShows(1);
 				}
 			}
 			finally
@@ -247,6 +250,7 @@ namespace GMessenger.Tests
 
 				hWatcher.PopWatch(hPopClient);
 				Assert.True(InHistory(sId));
+				EndShows(1);
 			}
 		}
 	}
