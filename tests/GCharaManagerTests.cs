@@ -78,6 +78,12 @@ namespace GMessenger.Tests
 			Assert.True(OnThread(hManager, () => hManager.m_hBalloon.Visible));
 			Assert.Equal("127.0.0.1さんからだよ・・・\r\n127.0.0.2さんへだよ・・・", OnThread(hManager, () => hManager.m_hBalloon.MsgEditHome.HeaderText));
 
+			// A standing character that the window manager widens (as Mono's does below 110 pixels) is not
+			// resized back each frame: Mono takes each such resize for the user's, which closes every menu.
+			OnThread(hManager, () => hManager.m_hChara.Width = 110);
+			Thread.Sleep(500);
+			Assert.Equal(110, OnThread(hManager, () => hManager.m_hChara.Width));
+
 			SendAway(hManager, hThread);
 		}
 

@@ -20,7 +20,7 @@ namespace GMessageLib
 	/// enables its menu: 1 door opening, 2 walking in, 3 standing up, 5 standing, 6 talking,
 	/// 7 walking out, 8 door closing, 13 standing behind GSecret, 14 asking for the password.
 	/// </summary>
-	public class GCharaManager
+	public class GCharaManager : IMessageFilter
 	{
 		/// <summary>
 		/// 引用を GMessenger のメインウィンドウに知らせる登録ウィンドウメッセージの名前
@@ -49,6 +49,7 @@ namespace GMessageLib
 		private int				m_nFrame;
 		private int				m_nFeed;
 		private Point			m_ptSecret;
+		private Size			m_szChara;
 
 		[DllImport("USER32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
 		private static extern uint RegisterWindowMessageW(string p_sName);
@@ -75,6 +76,7 @@ namespace GMessageLib
 				// (and Mono ends a later thread's loop only through a main form).
 				if (hManager.Start())
 				{
+					Application.AddMessageFilter(hManager);
 					Application.Run(hManager.m_hDoorBack);
 				}
 			}
@@ -84,6 +86,7 @@ namespace GMessageLib
 			}
 			finally
 			{
+				Application.RemoveMessageFilter(hManager);
 				foreach (IDisposable h in new IDisposable[] { hManager.m_hTimer, hManager.m_hSound, hManager.m_hSecret, hManager.m_hBalloon, hManager.m_hChara, hManager.m_hDoor, hManager.m_hDoorBack, hManager.m_hPlugin })
 				{
 					if (h != null)
@@ -92,6 +95,22 @@ namespace GMessageLib
 					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// Under Mono, WM_ACTIVATE is posted, and menus and message filters are shared by all threads: a
+		/// show window that hands the focus to another of them (the character or GSecret just right-clicked)
+		/// would close the menu that click opens. That deactivation is dropped. Windows sends WM_ACTIVATE
+		/// past the filters, so nothing changes there.
+		/// </summary>
+		public bool PreFilterMessage(ref Message p_hMsg)
+		{
+			return p_hMsg.Msg == 0x0006 && p_hMsg.WParam == IntPtr.Zero && IsShowForm(Control.FromHandle(p_hMsg.HWnd)) && IsShowForm(Form.ActiveForm);
+		}
+
+		private bool IsShowForm(Control p_hControl)
+		{
+			return p_hControl != null && Array.IndexOf(new Control[] { m_hDoorBack, m_hDoor, m_hChara, m_hSecret, m_hBalloon }, p_hControl) >= 0;
 		}
 
 		/// <summary>
@@ -286,11 +305,12 @@ namespace GMessageLib
 			}
 			else if (m_hChara.Status == 13)
 			{
-				// ChangeModePass keeps the header it empties and puts it back when the mode ends.
+				// ChangeModePass keeps the header it empties and puts it back when the mode ends; the
+				// balloon is shown first, so that it can put the focus in the password box.
 				m_hBalloon.SetHeader(m_sHeader);
-				m_hBalloon.MsgEditHome.ChangeModePass(true);
 				m_hBalloon.Show();
 				m_hBalloon.Activate();
+				m_hBalloon.MsgEditHome.ChangeModePass(true);
 				m_hChara.Status = 14;
 			}
 		}
@@ -389,7 +409,12 @@ namespace GMessageLib
 
 		private void PlaceChara(int p_nX, int p_nY)
 		{
-			PlaceForm(m_hChara, m_hChara.FormImage, p_nX, p_nY);
+			// Resized only when the frame's size changes: Mono's window manager widens windows below its
+			// minimum, and Mono takes each resize it answers so for the user's, which closes every open menu
+			// of the process (the tray's too).
+			Image hImage = m_hChara.FormImage;
+			PlaceForm(m_hChara, hImage != null && hImage.Size != m_szChara ? hImage : null, p_nX, p_nY);
+			m_szChara = hImage != null ? hImage.Size : m_szChara;
 			if (!m_hChara.Visible)
 			{
 				m_hChara.Show();
