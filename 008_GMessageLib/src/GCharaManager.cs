@@ -142,8 +142,9 @@ namespace GMessageLib
 			m_nY = hArea.Top + m_hPlugin.Initialize(m_nDoorX, m_nStandX, hArea.Width, hArea.Height);
 			m_hBalloon.Location = new Point(m_nStandX + (nWidth - m_hBalloon.Width) / 2, Math.Max(hArea.Top, m_nY - m_hBalloon.Height));
 
-			// A message is headed like the composer's page; a mail notice (no sender) keeps its own header.
-			if (!string.IsNullOrEmpty(m_hIndex.m_sFrom))
+			// A messenger message (it has an X-GMessenger-Id) is headed like the composer's page, even with
+			// no sender; a mail notice keeps its own header.
+			if (!string.IsNullOrEmpty(m_hIndex.m_sMsgID))
 			{
 				m_sHeader = m_hIndex.m_sFrom + m_hPlugin.GetFromSuffix() + "\r\n" + m_hIndex.m_sTo + m_hPlugin.GetToSuffix();
 			}

@@ -239,7 +239,7 @@ namespace GMessageSrv
 				{
 					// GMessenger.exe is expected beside this executable, not in the working
 					// directory.
-					string sProcessPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\GMessenger.exe";
+					string sProcessPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "GMessenger.exe");
 					m_hMessengerProc = Process.Start(sProcessPath);
 				}
 			

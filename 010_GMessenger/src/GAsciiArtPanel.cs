@@ -73,13 +73,13 @@ namespace GMessenger {
       /// <summary>
       /// Exactly one list and its matching preview are made visible, and m_nType records which one.
       /// The editor opened from the tool strip receives that value. Plain-text bodies map to the
-      /// Html list (2), simple HTML bodies to the Text list (0) and rich text to the Rich list (1).
+      /// Text list (0), simple HTML bodies to the Html list (2) and rich text to the Rich list (1).
       /// Any other body type changes nothing.
       /// </summary>
       public void ChangedTab(GMsgEditHome.GMsgEditBodyType p_nType) {
          switch (p_nType) {
-            case GMsgEditHome.GMsgEditBodyType.EBT_TEXT:
-            case GMsgEditHome.GMsgEditBodyType.EBT_TEXT_NOIMG:
+            case GMsgEditHome.GMsgEditBodyType.EBT_SIMPLE_HTML:
+            case GMsgEditHome.GMsgEditBodyType.EBT_SIMPLE_HTML_NOIMG:
                this.m_hPreviewHtmlText.Visible = true;
                this.m_hAAHtmlList.Visible = true;
                this.m_hPreviewText.Visible = false;
@@ -89,8 +89,8 @@ namespace GMessenger {
                this.m_nType = 2;
                return;
 
-            case GMsgEditHome.GMsgEditBodyType.EBT_SIMPLE_HTML:
-            case GMsgEditHome.GMsgEditBodyType.EBT_SIMPLE_HTML_NOIMG:
+            case GMsgEditHome.GMsgEditBodyType.EBT_TEXT:
+            case GMsgEditHome.GMsgEditBodyType.EBT_TEXT_NOIMG:
                this.m_hPreviewText.Visible = true;
                this.m_hAAList.Visible = true;
                this.m_hPreviewRichText.Visible = false;

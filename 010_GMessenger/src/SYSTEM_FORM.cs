@@ -119,6 +119,9 @@ namespace GMessenger
 
 				// Items and the row map are cleared together. Every later lookup assumes row i of
 				// the list and entry i of the map describe the same address.
+				// The list draws nothing until both and the collection are in place (Mono draws it
+				// during Items.Add).
+				this.m_hListAddress.BeginUpdate();
 				this.m_hListAddress.Items.Clear();
 				this.m_hArrayPanelCollectionMap.Clear();
 				if ( hAddressCollection != null && this.m_hListAddress != null )
@@ -143,6 +146,7 @@ namespace GMessenger
 				// Stored even when the loop stopped early, so every drawing and click handler
 				// reads this same collection.
 				this.m_hAddressCollection = hAddressCollection;
+				this.m_hListAddress.EndUpdate();
 				if ( p_bInit == true )
 				{
 					ArrayList aryIndex = null;
