@@ -15,9 +15,9 @@ namespace GMessenger.Tests
 		/// Saves a received message and its history entry as the server does, and reads it back as the
 		/// history panel does.
 		/// </summary>
-		static unsafe GCharaManager SavedMessage(int p_nHosyu, string p_sBody)
+		internal static unsafe GCharaManager SavedMessage(int p_nHosyu, string p_sFrom, string p_sBody)
 		{
-			string sHeader = "X-GMessenger-Id: chara" + p_nHosyu + "\r\nX-GMessenger-From: 送信者(127.0.0.1)\r\nX-GMessenger-To: 受信者(127.0.0.2)"
+			string sHeader = "X-GMessenger-Id: chara" + p_nHosyu + "\r\nX-GMessenger-From: " + p_sFrom + "\r\nX-GMessenger-To: 受信者(127.0.0.2)"
 				+ "\r\nX-GMessenger-Size: 300,200\r\nX-GMessenger-Plugin: GMPNChikan.gpl\r\nX-GMessenger-Speed: 3\r\nX-GMessenger-Hosyu: " + p_nHosyu
 				+ "\r\nX-GMessenger-Date: 2026/12/13 12:00:00\r\nX-GMessenger-BodyType: 1\r\nX-GMessenger-MsgType: 1\r\n";
 			GSendRecvIndex hIndex = GSendRecvManager.AnalyzeRecvHeader(sHeader);
@@ -70,7 +70,7 @@ namespace GMessenger.Tests
 		[Fact]
 		public void SavedMessageIsToldInTheBalloonAndSendingAwayEndsTheThread()
 		{
-			GCharaManager hManager = SavedMessage(0, "こんにちは、ちかん君です。");
+			GCharaManager hManager = SavedMessage(0, "送信者(127.0.0.1)", "こんにちは、ちかん君です。");
 			Thread hThread = Run(hManager);
 
 			WaitStatus(hManager, 5);
@@ -93,7 +93,7 @@ namespace GMessenger.Tests
 			GSecretPassword hPassword = new GSecretPassword();
 			hPassword.SecretPassword = "himitsu";
 			Assert.True(GConfig.SetSecretPassword(hPassword));
-			GCharaManager hManager = SavedMessage(1, "保守の本文");
+			GCharaManager hManager = SavedMessage(1, "root()", "保守の本文");
 			Thread hThread = Run(hManager);
 
 			WaitStatus(hManager, 13);
@@ -113,6 +113,8 @@ namespace GMessenger.Tests
 			Assert.False(OnThread(hManager, () => hSecret.Visible));
 			WaitStatus(hManager, 5);
 			Assert.Equal("保守の本文", OnThread(hManager, () => hManager.m_hBalloon.MsgEditHome.GetBody()).TrimEnd());
+			// A messenger message from a sender with no address is still headed from and to.
+			Assert.Equal("さんからだよ・・・\r\n127.0.0.2さんへだよ・・・", OnThread(hManager, () => hManager.m_hBalloon.MsgEditHome.HeaderText));
 
 			SendAway(hManager, hThread);
 		}

@@ -185,6 +185,15 @@ namespace GMessenger.Tests
 			// Left off: the characters of the other tests would play the door sound on a machine with no sound device.
 			if (hSound.Checked) hSound.PerformClick();
 
+			// メッセンジャ起動 starts GMessenger.exe from the server's own folder, and it stays up.
+			Field<ToolStripMenuItem>(hForm, "m_hExecToolStripMenuItem").PerformClick();
+			using (System.Diagnostics.Process hMessenger = Field<System.Diagnostics.Process>(hForm, "m_hMessengerProc"))
+			{
+				bool bEnded = hMessenger.WaitForExit(5000);
+				if (!bEnded) hMessenger.Kill();
+				Assert.False(bEnded, "GMessenger ended at once");
+			}
+
 			Field<ToolStripMenuItem>(hForm, "m_hQuitToolStripMenuItem").PerformClick();
 			Application.DoEvents();
 			Assert.True(hForm.IsDisposed);
@@ -192,14 +201,18 @@ namespace GMessenger.Tests
 		}
 
 		[Fact]
-		public unsafe void LogViewerListsTheMonthAndSearchShowsTheText()
+		public unsafe void LogViewerListsTheMonthOpensAMessageAndSearchFindsAnother()
 		{
-			string sId = Guid.NewGuid().ToString("N").Substring(0, 16);
-			int nOffset = 0, nSize = 0;
-			string sFileName = null;
-			Assert.True(GSendRecvManager.SaveData("X-GMessenger-Id: " + sId + "\r\n", "探す " + sId, &nOffset, &nSize, ref sFileName, 1));
-			GSendRecvIndex hIndex = new GSendRecvIndex { m_sMsgID = sId, m_sFrom = "viewer", m_sTo = "me", m_sDate = "d", m_sFileName = sFileName, m_sPluginName = "", m_sAttachDir = "", m_nFileOffset = nOffset, m_nFileSize = nSize, m_nBodyType = 1, m_nBalloonWidth = 200, m_nBalloonHeight = 100, m_nSendRecv = 1 };
-			Assert.True(GSendRecvManager.AppendLogIndex(hIndex, 1));
+			// Sender names hold at most 16 characters in the index.
+			string sId = Guid.NewGuid().ToString("N").Substring(0, 8);
+			foreach (string sFrom in new string[] { "a-" + sId, "b-" + sId })
+			{
+				int nOffset = 0, nSize = 0;
+				string sFileName = null;
+				Assert.True(GSendRecvManager.SaveData("X-GMessenger-Id: " + sId + "\r\n", sFrom + " の本文", &nOffset, &nSize, ref sFileName, 1));
+				GSendRecvIndex hIndex = new GSendRecvIndex { m_sMsgID = sId, m_sFrom = sFrom, m_sTo = "me", m_sDate = "d", m_sFileName = sFileName, m_sPluginName = "", m_sAttachDir = "", m_nFileOffset = nOffset, m_nFileSize = nSize, m_nBodyType = 1, m_nBalloonWidth = 200, m_nBalloonHeight = 100, m_nSendRecv = 1 };
+				Assert.True(GSendRecvManager.AppendLogIndex(hIndex, 1));
+			}
 
 			using (GMsgViewer hViewer = new GMsgViewer())
 			{
@@ -210,10 +223,15 @@ namespace GMessenger.Tests
 				ListView hList = Field<ListView>(hViewer, "m_hMsgList");
 				Assert.Equal(ReceiveList().Length, hList.Items.Count);
 
-				Field<ToolStripComboBox>(hViewer, "m_hToolStripComboSearch").Text = sId;
-				typeof(GMsgViewer).GetMethod("Search", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(hViewer, new object[] { 0 });
-				Assert.Equal("viewer", hList.SelectedItems[0].SubItems[1].Text);
-				Assert.Contains("探す " + sId, Field<GMsgEditHome>(hViewer, "m_hMsgEditText").GetBody());
+				hList.Items.Cast<ListViewItem>().Single(x => x.SubItems[1].Text == "a-" + sId).Selected = true;
+				GMsgEditHome hText = Field<GMsgEditHome>(hViewer, "m_hMsgEditText");
+				Assert.Contains("a-" + sId + " の本文", hText.GetBody());
+
+				// Search goes past the open message to the one that holds the words, and opens it.
+				Field<ToolStripComboBox>(hViewer, "m_hToolStripComboSearch").Text = "b-" + sId;
+				Field<ToolStripButton>(hViewer, "m_hToolBtnSearchNext").PerformClick();
+				Assert.Equal("b-" + sId, hList.SelectedItems[0].SubItems[1].Text);
+				Assert.Contains("b-" + sId + " の本文", hText.GetBody());
 			}
 		}
 	}

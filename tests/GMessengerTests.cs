@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using GMessageLib;
 using Xunit;
@@ -24,6 +26,19 @@ namespace GMessenger.Tests
 			if (hButton is ToolStripItem) ((ToolStripItem)hButton).PerformClick(); else ((Button)hButton).PerformClick();
 		}
 
+		/// <summary>
+		/// Touches tab p_nTab of the strip on the p_nDock side of the shown window, which slides its panel out.
+		/// </summary>
+		static void SlideOut(GForm p_hForm, DockStyle p_nDock, int p_nTab)
+		{
+			p_hForm.Show();
+			GAutoPanel hStrip = p_hForm.TabCtrl.Parent.Controls.OfType<GAutoPanel>().Single(c => c.Dock == p_nDock);
+			hStrip.Refresh();
+			System.Drawing.Rectangle hTab = (System.Drawing.Rectangle)((System.Collections.ArrayList)Field(hStrip, "m_hArrayTabRect"))[p_nTab];
+			typeof(Control).GetMethod("OnMouseMove", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(hStrip, new object[] { new MouseEventArgs(MouseButtons.None, 0, hTab.X + 2, hTab.Y + 2, 0) });
+		}
+
 		static KeyValuePair<string, Action<Form>> On(string p_sFormType, Action<Form> p_hAction)
 		{
 			return new KeyValuePair<string, Action<Form>>(p_sFormType, p_hAction);
@@ -41,7 +56,7 @@ namespace GMessenger.Tests
 			byte[] hOld = File.Exists(sPath) ? File.ReadAllBytes(sPath) : null;
 			Queue<KeyValuePair<string, Action<Form>>> hSteps = new Queue<KeyValuePair<string, Action<Form>>>(p_hSteps);
 			DateTime dtEnd = DateTime.Now.AddSeconds(20);
-			using (Timer hTimer = new Timer())
+			using (System.Windows.Forms.Timer hTimer = new System.Windows.Forms.Timer())
 			{
 				hTimer.Interval = 50;
 				hTimer.Tick += delegate
@@ -85,14 +100,8 @@ namespace GMessenger.Tests
 					Assert.Same(hForm, ((Control)Field(hForm, sPanel)).FindForm());
 
 				// Touching the address tab on the left strip slides its window out.
-				hForm.Show();
-				GAutoPanel hLeft = null;
-				foreach (Control c in hForm.TabCtrl.Parent.Controls)
-					if (c is GAutoPanel && c.Dock == DockStyle.Left) hLeft = (GAutoPanel)c;
-				hLeft.Refresh();
 				Assert.False(hAddressPanel.Parent.Parent.Visible);
-				typeof(Control).GetMethod("OnMouseMove", BindingFlags.NonPublic | BindingFlags.Instance)
-					.Invoke(hLeft, new object[] { new MouseEventArgs(MouseButtons.None, 0, 10, 10, 0) });
+				SlideOut(hForm, DockStyle.Left, 0);
 				Assert.True(hAddressPanel.Visible && hAddressPanel.Parent.Parent.Visible);
 			}
 		}
@@ -105,6 +114,11 @@ namespace GMessenger.Tests
 			{
 				object hPanel = Field(hForm, "m_hAddressPanel");
 				ListBox hList = (ListBox)Field(hPanel, "m_hListAddress");
+				// The panel is slid out, so the list draws while the book's addition refills it.
+				SlideOut(hForm, DockStyle.Left, 0);
+				Exception hDrawError = null;
+				System.Threading.ThreadExceptionEventHandler hCatch = (s, e) => hDrawError = e.Exception;
+				Application.ThreadException += hCatch;
 				RunWithDialogs("address.xml",
 					delegate { Click(hPanel, "m_hToolStripEdit"); },
 					On("GAddressBook", f => Click(f, "m_hToolStripBtnAdd")),
@@ -123,6 +137,9 @@ namespace GMessenger.Tests
 						f.Close();
 					}));
 
+				hList.Refresh();
+				Application.ThreadException -= hCatch;
+				Assert.Null(hDrawError);
 				int nIndex = hList.FindStringExact(sName);
 				Assert.True(nIndex >= 0);
 				hList.SetSelected(nIndex, true);
@@ -199,6 +216,116 @@ namespace GMessenger.Tests
 				Assert.Equal("hanako", hSaved.SmtpUser);
 				Assert.Equal("pass", hSaved.SmtpPassword);
 				Assert.StartsWith("花子", ((GMsgEditHome)hForm.TabCtrl.TabPages[0].Ctrl).HeaderText);
+			}
+		}
+
+		[Fact]
+		public void MaintenancePasswordDialogRefusesAMismatchAndStoresTheNewOne()
+		{
+			GSecretPassword hOld = null, hSaved = null;
+			GConfig.GetSecretPassword(ref hOld);
+			using (GForm hForm = new GForm())
+			{
+				Action<Form, string> Fill = (f, sConfirm) =>
+				{
+					((TextBox)Field(f, "m_hTextOldPass")).Text = hOld != null ? hOld.SecretPassword : "";
+					((TextBox)Field(f, "m_hTextNewPass")).Text = "あたらしい";
+					((TextBox)Field(f, "m_hTextConfirmPass")).Text = sConfirm;
+					Click(f, "m_hBtnOK");
+				};
+				RunWithDialogs("secretpassword.xml",
+					delegate
+					{
+						Click(hForm, "m_hToolStripMenuItemPass");
+						GConfig.GetSecretPassword(ref hSaved);
+					},
+					On("GChangeSecretPassDlg", f => Fill(f, "ちがう")),
+					On("MessageBoxForm", f => f.Close()),
+					On("GChangeSecretPassDlg", f => Fill(f, "あたらしい")));
+			}
+			Assert.Equal("あたらしい", hSaved.SecretPassword);
+		}
+
+		[Fact]
+		public void CharacterListEditRemovesReordersAndImportsIntoCharaGdx()
+		{
+			string sDir = Path.Combine(Path.GetDirectoryName(typeof(GConfig).Assembly.Location), "plugin", "chara");
+			byte[] hOld = File.ReadAllBytes(Path.Combine(sDir, "chara.gdx"));
+			Func<string[]> Names = () => GPluginManager.GetCharaIndex().Select(x => x.m_sName).ToArray();
+			string[] asFirst = Names();
+			try
+			{
+				using (GForm hForm = new GForm())
+				{
+					Action<Form, int, string> Select = (f, nIndex, sButton) =>
+					{
+						ListBox hList = (ListBox)Field(f, "m_hCharaList");
+						hList.ClearSelected();
+						hList.SelectedIndex = nIndex;
+						Click(f, sButton);
+					};
+					RunWithDialogs(null,
+						delegate { Click(Field(hForm, "m_hCharaPanel"), "m_hToolBtnAdd"); },
+						On("GCharaEdit", f => { Select(f, 0, "m_hToolBtnDown"); Select(f, 0, "m_hToolBtnRemove"); }),
+						On("MessageBoxForm", f => f.DialogResult = DialogResult.OK),
+						On("GCharaEdit", f => Click(f, "m_hBtnImport")),
+						// Mono's open dialog: the removed plug-in's file, picked in the plug-in folder
+						On("DialogForm", f =>
+						{
+							object hDialog = f.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
+							((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hDialog)).Text = Path.Combine(sDir, asFirst[1]);
+							((Button)typeof(FileDialog).GetField("openSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hDialog)).PerformClick();
+						}),
+						On("GCharaEdit", f => f.Close()));
+				}
+				Assert.Equal(asFirst.Skip(2).Prepend(asFirst[0]).Append(asFirst[1]), Names());
+			}
+			finally
+			{
+				File.WriteAllBytes(Path.Combine(sDir, "chara.gdx"), hOld);
+			}
+		}
+
+		[Fact]
+		public void HistoryPanelListsTheSavedMessagesAndReplaysOneWithItsCharacter()
+		{
+			string sBody = "履歴から " + Guid.NewGuid().ToString("N");
+			GCharaManagerTests.SavedMessage(0, "送信者(127.0.0.1)", sBody);
+			using (GForm hForm = new GForm())
+			{
+				object hPanel = Field(hForm, "m_hHistoryPanel");
+				ListBox hList = (ListBox)Field(hPanel, "m_hListHistory");
+				Assert.Equal(GSendRecvManager.LoadHistoryIndex().Length, hList.Items.Count);
+				Assert.EndsWith("│127.0.0.1", (string)hList.Items[0]);
+
+				hList.SelectedIndex = 0;
+				Click(hPanel, "m_hToolStripMenuItemRef");
+				Assert.True(SpinWait.SpinUntil(() =>
+				{
+					GBalloon[] hBalloons;
+					// Forms come and go under this lock, so the balloons are asked only after it.
+					lock (Application.OpenForms)
+						hBalloons = Application.OpenForms.OfType<GBalloon>().ToArray();
+					return hBalloons.Any(b => ((string)b.Invoke(new Func<string>(b.MsgEditHome.GetBody))).Contains(sBody));
+				}, 30000), "the character never told the message");
+				TestSupport.EndShows(1);
+			}
+		}
+
+		[Fact]
+		public void AsciiArtPanelShowsTheListOfTheCurrentTabsKind()
+		{
+			using (GForm hForm = new GForm())
+			{
+				Control hPanel = (Control)Field(hForm, "m_hAAPanel");
+				// the AA tab, the second on the right
+				SlideOut(hForm, DockStyle.Right, 1);
+				Assert.True(((Control)Field(hPanel, "m_hAAList")).Visible && !((Control)Field(hPanel, "m_hAAHtmlList")).Visible);
+				Assert.Equal(0, (int)Field(hPanel, "m_nType"));
+
+				Click(hForm, "m_hNewHtmlToolStripMenuItem");
+				Assert.True(((Control)Field(hPanel, "m_hAAHtmlList")).Visible && !((Control)Field(hPanel, "m_hAAList")).Visible);
+				Assert.Equal(2, (int)Field(hPanel, "m_nType"));
 			}
 		}
 	}
