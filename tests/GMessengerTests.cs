@@ -117,7 +117,7 @@ namespace GMessenger.Tests
 				// The panel is slid out, so the list draws while the book's addition refills it.
 				SlideOut(hForm, DockStyle.Left, 0);
 				Exception hDrawError = null;
-				System.Threading.ThreadExceptionEventHandler hCatch = (s, e) => hDrawError = e.Exception;
+				ThreadExceptionEventHandler hCatch = (s, e) => hDrawError = e.Exception;
 				Application.ThreadException += hCatch;
 				RunWithDialogs("address.xml",
 					delegate { Click(hPanel, "m_hToolStripEdit"); },
@@ -300,14 +300,8 @@ namespace GMessenger.Tests
 
 				hList.SelectedIndex = 0;
 				Click(hPanel, "m_hToolStripMenuItemRef");
-				Assert.True(SpinWait.SpinUntil(() =>
-				{
-					GBalloon[] hBalloons;
-					// Forms come and go under this lock, so the balloons are asked only after it.
-					lock (Application.OpenForms)
-						hBalloons = Application.OpenForms.OfType<GBalloon>().ToArray();
-					return hBalloons.Any(b => ((string)b.Invoke(new Func<string>(b.MsgEditHome.GetBody))).Contains(sBody));
-				}, 30000), "the character never told the message");
+				Assert.True(SpinWait.SpinUntil(() => TestSupport.Shown<GBalloon>().Any(b => ((string)b.Invoke(new Func<string>(b.MsgEditHome.GetBody))).Contains(sBody)), 30000),
+					"the character never told the message");
 				TestSupport.EndShows(1);
 			}
 		}

@@ -44,28 +44,31 @@ namespace GMessenger.Tests
 		public static void EndShows(int p_nShows)
 		{
 			DateTime dtEnd = DateTime.Now.AddSeconds(30);
-			while (Doors().Length < p_nShows)
+			while (Shown<GDoorBack>().Length < p_nShows)
 			{
 				Assert.True(DateTime.Now < dtEnd, "the character never came");
 				Thread.Sleep(50);
 			}
-			foreach (GDoorBack hDoor in Doors())
+			foreach (GDoorBack hDoor in Shown<GDoorBack>())
 			{
 				hDoor.BeginInvoke(new MethodInvoker(hDoor.Close));
 			}
-			while (Doors().Length > 0)
+			while (Shown<GDoorBack>().Length > 0)
 			{
 				Assert.True(DateTime.Now < dtEnd, "a character show did not end");
 				Thread.Sleep(50);
 			}
 		}
 
-		static GDoorBack[] Doors()
+		/// <summary>
+		/// The open forms of type T, of every thread. Ask them anything only after this returns:
+		/// forms are added and removed under this lock, from every thread.
+		/// </summary>
+		public static T[] Shown<T>()
 		{
-			// Forms are added and removed under this lock, from every thread.
 			lock (Application.OpenForms)
 			{
-				return Application.OpenForms.OfType<GDoorBack>().ToArray();
+				return Application.OpenForms.OfType<T>().ToArray();
 			}
 		}
 	}
