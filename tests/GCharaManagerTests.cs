@@ -117,6 +117,8 @@ namespace GMessenger.Tests
 			Assert.Equal("さんからだよ・・・\r\n127.0.0.2さんへだよ・・・", OnThread(hManager, () => hManager.m_hBalloon.MsgEditHome.HeaderText));
 
 			SendAway(hManager, hThread);
+			// The mosaic's animation stops with its window.
+			Assert.False(TestSupport.Field<System.Windows.Forms.Timer>(hSecret, "m_hTimer").Enabled);
 		}
 	}
 }

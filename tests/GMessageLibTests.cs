@@ -41,6 +41,21 @@ namespace GMessenger.Tests
 					Assert.NotNull(hPlugin.StandAppear(ref pt, ref ptSecret));
 					Assert.NotNull(hPlugin.Talk(ref pt, ref ptSecret));
 					Assert.NotNull(hPlugin.Stand(ref pt, ref ptSecret));
+
+					// Sent away, then shown again after a new Initialize: the way out takes as many frames again.
+					int nExitFrames = 0;
+					for (int nRun = 0; nRun < 2; nRun++)
+					{
+						int nY = hPlugin.Initialize(800, 600, 1024, 768);
+						x = 600; y = nY; nFrames = 0; bEnd = false;
+						while (!bEnd && nFrames++ < 2000)
+						{
+							Assert.NotNull(hPlugin.MoveDisappear(ref x, ref y, 800, nY, ref bEnd, ref ptSecret));
+						}
+						Assert.True(bEnd, i.m_sName + " never ends its way out");
+						if (nRun == 0) nExitFrames = nFrames;
+					}
+					Assert.Equal(nExitFrames, nFrames);
 				}
 			}
 		}
@@ -127,6 +142,58 @@ namespace GMessenger.Tests
 			GSendRecvIndex[] hHistory = GSendRecvManager.LoadHistoryIndex();
 			Assert.Equal(new[] { "2", "3", "4" }, Array.ConvertAll(hHistory, h => h.m_sMsgID));
 			Assert.Equal(sFileName, hHistory[2].m_sFileName);
+
+			// A month of several parts, listed by the folder in any order: the newest by number is the
+			// one written to, and once it is full the next number is started; no older part changes.
+			string sMonth = DateTime.Now.ToString("yyyyMM");
+			string sSendDir = Path.Combine(DataDir(), "Log", "Send"), sDir = Path.Combine(sSendDir, sMonth);
+			if (Directory.Exists(sDir)) Directory.Move(sDir, sDir + ".aside");
+			try
+			{
+				Directory.CreateDirectory(sDir);
+				for (int i = 0; i < 20; i++)
+					File.WriteAllBytes(Path.Combine(sDir, sMonth + "_" + i.ToString("d2") + ".gxt"), new byte[i == 19 ? 2048 * 1024 + 1 : 2]);
+				Assert.True(GSendRecvManager.SaveData("h", "b", &nOffset, &nSize, ref sFileName, 0));
+				Assert.Equal(sMonth + "_20.gxt", sFileName);
+				Assert.True(GMessageData.GMSaveData(sSendDir, "h", "b", &nOffset, &nSize, ref sFileName));
+				Assert.Equal(sMonth + "_20.gxt", sFileName);
+				for (int i = 0; i < 20; i++)
+					Assert.Equal(i == 19 ? 2048 * 1024 + 1 : 2, new FileInfo(Path.Combine(sDir, sMonth + "_" + i.ToString("d2") + ".gxt")).Length);
+			}
+			finally
+			{
+				Directory.Delete(sDir, true);
+				if (Directory.Exists(sDir + ".aside")) Directory.Move(sDir + ".aside", sDir);
+			}
+		}
+
+		/// <summary>
+		/// A tab control whose tab is drawn the way its paint draws each tab.
+		/// </summary>
+		class TabCtrlDrawn : GTabCtrl
+		{
+			public void DrawFirstTab(Graphics p_hGraphics)
+			{
+				DrawTab(p_hGraphics, TabPages[0]);
+			}
+		}
+
+		[Fact]
+		public void HtmlEditorGivesBackItsBodyAndATabWithoutIconsDraws()
+		{
+			using (GMsgEditHome hEdit = new GMsgEditHome(GMsgEditHome.GMsgEditBodyType.Html))
+			{
+				hEdit.SetBody("<b>引用</b>");
+				Assert.Equal("<b>引用</b>", hEdit.GetBody());
+			}
+
+			using (TabCtrlDrawn hTabCtrl = new TabCtrlDrawn())
+			using (Bitmap hBitmap = new Bitmap(200, 100))
+			using (Graphics hGraphics = Graphics.FromImage(hBitmap))
+			{
+				hTabCtrl.AddTabPage(GMsgEditHome.GMsgEditBodyType.Text);
+				hTabCtrl.DrawFirstTab(hGraphics);
+			}
 		}
 
 		[Fact]

@@ -205,12 +205,12 @@ namespace GMessenger.Tests
 		{
 			// Sender names hold at most 16 characters in the index.
 			string sId = Guid.NewGuid().ToString("N").Substring(0, 8);
-			foreach (string sFrom in new string[] { "a-" + sId, "b-" + sId })
+			foreach (string sFrom in new string[] { "a-" + sId, "b-" + sId, "c-" + sId })
 			{
 				int nOffset = 0, nSize = 0;
 				string sFileName = null;
 				Assert.True(GSendRecvManager.SaveData("X-GMessenger-Id: " + sId + "\r\n", sFrom + " の本文", &nOffset, &nSize, ref sFileName, 1));
-				GSendRecvIndex hIndex = new GSendRecvIndex { m_sMsgID = sId, m_sFrom = sFrom, m_sTo = "me", m_sDate = "d", m_sFileName = sFileName, m_sPluginName = "", m_sAttachDir = "", m_nFileOffset = nOffset, m_nFileSize = nSize, m_nBodyType = 1, m_nBalloonWidth = 200, m_nBalloonHeight = 100, m_nSendRecv = 1 };
+				GSendRecvIndex hIndex = new GSendRecvIndex { m_sMsgID = sId, m_sFrom = sFrom, m_sTo = "me", m_sDate = "d", m_sFileName = sFileName, m_sPluginName = "", m_sAttachDir = "", m_nFileOffset = nOffset, m_nFileSize = nSize, m_nBodyType = sFrom[0] == 'c' ? 2 : 1, m_nBalloonWidth = 200, m_nBalloonHeight = 100, m_nSendRecv = 1 };
 				Assert.True(GSendRecvManager.AppendLogIndex(hIndex, 1));
 			}
 
@@ -232,6 +232,13 @@ namespace GMessenger.Tests
 				Field<ToolStripButton>(hViewer, "m_hToolBtnSearchNext").PerformClick();
 				Assert.Equal("b-" + sId, hList.SelectedItems[0].SubItems[1].Text);
 				Assert.Contains("b-" + sId + " の本文", hText.GetBody());
+
+				// A message of a body type the viewer has no editor for shows nothing; the next text one shows again.
+				foreach (string sFrom in new string[] { "c-" + sId, "a-" + sId })
+					foreach (ListViewItem hItem in hList.Items)
+						hItem.Selected = hItem.SubItems[1].Text == sFrom;
+				Assert.Same(Field<SplitContainer>(hViewer, "m_hSplitList").Panel2, hText.Parent);
+				Assert.Contains("a-" + sId + " の本文", hText.GetBody());
 			}
 		}
 	}

@@ -149,6 +149,58 @@ namespace GMessenger.Tests
 		}
 
 		[Fact]
+		public void AddressBookWhoseFileCannotBeReadStillTakesANewEntry()
+		{
+			GAddressCollection hBack = null;
+			RunWithDialogs("address.xml",
+				delegate
+				{
+					File.WriteAllText(Path.GetDirectoryName(typeof(GConfig).Assembly.Location) + "\\Data\\" + Environment.UserName + "\\Setting\\address.xml", "<broken");
+					using (GAddressBook hBook = new GAddressBook())
+						hBook.ShowDialog();
+					GConfig.GetAddressList(ref hBack);
+				},
+				On("GAddressBook", f => Click(f, "m_hToolStripBtnAdd")),
+				On("GAddressEdit", f =>
+				{
+					((TextBox)Field(f, "m_hTextName")).Text = "新しい人";
+					((TextBox)Field(f, "m_hTextPrimaryIP")).Text = "127.0.0.1";
+					Click(f, "m_hBtnOK");
+				}),
+				On("GAddressBook", f => f.Close()));
+			Assert.Equal("新しい人", hBack[0].Name);
+		}
+
+		[Fact]
+		public void RouteMenuIsForTheRowUnderTheRightClickOnly()
+		{
+			RunWithDialogs("address.xml", delegate
+			{
+				GAddressCollection hAddresses = new GAddressCollection();
+				hAddresses.AddAddress(new GAddress { Name = "右", IPPrimary = "127.0.0.1", PortPrimary = 34344, IsExistPanel = true });
+				Assert.True(GConfig.SetAddressList(ref hAddresses));
+				using (GForm hForm = new GForm())
+				{
+					object hPanel = Field(hForm, "m_hAddressPanel");
+					ListBox hList = (ListBox)Field(hPanel, "m_hListAddress");
+					SlideOut(hForm, DockStyle.Left, 0);
+					System.Drawing.Rectangle hRow = hList.GetItemRectangle(0);
+					Action<string, object[]> Call = (sMethod, aArgs) => hPanel.GetType().GetMethod(sMethod, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(hPanel, aArgs);
+					ToolStripMenuItem hPrimary = (ToolStripMenuItem)Field(hPanel, "m_hPrimaryToolStripMenuItem");
+
+					Call("OnListMouseDown", new object[] { hList, new MouseEventArgs(MouseButtons.Right, 1, hRow.X, hRow.Y + 2, 0) });
+					Call("OnContextMenuOpening", new object[] { null, new System.ComponentModel.CancelEventArgs() });
+					Assert.True(hPrimary.Enabled);
+
+					// Then a right-click below the last row: no row, no route to change.
+					Call("OnListMouseDown", new object[] { hList, new MouseEventArgs(MouseButtons.Right, 1, hRow.X, hList.ClientSize.Height - 2, 0) });
+					Call("OnContextMenuOpening", new object[] { null, new System.ComponentModel.CancelEventArgs() });
+					Assert.False(hPrimary.Enabled);
+				}
+			});
+		}
+
+		[Fact]
 		public void AddressEditRefusesAnEmptyOrTakenName()
 		{
 			GAddressCollection hAddresses = new GAddressCollection();
@@ -166,8 +218,13 @@ namespace GMessenger.Tests
 					Assert.NotEqual(DialogResult.OK, hEdit.DialogResult);
 				}
 				((TextBox)Field(hEdit, "m_hTextName")).Text = "Hanako";
+				// The secondary route is unused, so its port box may be left empty.
+				((TextBox)Field(hEdit, "m_hTextSecondaryPort")).Text = "";
 				Click(hEdit, "m_hBtnOK");
 				Assert.Equal(DialogResult.OK, hEdit.DialogResult);
+				GAddress hAddress = new GAddress();
+				hEdit.GetAddress(hAddress);
+				Assert.Equal(0, hAddress.PortSecondary);
 			}
 		}
 

@@ -25,14 +25,19 @@ namespace GMessenger.Tests
 		/// </summary>
 		class Pop3Responder : IDisposable
 		{
-			readonly TcpListener m_hListener = new TcpListener(IPAddress.Loopback, 0);
+			readonly TcpListener m_hListener;
 			readonly string[] m_hMails;
 			readonly string m_sRun = Guid.NewGuid().ToString("N");
 			public readonly List<string> Commands = new List<string>();
 			public bool DropFirstRetr;
 
-			public Pop3Responder(params string[] p_hMails)
+			public Pop3Responder(params string[] p_hMails) : this(IPAddress.Loopback, p_hMails)
 			{
+			}
+
+			public Pop3Responder(IPAddress p_hAddress, params string[] p_hMails)
+			{
+				m_hListener = new TcpListener(p_hAddress, 0);
 				m_hMails = p_hMails;
 				m_hListener.Start();
 				new Thread(Run) { IsBackground = true }.Start();
@@ -232,6 +237,17 @@ namespace GMessenger.Tests
 					File.WriteAllBytes(sAddressFile, hSaved);
 				else
 					File.Delete(sAddressFile);
+			}
+		}
+
+		[Fact]
+		public void PopServerOnIPv6LoopbackIsReached()
+		{
+			using (Pop3Responder hPop = new Pop3Responder(IPAddress.IPv6Loopback))
+			using (GPopClient hPopClient = new GPopClient())
+			{
+				Assert.True(hPopClient.Open("::1", hPop.Port, "user", "pass"));
+				Assert.Equal(new[] { "USER user", "PASS pass" }, hPop.Commands);
 			}
 		}
 

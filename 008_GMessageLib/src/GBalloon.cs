@@ -129,6 +129,8 @@ public class GBalloon : Form
 
         e.Graphics.DrawLine(pen, r.Width / 2 - 10, r.Bottom - 12, r.Width / 2, r.Bottom - 2);
         e.Graphics.DrawLine(pen, r.Width / 2, r.Bottom - 12, r.Width / 2, r.Bottom - 2);
+        pen.Dispose();
+        brush.Dispose();
     }
 
     /// <summary>

@@ -217,6 +217,9 @@ namespace GMessageLib
                             } else {
                                 m_hToolStripMenuPre.Enabled = false;
                             }
+                            foreach (Process hProcess in p) {
+                                hProcess.Dispose();
+                            }
                         } else {
                             m_hToolStripMenuPre.Enabled = false;
                         }

@@ -466,11 +466,11 @@ namespace GMessageLib
 						p_hAddresses = (ArrayList)serializer.Deserialize(hTextReader);
 						hTextReader.Close();
 						// The list is written in the new format before the old file is deleted, so
-						// the selection is never held only in memory. The old file is deleted even
-						// though SetSelectedAddress's result is not checked.
-						SetSelectedAddress(p_hAddresses);
-
-						File.Delete(fName);
+						// the selection is never held only in memory. A failed write keeps the old file.
+						if(SetSelectedAddress(p_hAddresses))
+						{
+							File.Delete(fName);
+						}
 					}
 				}
 				return (true);

@@ -46,6 +46,7 @@ namespace GMessageLib
 
 				string sFileWild = sDate + "_??.gxt";
 				String[] fileArray = Directory.GetFiles(dirPath, sFileWild);
+				Array.Sort(fileArray);
 				string sFilePath;
 				int nSz = fileArray.Length;
 				if(nSz == 0)

@@ -329,6 +329,10 @@ namespace GMessageLib
 					case GMsgEditBodyType.Html:
 					case GMsgEditBodyType.HtmlNoEdit:
 
+						if (m_hTextBody != null)
+						{
+							m_hTextBody.Text = s;
+						}
 						if (m_hBrowserBody != null)
 						{
 							m_hBrowserBody.DocumentText = MakeHTML(s);
@@ -1000,6 +1004,7 @@ namespace GMessageLib
 
 				//ヘッダ部分の大きさを計算
 				System.Drawing.SizeF	sizef		= gg.MeasureString("鬱",m_hHeader.Font);
+				gg.Dispose();
 
 				//リストビューの高さを計算
 				int					n_height_list	= 0;
@@ -1430,7 +1435,7 @@ namespace GMessageLib
 			{
 				OnAttachCopyClick(m_hListAttach,null);
 			}
-			else if(e.Control && e.KeyCode == Keys.V)
+			else if(e.Control && e.KeyCode == Keys.V && m_bEdit)
 			{
 				OnAttachPasteClick(m_hListAttach,null);
 			}
@@ -1875,6 +1880,10 @@ namespace GMessageLib
 				try
 				{
 					CleanupControls();
+					if(components != null)
+					{
+						components.Dispose();
+					}
 				}
 				finally
 				{

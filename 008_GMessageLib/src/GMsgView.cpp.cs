@@ -858,6 +858,7 @@ namespace GMessageLib
             this.Controls.Add(this.m_hToolStripContainer);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "GMsgViewer";
+            this.KeyPreview = true;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "メッセージびゅーあー";
             this.m_hSplitTree.Panel1.ResumeLayout(false);
@@ -893,10 +894,14 @@ namespace GMessageLib
                 // The highlight is drawn 4 pixels wider than the node bounds. Unselected nodes use
                 // the default drawing.
                 e.Graphics.FillRectangle(brush, e.Bounds.X, e.Bounds.Y, e.Bounds.Width + 4, e.Bounds.Height);
+                brush.Dispose();
 
                 RectangleF rect = e.Bounds;
                 Color color = m_hMsgTree.ForeColor;
-                e.Graphics.DrawString(e.Node.Text, m_hMsgTree.Font, new SolidBrush(color), rect);
+                using (Brush hTextBrush = new SolidBrush(color))
+                {
+                    e.Graphics.DrawString(e.Node.Text, m_hMsgTree.Font, hTextBrush, rect);
+                }
             }
             else
             {
@@ -949,8 +954,9 @@ namespace GMessageLib
                     {
                         default:
                             // An unknown body type returns after the old viewer has been removed,
-                            // leaving the panel empty. m_nPrevBodyType stays unchanged, so the
-                            // next selection compares against the last type that was shown.
+                            // leaving the panel empty. m_nPrevBodyType is cleared, so the next
+                            // selection of any known type adds its viewer again.
+                            m_nPrevBodyType = -1;
                             return;
                         case 0:
                             hEdit = m_hMsgEditHtml;

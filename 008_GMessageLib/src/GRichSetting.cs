@@ -42,8 +42,9 @@ namespace GMessageLib
 			String	hName = (String)m_hToolComboFont.SelectedItem;
 			FontFamily font = new FontFamily(hName);
 
-			// The family is replaced and the current size is kept.
-			m_hRich.SelectionFont = new Font(font, m_hRich.SelectionFont.Size);
+			// The family is replaced and the current size is kept. A selection of mixed fonts has no
+			// SelectionFont; it takes the box's size.
+			m_hRich.SelectionFont = new Font(font, (m_hRich.SelectionFont ?? m_hRich.Font).Size);
 		}
 
 		/// <summary>
@@ -58,8 +59,10 @@ namespace GMessageLib
 			// separator.
 			float fSize = System.Convert.ToSingle(m_hToolComboSize.SelectedItem);
 
-			// Family and style are taken from the current selection so that only the size changes.
-			Font hFont = new Font(m_hRich.SelectionFont.FontFamily, fSize, m_hRich.SelectionFont.Style);
+			// Family and style are taken from the current selection (the box's for mixed fonts) so
+			// that only the size changes.
+			Font hSelFont = m_hRich.SelectionFont ?? m_hRich.Font;
+			Font hFont = new Font(hSelFont.FontFamily, fSize, hSelFont.Style);
 			m_hRich.SelectionFont = hFont;
 		}
 
@@ -81,8 +84,10 @@ namespace GMessageLib
 				return;
 			}
 
-			// Family and style come from the current selection, so only the size changes.
-			Font hFont = new Font(m_hRich.SelectionFont.FontFamily, fSize, m_hRich.SelectionFont.Style);
+			// Family and style come from the current selection (the box's for mixed fonts), so only
+			// the size changes.
+			Font hSelFont = m_hRich.SelectionFont ?? m_hRich.Font;
+			Font hFont = new Font(hSelFont.FontFamily, fSize, hSelFont.Style);
 			m_hRich.SelectionFont = hFont;
 		}
 
@@ -93,7 +98,8 @@ namespace GMessageLib
 		/// <param name="e"></param>
 		private void OnBoldBtnClick(object sender, EventArgs e)
 		{
-			Font	hFont = m_hRich.SelectionFont;
+			// A selection of mixed fonts has no SelectionFont; it takes the box's font.
+			Font	hFont = m_hRich.SelectionFont ?? m_hRich.Font;
 			FontStyle	nStyle = hFont.Style;
 
 			// CheckOnClick is set on this button, so CheckState has already toggled when Click
@@ -120,7 +126,7 @@ namespace GMessageLib
 		/// <param name="e"></param>
 		private void OnItalicBtnClick(object sender, EventArgs e)
 		{
-			Font hFont = m_hRich.SelectionFont;
+			Font hFont = m_hRich.SelectionFont ?? m_hRich.Font;
 			FontStyle nStyle = hFont.Style;
 
 			// CheckState has already toggled by the time Click fires, as with the bold button.
@@ -144,7 +150,7 @@ namespace GMessageLib
 		/// <param name="e"></param>
 		private void OnUnderBtnClick(object sender, EventArgs e)
 		{
-			Font hFont = m_hRich.SelectionFont;
+			Font hFont = m_hRich.SelectionFont ?? m_hRich.Font;
 			FontStyle nStyle = hFont.Style;
 
 			// CheckState has already toggled by the time Click fires, as with the bold button.

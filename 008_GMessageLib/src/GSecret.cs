@@ -45,7 +45,7 @@ namespace GMessageLib
 				this.m_hImage = null;
 				this.m_nSequence = 0;
 
-				m_hTimer = new System.Windows.Forms.Timer();
+				m_hTimer = new System.Windows.Forms.Timer(components);
 				// Every 100 ms the next of the 12 image list frames is shown, so one full loop
 				// takes 1.2 seconds.
 				m_hTimer.Interval = 100;
@@ -94,7 +94,11 @@ namespace GMessageLib
 				this.m_nSequence = 0;
 			}
 			// The frame is read before the index moves on, so the order runs 0, 1, ... 11, then
-			// back to 0.
+			// back to 0. Each read is a new bitmap, so the one it replaces is released.
+			if (this.m_hImage != null)
+			{
+				this.m_hImage.Dispose();
+			}
 			this.m_hImage = this.m_hImageList.Images[this.m_nSequence++];
 			this.Invalidate();
 		}

@@ -633,6 +633,7 @@ namespace GMessageLib
 				int		sC;
 				sFF = sDate + "_??.gxt";
 				lF = Directory.GetFiles( sExecPath, sFF );
+				Array.Sort( lF );
 				iFileNum = lF.Length;
 				if( iFileNum == 0)
 				{
@@ -640,9 +641,8 @@ namespace GMessageLib
 				}
 				else
 				{
-					// GetFiles gives no guaranteed order, so the last entry is taken as the newest
-					// part file. The two-digit suffix keeps names the same length for this
-					// pattern.
+					// GetFiles gives no guaranteed order, so the names are sorted first; the
+					// two-digit suffix keeps them the same length, so the last is the newest part.
 					sFileName = lF[ iFileNum - 1];
 				}
 

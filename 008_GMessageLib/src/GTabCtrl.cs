@@ -513,6 +513,7 @@ namespace GMessageLib
 				}
 				while ((p_ListAbjusted.Count > 0) && (p_nCounter > 0) && (xWidth > 0));
 			}
+			p_Graphics.Dispose();
 			// Tabs are placed left to right with a 1-pixel gap; each X is the previous tab's right
 			// edge plus 1.
 			for(p_nIndex = m_nStartPage; p_nIndex < m_hTabPages.Count; p_nIndex++)
@@ -619,7 +620,7 @@ namespace GMessageLib
 					{
 						g.FillRectangle(p_Brush1, 0, (m_stRecTabsArea.Bottom - 1), (m_stRecTabsArea.Width), 1);
 						g.DrawLine(p_Pen, 0, (this.Height - 1), 0, ((m_stRecTabsArea.Bottom) - 1));
-						g.DrawLine(p_Pen, 0, ((m_stRecTabsArea.Bottom) - 1), (this.Width), (this.Height - 1));
+						g.DrawLine(p_Pen, 0, ((m_stRecTabsArea.Bottom) - 1), (this.Width - 1), ((m_stRecTabsArea.Bottom) - 1));
 						g.DrawLine(p_Pen, (this.Width - 1), ((m_stRecTabsArea.Bottom) - 1), (this.Width - 1), (this.Height - 1));
 						g.DrawLine(p_Pen, (this.Width - 1), (this.Height - 1), 0, (this.Height - 1));
 						g.DrawLine(p_Pen, 0, ((m_stRecTabsArea.Bottom) - 1), (m_stRecTabsArea.Width), ((m_stRecTabsArea.Bottom) - 1));
@@ -737,7 +738,7 @@ namespace GMessageLib
 				int p_nTabContentRight = p_TabPosRec.Right - 2;
 				if (p_nTabContentLeft < p_nTabContentRight)
 				{
-					if (page.ImgIndex != -1)
+					if (page.ImgIndex != -1 && page.ImgList != null)
 					{
 						// The tab icon follows the body type: image 2 for plain text, 1 for rich
 						// text, 0 for HTML and any other type.
@@ -851,6 +852,10 @@ namespace GMessageLib
 				}
 
 				p_nWidth += (int)g.MeasureString(page.Title, p_Formattemp).Width + 2;
+				if (page.Selected)
+				{
+					p_Formattemp.Dispose();
+				}
 
 			}
 			// For example, an icon and text 40 pixels wide give 19 + 42 + 3 = 64.

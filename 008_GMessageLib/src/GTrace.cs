@@ -115,12 +115,11 @@ namespace GMessageLib
 						break;
 				}
 
-				// "hh" is the 12-hour clock with no AM/PM marker, so 1:00 and 13:00 look the same
-				// in the log.
-				pMsg = hDateTime.ToString("yyyy/MM/dd hh:mm:ss,");
+				// "HH" is the 24-hour clock, so 1:00 and 13:00 stay apart in the log.
+				pMsg = hDateTime.ToString("yyyy/MM/dd HH:mm:ss,");
 				pMsg += pszLevel + ",";
-				// Writes the level as 8 hex digits; p_nNumber is not written.
-				pMsg += p_nLevel.ToString("x8") + ",";
+				// Writes the caller's error number as 8 hex digits.
+				pMsg += p_nNumber.ToString("x8") + ",";
 				pMsg += String.Format(p_sDescription, p_hArrayArg) + "\r\n";
 
 				// Opening shares read access, so the log can be viewed while it is written.

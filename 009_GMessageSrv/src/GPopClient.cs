@@ -104,7 +104,7 @@ namespace GMessageSrv
 				// 指定ホストを開く
 				IPEndPoint ep = new IPEndPoint( Dns.GetHostEntry(p_sHost).AddressList[0], p_nPort);
 
-				m_hPopClient = new TcpClient();
+				m_hPopClient = new TcpClient( ep.AddressFamily );
 				m_hPopClient.Connect( ep );
 
 				// TcpClientのストリームからストリームリーダとストリームライタを作る

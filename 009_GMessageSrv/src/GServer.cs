@@ -529,6 +529,7 @@ namespace GMessageSrv
                     hDialog.GetPopSetting(hReturnSetting);
                     GConfig.SetPopSetting(hReturnSetting);
                 }
+                hDialog.Dispose();
             }
         }
 
@@ -541,6 +542,7 @@ namespace GMessageSrv
         {
             GVersion dlg = new GVersion();
             dlg.ShowDialog();
+            dlg.Dispose();
         }
 
         //*****************************************************************

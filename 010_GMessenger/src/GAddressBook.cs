@@ -54,10 +54,11 @@ namespace GMessenger
                         InitializeComponent();
                         m_bModify = false;
 
-                        // When the settings cannot be read, construction stops here with the
-                        // collection still null and the list empty.
+                        // When the settings cannot be read, construction stops here with an
+                        // empty collection and list, so additions still have somewhere to go.
                         if( GConfig.GetAddressList( ref m_hAddressCollection ) == false )
                         {
+                                m_hAddressCollection = new GAddressCollection();
                                 return;
                         }
                         // A successful read with no stored list starts an empty collection, so

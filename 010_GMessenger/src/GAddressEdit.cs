@@ -92,16 +92,16 @@ namespace GMessenger
 			m_nSendDefault			= 0;
 		}
 		/// <summary>
-		/// Call this only after the dialog returns OK. An empty port box makes Convert.ToInt32
-		/// return 0 rather than throw.
+		/// Call this only after the dialog returns OK. An empty port box (allowed for an unused
+		/// route) gives port 0.
 		/// </summary>
 		public void GetAddress( GMessageLib.GAddress p_hAddress )
 		{
 			p_hAddress.Name				= m_hTextName.Text.Trim();
 			p_hAddress.IPPrimary		= m_hTextPrimaryIP.Text.Trim();
-			p_hAddress.PortPrimary		= Convert.ToInt32( m_hTextPrimaryPort.Text.Trim() );
+			p_hAddress.PortPrimary		= ( m_hTextPrimaryPort.Text.Trim() == "" ) ? 0 : Convert.ToInt32( m_hTextPrimaryPort.Text.Trim() );
 			p_hAddress.IPSecondary		= m_hTextSecondaryIP.Text.Trim();
-			p_hAddress.PortSecondary	= Convert.ToInt32( m_hTextSecondaryPort.Text.Trim() );
+			p_hAddress.PortSecondary	= ( m_hTextSecondaryPort.Text.Trim() == "" ) ? 0 : Convert.ToInt32( m_hTextSecondaryPort.Text.Trim() );
 			p_hAddress.EmailAddress		= m_hTextMailAddress.Text.Trim();
 			p_hAddress.SendDefault		= m_nSendDefault;
 		}

@@ -309,6 +309,7 @@ namespace GMessenger {
             brush2 = new SolidBrush(this.m_hAAHtmlList.BackColor);
          }
          e.Graphics.FillRectangle(brush2, e.Bounds);
+         brush2.Dispose();
          if (e.Index >= 0) {
             Brush brush;
             brush = new SolidBrush(this.m_hAAHtmlList.ForeColor);
@@ -350,6 +351,7 @@ namespace GMessenger {
             brush2 = new SolidBrush(this.m_hAAList.BackColor);
          }
          e.Graphics.FillRectangle(brush2, e.Bounds);
+         brush2.Dispose();
          if (e.Index >= 0) {
             Brush brush;
             brush = new SolidBrush(this.m_hAAList.ForeColor);
@@ -391,6 +393,7 @@ namespace GMessenger {
             brush2 = new SolidBrush(this.m_hAARichList.BackColor);
          }
          e.Graphics.FillRectangle(brush2, e.Bounds);
+         brush2.Dispose();
          if (e.Index >= 0) {
             Brush brush;
             brush = new SolidBrush(this.m_hAARichList.ForeColor);

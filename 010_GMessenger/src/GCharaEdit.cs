@@ -297,6 +297,7 @@ namespace GMessenger {
 				bColor = new SolidBrush( m_hCharaList.BackColor );
 			}
 			e.Graphics.FillRectangle( bColor, rBounds );
+			bColor.Dispose();
 			// An index of -1 means there is no item to draw, so only the background and focus are
 			// painted.
 			if( e.Index >= 0 ) {
@@ -304,6 +305,7 @@ namespace GMessenger {
 				// Text starts 18 pixels in to leave room for the icon drawn at 2 pixels in, within
 				// the 20-pixel item height.
 				e.Graphics.DrawString( m_hCharaList.Items[e.Index].ToString(), e.Font, bText, e.Bounds.X+18, e.Bounds.Y+6 );	// 文字描画
+				bText.Dispose();
 				Rectangle rIcon = e.Bounds;
 				e.Graphics.DrawIcon( m_hArrayIcon[e.Index], rIcon.X+2, e.Bounds.Y+4 );				// アイコン描画
 			}

@@ -185,10 +185,9 @@ namespace GMessenger
         public System.Drawing.Icon TabIcon
         {
 			get {
-				if( m_hArrayIcon != null )
+				// SelectedIndex is -1 when nothing is selected: no icon then, like no array.
+				if( m_hArrayIcon != null && m_hCharaList.SelectedIndex >= 0 )
 				{
-					// SelectedIndex is -1 when nothing is selected, which would throw here even
-					// though the array is set.
 					return m_hArrayIcon[ m_hCharaList.SelectedIndex ];
 				}
                 return null;
@@ -317,6 +316,7 @@ namespace GMessenger
 			}
 			Rectangle hRect = e.Bounds;
 			e.Graphics.FillRectangle(hBrush, hRect);
+			hBrush.Dispose();
 
 			if( e.Index >= 0 )
 			{
@@ -325,7 +325,9 @@ namespace GMessenger
 				Color hColor = m_hCharaList.ForeColor;
 				// The 18-pixel text offset leaves room for the icon, which is drawn 2 pixels in
 				// from the left edge.
-				e.Graphics.DrawString(m_hCharaList.Items[e.Index].ToString(), e.Font, new SolidBrush(hColor), hEventBounds.X + 18, hEventBounds.Y + 6);
+				hBrush = new SolidBrush(hColor);
+				e.Graphics.DrawString(m_hCharaList.Items[e.Index].ToString(), e.Font, hBrush, hEventBounds.X + 18, hEventBounds.Y + 6);
+				hBrush.Dispose();
 
 				// アイコンを表示する
 				if( m_hArrayIcon[ e.Index ] != null )

@@ -792,6 +792,7 @@ namespace GMessenger
                     m_hBMToolStripButton.Checked ? true : false,
                     this);
                 resultDlg.ShowDialog();
+                resultDlg.Dispose();
             }
         }
 
@@ -825,6 +826,7 @@ namespace GMessenger
 
                 m_hTabCtrl.AddAttach(pszPathArray);
             }
+            openDlg.Dispose();
         }
 
         void OnPropertyMenuClick(object sender, System.EventArgs e)
@@ -853,6 +855,7 @@ namespace GMessenger
                     }
                 }
             }
+            profile.Dispose();
         }
 
         private void OnBtnHelpClick(object sender, System.EventArgs e)

@@ -385,6 +385,7 @@ namespace GMessenger
             }
             Rectangle src = e.Bounds;
             e.Graphics.FillRectangle(hBackBrush, src);
+            hBackBrush.Dispose();
             // Index is -1 when the list is empty, and then only the background and focus rectangle
             // are drawn.
             if (e.Index >= 0)
@@ -511,8 +512,9 @@ namespace GMessenger
 
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    GTrace.TraceError(0, "履歴のプレビューの表示に失敗しました。{0}", ex.Message);
                 }
                 finally
                 {

@@ -532,27 +532,36 @@ namespace GMessenger
 			{
 				if( m_hArrayImageIndex[e.ItemIndex] >= 0 )
 				{
-					e.Graphics.DrawImage( m_hImageListIcon.Images[ m_hArrayImageIndex[e.ItemIndex] ] , e.Bounds.X , e.Bounds.Y );
+					using( Image hIcon = m_hImageListIcon.Images[ m_hArrayImageIndex[e.ItemIndex] ] )
+					{
+						e.Graphics.DrawImage( hIcon , e.Bounds.X , e.Bounds.Y );
+					}
 				}
 			}
 			else if( e.ColumnIndex == 1 )
 			{
 				if( e.Item.ImageIndex >= 0 )
 				{
-					e.Graphics.DrawImage(	m_hmageList.Images[ e.Item.ImageIndex ] ,
+					using( Image hImage = m_hmageList.Images[ e.Item.ImageIndex ] )
+					{
+						e.Graphics.DrawImage(	hImage ,
 											e.Bounds.X ,
 											e.Bounds.Y
-					);
+						);
+					}
 				}
 
 				System.Drawing.Color    color	= this.m_hListResult.ForeColor;
 
-				e.Graphics.DrawString(	e.Item.SubItems[1].Text ,
+				using( SolidBrush hBrush = new SolidBrush( color ) )
+				{
+					e.Graphics.DrawString(	e.Item.SubItems[1].Text ,
 										this.m_hListResult.Font ,
-										new SolidBrush( color ) ,
+										hBrush ,
 										e.Bounds.X + 20 ,
 										e.Bounds.Y + 2
 								);
+				}
 			}
 			else
 			{

@@ -434,7 +434,10 @@ namespace GMessenger
 					ListSelectChanged(this, sListAdd, aryIndex);
 				}
 			}
-			catch(Exception){}
+			catch(Exception ex)
+			{
+				GTrace.TraceError(0, "アドレスの選択変更の処理に失敗しました。{0}", ex.Message);
+			}
 		}
 
 		#endregion
@@ -456,6 +459,7 @@ namespace GMessenger
 			// Draw the current item text based on the current Font and the custom brush settings.
 			Rectangle r = e.Bounds;
 			e.Graphics.FillRectangle(drawBrush, r);
+			drawBrush.Dispose();
 			// An owner-drawn list can raise DrawItem with no items. Here only the background and
 			// focus rectangle are drawn.
 			if ( this.m_hListAddress.Items.Count > 0)
@@ -478,7 +482,9 @@ namespace GMessenger
 				Color		TextColor = this.m_hListAddress.ForeColor;
 				// The text starts 16 pixels right to clear the icon, which matches ItemHeight 16.
 				// It is drawn 2 pixels down.
-				e.Graphics.DrawString(this.m_hListAddress.Items[e.Index].ToString(), e.Font, new SolidBrush( TextColor ), n.X + 16, m.Y + 2);
+				drawBrush = new SolidBrush( TextColor );
+				e.Graphics.DrawString(this.m_hListAddress.Items[e.Index].ToString(), e.Font, drawBrush, n.X + 16, m.Y + 2);
+				drawBrush.Dispose();
 			}
 			// If the ListBox has focus, draw a focus rectangle around the selected item.
 			e.DrawFocusRectangle();
@@ -494,6 +500,7 @@ namespace GMessenger
 				this.m_hListAddress.Focus();
 				if ( this.m_hListAddress.IndexFromPoint(e.X, e.Y) == -1 )
 				{
+					this.m_nDownIndex = -1;
 					return;
 				}
 			}
@@ -528,6 +535,7 @@ namespace GMessenger
 				ReadAddressList(false);
 				SetSelectedIndexCollection(aryIndex);
 			}
+			hAddressBook.Dispose();
 		}
 
 		#endregion

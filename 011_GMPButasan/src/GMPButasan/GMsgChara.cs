@@ -105,8 +105,8 @@ namespace GMPButasan
 		/// </summary>
 		public GMsgChara ()
 		{
-			// Only the door and walk counters are reset again by Initialize; the talk, stand and
-			// exit counters carry over between runs.
+			// Initialize resets the door, walk and exit counters again; the talk and stand counters
+			// carry over between runs.
 			m_nCharaSequence = 0;
 			m_nDoorSequence = 0;
 			m_nTalkSequence = 0;
@@ -243,6 +243,7 @@ namespace GMPButasan
 		{
 			m_nCharaSequence = 0;
 			m_nDoorSequence = 0;
+			m_nShibouSequence = 0;
 			m_nStartX = p_nStartX;
 			m_nEndX = p_nEndX;
 			// The character runs along a line 128 pixels above the bottom; for a height of 768
@@ -484,7 +485,7 @@ namespace GMPButasan
 			p_ptSecretMargin.X = 0;
 			p_ptSecretMargin.Y = -8;
 			Image	hImage;
-			// The exit counter is never reset in the shown code. Phases: 0-39 hold frame 0, 40-91
+			// Initialize resets the exit counter. Phases: 0-39 hold frame 0, 40-91
 			// step frames 0-12 every 4 calls, 92-131 hold frame 13, and from 132 it rises 4 pixels
 			// per call, swapping frames 13 and 14.
 			int	nSequence = m_nShibouSequence;
