@@ -155,7 +155,7 @@ namespace GMessenger.Tests
 			RunWithDialogs("address.xml",
 				delegate
 				{
-					File.WriteAllText(Path.GetDirectoryName(typeof(GConfig).Assembly.Location) + "\\Data\\" + Environment.UserName + "\\Setting\\address.xml", "<broken");
+					File.WriteAllText(Path.Combine(TestSupport.DataDir(), "Setting", "address.xml"), "<broken");
 					using (GAddressBook hBook = new GAddressBook())
 						hBook.ShowDialog();
 					GConfig.GetAddressList(ref hBack);
