@@ -30,10 +30,10 @@ namespace GMessageLib
 		const int	c_m_nButtonOffset = 2;
 		const int	c_m_nTabareaStartInsert = 0;
 		const int	c_m_nImgHeight = 16;
-		const int	c_m_nImgWidht = 16;
+		const int	c_m_nImgWidth = 16;
 		const int	c_m_nTabareaEndInsert = 5;
 		const int	c_m_nButtonGap = 3;
-		const int	c_m_nButtonWidht = 14;
+		const int	c_m_nButtonWidth = 14;
 		const int	c_m_nButtonHeight = 14;
 		/// <summary>
 		/// ボタン等の表示色に関する定数
@@ -420,7 +420,7 @@ namespace GMessageLib
 					int p_nRightX = m_stRecTabsArea.Right - c_m_nTabareaEndInsert;
 					// Reserve room at the right for two buttons, each 3 pixels of gap plus 14
 					// pixels of width: 34 pixels, on top of the 5-pixel end inset.
-					p_nRightX = p_nRightX - ((2) * (3 + c_m_nButtonWidht));
+					p_nRightX = p_nRightX - ((2) * (3 + c_m_nButtonWidth));
 					int p_nXWidth = p_nRightX - p_nLeftX;
 					RecalcTabs(p_nXWidth, p_nLeftX, p_stRecPos);
 				}
@@ -534,7 +534,7 @@ namespace GMessageLib
 			// Buttons are centred in the tab strip height and moved down 2 pixels; for a strip 24
 			// high, (24 - 14) / 2 + 2 = 7.
 			p_nHeightPos = (m_stRecTabsArea.Height - c_m_nButtonHeight) / 2 + 2;
-			p_nRightPos = m_stRecTabsArea.Right - c_m_nButtonWidht - c_m_nButtonGap;
+			p_nRightPos = m_stRecTabsArea.Right - c_m_nButtonWidth - c_m_nButtonGap;
 
 			Point p_Location;
 			p_Location = new Point(p_nRightPos, m_stRecTabsArea.Top + p_nHeightPos);
@@ -543,7 +543,7 @@ namespace GMessageLib
 			int p_nTextPos;
 			// The clear button sits one button width plus a 3-pixel gap to the left of the close
 			// button.
-			p_nTextPos = p_nRightPos - c_m_nButtonWidht - c_m_nButtonGap;
+			p_nTextPos = p_nRightPos - c_m_nButtonWidth - c_m_nButtonGap;
 			p_Location = new Point(p_nTextPos, m_stRecTabsArea.Top + p_nHeightPos);
 			m_hButtonClear.Location = p_Location;
 		}
@@ -1136,7 +1136,7 @@ namespace GMessageLib
                 {
                     // The button size comes from the outer control's constants, which
                     // RecalcButtons also uses for placement.
-                    Width = c_m_nButtonWidht;
+                    Width = c_m_nButtonWidth;
                     Height = c_m_nButtonHeight;
                     Color buttonHighLightColor = GColorMan.BaseColor;
                     BackColor = buttonHighLightColor;
@@ -1208,11 +1208,11 @@ namespace GMessageLib
 				if (m_bMouseDown)
 				{
 					SolidBrush p_BrBack   = new SolidBrush(GColorMan.BtnDown);
-					Rectangle p_rBounds   = new Rectangle(0, 0, c_m_nButtonWidht, c_m_nButtonHeight);
+					Rectangle p_rBounds   = new Rectangle(0, 0, c_m_nButtonWidth, c_m_nButtonHeight);
 					e.Graphics.FillRectangle(p_BrBack, p_rBounds);
 					
 					Pen p_Pen   = new Pen(GColorMan.BtnBorder);
-					Rectangle p_r2 = new Rectangle(0, 0, c_m_nButtonWidht - 1, c_m_nButtonHeight - 1);
+					Rectangle p_r2 = new Rectangle(0, 0, c_m_nButtonWidth - 1, c_m_nButtonHeight - 1);
 					e.Graphics.DrawRectangle(p_Pen, p_r2);
 					
 					p_BrBack.Dispose();
@@ -1221,11 +1221,11 @@ namespace GMessageLib
 				else if (m_bMouseOver)
 				{
 					SolidBrush p_BrBack   = new SolidBrush(GColorMan.BtnOver);
-					Rectangle p_rBounds   = new Rectangle(0, 0, c_m_nButtonWidht, c_m_nButtonHeight);
+					Rectangle p_rBounds   = new Rectangle(0, 0, c_m_nButtonWidth, c_m_nButtonHeight);
 					e.Graphics.FillRectangle(p_BrBack, p_rBounds);
 					
 					Pen p_Pen   = new Pen(GColorMan.BtnBorder);
-					Rectangle p_r2 = new Rectangle(0, 0, c_m_nButtonWidht - 1, c_m_nButtonHeight - 1);
+					Rectangle p_r2 = new Rectangle(0, 0, c_m_nButtonWidth - 1, c_m_nButtonHeight - 1);
 					e.Graphics.DrawRectangle(p_Pen, p_r2);
 					p_BrBack.Dispose();
 					p_Pen.Dispose();
@@ -1233,7 +1233,7 @@ namespace GMessageLib
 				else
 				{
 					SolidBrush p_BrBack   = new SolidBrush(GColorMan.BaseColor);
-					Rectangle p_rBounds   = new Rectangle(0, 0, c_m_nButtonWidht, c_m_nButtonHeight);
+					Rectangle p_rBounds   = new Rectangle(0, 0, c_m_nButtonWidth, c_m_nButtonHeight);
 					
 					e.Graphics.FillRectangle(p_BrBack, p_rBounds);
 					p_BrBack.Dispose();
