@@ -420,7 +420,7 @@ namespace GMessageLib
 					int p_nRightX = m_stRecTabsArea.Right - c_m_nTabareaEndInsert;
 					// Reserve room at the right for two buttons, each 3 pixels of gap plus 14
 					// pixels of width: 34 pixels, on top of the 5-pixel end inset.
-					p_nRightX = p_nRightX - ((2) * (3 + c_m_nButtonWidth));
+					p_nRightX = p_nRightX - ((2) * (c_m_nButtonGap + c_m_nButtonWidth));
 					int p_nXWidth = p_nRightX - p_nLeftX;
 					RecalcTabs(p_nXWidth, p_nLeftX, p_stRecPos);
 				}
@@ -762,13 +762,13 @@ namespace GMessageLib
 						// The icon is drawn only when the tab is wide enough to fit the 2-pixel
 						// gap and the 16-pixel image; then the text starts 17 pixels further
 						// right.
-						if ((p_nTabContentLeft + 2) <= p_nTabContentRight)
+						if ((p_nTabContentLeft + c_m_nImgGapLeft) <= p_nTabContentRight)
 						{
-							p_nTabContentLeft += 2;
-							int p_nY = p_TabPosRec.Top + 3;
-							if ((p_nTabContentLeft + 16) <= p_nTabContentRight)
+							p_nTabContentLeft += c_m_nImgGapLeft;
+							int p_nY = p_TabPosRec.Top + c_m_nImgGapTop;
+							if ((p_nTabContentLeft + c_m_nImgWidth) <= p_nTabContentRight)
 							{
-								Rectangle p_r = new Rectangle(p_nTabContentLeft, p_nY, 16, 16);
+								Rectangle p_r = new Rectangle(p_nTabContentLeft, p_nY, c_m_nImgWidth, c_m_nImgHeight);
 								g.DrawImage(p_ImageTemp, p_r);
 								p_nTabContentLeft += 17;
 							}
