@@ -98,7 +98,7 @@ namespace GMessageLib
 		/// </summary>
 		public GTabCtrl()
 		{
-			bool bCreat = false;
+			bool bCreated = false;
             try
             {
 				// All painting happens in OnPaint on a double buffer, and OnPaintBackground draws
@@ -130,13 +130,13 @@ namespace GMessageLib
 			
 				m_bHasButton = false;
 
-				bCreat = true;
+				bCreated = true;
 			}
 			finally
 			{
                 // If the constructor fails partway, the base panel is disposed so it does not stay
                 // half made.
-                if (!bCreat)
+                if (!bCreated)
                     base.Dispose(true);
 			}
 		}
@@ -480,16 +480,16 @@ namespace GMessageLib
 			xWidth -= m_hTabPages.Count * (tabPosition.Width + 1);
 			if (xWidth != 0)
 			{
-				ArrayList p_ListAbjusted = new ArrayList();
+				ArrayList p_ListAdjusted = new ArrayList();
 				for(p_nIndex = m_nStartPage; p_nIndex < m_hTabPages.Count; p_nIndex++)
 				{
-					p_ListAbjusted.Add(m_hTabPages[p_nIndex]);
+					p_ListAdjusted.Add(m_hTabPages[p_nIndex]);
 				}
 				int p_nCounter;
 				do
 				{
-					ArrayList p_ListTemp = p_ListAbjusted;
-					p_ListAbjusted = new ArrayList();
+					ArrayList p_ListTemp = p_ListAdjusted;
+					p_ListAdjusted = new ArrayList();
 					// Each pass offers every tab an equal share of the remaining width, divided by
 					// the total page count; with 120 pixels left and 4 pages each tab may grow by
 					// up to 30.
@@ -498,20 +498,20 @@ namespace GMessageLib
 					{
 						int index = m_hTabPages.IndexOf(p_tabpage);
 						Rectangle p_rect1 = (Rectangle)m_hArrayListTabRects[index];
-						int	p_nNeededSpce = GetTapPageSpace(p_Graphics, p_tabpage) - p_rect1.Width;
+						int	p_nNeededSpace = GetTabPageSpace(p_Graphics, p_tabpage) - p_rect1.Width;
 						// A tab that wants more than its share is capped at the share and kept for
 						// the next pass; a tab that wants less takes only what it needs.
-						if (p_nNeededSpce > p_nCounter)
+						if (p_nNeededSpace > p_nCounter)
 						{
-							p_nNeededSpce = p_nCounter;
-							p_ListAbjusted.Add(p_tabpage);
+							p_nNeededSpace = p_nCounter;
+							p_ListAdjusted.Add(p_tabpage);
 						}
-						p_rect1.Width += p_nNeededSpce;
+						p_rect1.Width += p_nNeededSpace;
 						m_hArrayListTabRects[index] = p_rect1;
-						xWidth -= p_nNeededSpce;
+						xWidth -= p_nNeededSpace;
 					}
 				}
-				while ((p_ListAbjusted.Count > 0) && (p_nCounter > 0) && (xWidth > 0));
+				while ((p_ListAdjusted.Count > 0) && (p_nCounter > 0) && (xWidth > 0));
 			}
 			p_Graphics.Dispose();
 			// Tabs are placed left to right with a 1-pixel gap; each X is the previous tab's right
@@ -830,7 +830,7 @@ namespace GMessageLib
 		/// </summary>
 		/// <param name="g">グラフィックオブジェクト</param>
 		/// <param name="page">tabページ</param>
-		protected int GetTapPageSpace(Graphics g, GTabPage page)
+		protected int GetTabPageSpace(Graphics g, GTabPage page)
 		{
 			int	p_nWidth = 0;
 			if (page.ImgList != null)
