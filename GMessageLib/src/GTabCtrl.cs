@@ -589,7 +589,6 @@ namespace GMessageLib
 			SolidBrush p_Brush1 = null;
 			Color p_COLOR_Light = GColorMan.BaseColor;
 			Color p_COLOR_Dark = SystemColors.ControlDark;
-			Color p_COLOR_Face = GColorMan.BaseColor2;
 			Color p_COLOR_FaceLight = GColorMan.CaptionColor2;
 			if (m_bTabHide)
 			{
@@ -661,12 +660,9 @@ namespace GMessageLib
 			StringFormat p_StringFormat = null;
 			SolidBrush p_Brush1 = null;
 			Rectangle p_TabPosRec = (Rectangle)m_hArrayListTabRects[m_hTabPages.IndexOf(page)];
-			Color DefColor = GColorMan.BaseColor;
 			Color DefShadowColor = SystemColors.ControlDark;
 			Color DefDarkShadowColor = GColorMan.SepDarkColor;
 			Color DefLightColor = Color.White;
-			Color DefLightLightColor = GColorMan.TrackLightLightColor;
-			Color DefLightLightColor2 = GColorMan.TrackLightLightColor2;
 			Color p_Fill = GColorMan.BaseColor;
 			if (page.Selected)
 			{
@@ -788,7 +784,6 @@ namespace GMessageLib
 						p_nTabContentLeft++;
 						if (p_nTabContentLeft < p_nTabContentRight)
 						{
-							Font p_fo = this.Font;
 							Rectangle rectangle = new Rectangle(p_nTabContentLeft, p_nTextYPos, (p_nTabContentRight - p_nTabContentLeft), (p_nTextBottom - p_nTextYPos));
 							Rectangle p_rtemp = rectangle;
 							Color p_Colortemp;
