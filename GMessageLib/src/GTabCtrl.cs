@@ -785,7 +785,6 @@ namespace GMessageLib
 						if (p_nTabContentLeft < p_nTabContentRight)
 						{
 							Rectangle rectangle = new Rectangle(p_nTabContentLeft, p_nTextYPos, (p_nTabContentRight - p_nTabContentLeft), (p_nTextBottom - p_nTextYPos));
-							Rectangle p_rtemp = rectangle;
 							Color p_Colortemp;
 							if (page.Selected)
 							{
@@ -798,7 +797,7 @@ namespace GMessageLib
 							p_Brush1 = new SolidBrush(p_Colortemp);
 							try
 							{
-								g.DrawString(page.Title, this.Font, p_Brush1, p_rtemp, p_StringFormat);
+								g.DrawString(page.Title, this.Font, p_Brush1, rectangle, p_StringFormat);
 							}
 							finally
 							{
@@ -869,8 +868,7 @@ namespace GMessageLib
 			p_PageTemp.Ctrl.Dock = DockStyle.None;
 			this.Controls.Add(p_PageTemp.Ctrl);
 			
-			Rectangle p_Recttemp = new Rectangle();
-			m_hArrayListTabRects.Add(p_Recttemp);
+			m_hArrayListTabRects.Add(new Rectangle());
 			// The first page inserted sets the start page to 0; after that it never changes here.
 			if (m_nStartPage == -1)
 			{
@@ -1133,8 +1131,7 @@ namespace GMessageLib
                     // RecalcButtons also uses for placement.
                     Width = c_m_nButtonWidth;
                     Height = c_m_nButtonHeight;
-                    Color buttonHighLightColor = GColorMan.BaseColor;
-                    BackColor = buttonHighLightColor;
+                    BackColor = GColorMan.BaseColor;
                     m_hImageList = null;
                     m_nImgIndex = -1;
                     m_bMouseOver = false;
