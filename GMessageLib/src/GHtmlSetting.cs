@@ -9,7 +9,7 @@ namespace GMessageLib
 	/// </summary>
 	public class GHtmlSetting : System.Windows.Forms.UserControl
 	{
-		private System.Windows.Forms.ToolStrip m_hToolStriip;
+		private System.Windows.Forms.ToolStrip m_hToolStrip;
 
 		/// <summary> 
 		/// 必要なデザイナ変数です。
@@ -57,23 +57,23 @@ namespace GMessageLib
 		/// </summary>
 		private void InitializeComponent()
 		{
-			this.m_hToolStriip = new System.Windows.Forms.ToolStrip();
+			this.m_hToolStrip = new System.Windows.Forms.ToolStrip();
 			this.SuspendLayout();
 			// 
-			// m_hToolStriip
+			// m_hToolStrip
 			// 
-			this.m_hToolStriip.GripStyle = ToolStripGripStyle.Hidden;
-			this.m_hToolStriip.Location = new System.Drawing.Point(0, 0);
-			this.m_hToolStriip.Name = "m_hToolStriip";
-			this.m_hToolStriip.Size = new System.Drawing.Size(324, 25);
-			this.m_hToolStriip.Stretch = true;
-			this.m_hToolStriip.TabIndex = 0;
+			this.m_hToolStrip.GripStyle = ToolStripGripStyle.Hidden;
+			this.m_hToolStrip.Location = new System.Drawing.Point(0, 0);
+			this.m_hToolStrip.Name = "m_hToolStrip";
+			this.m_hToolStrip.Size = new System.Drawing.Size(324, 25);
+			this.m_hToolStrip.Stretch = true;
+			this.m_hToolStrip.TabIndex = 0;
 			// 
 			// GHtmlSetting
 			// 
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-			this.Controls.Add(this.m_hToolStriip);
+			this.Controls.Add(this.m_hToolStrip);
 			this.Name = "GHtmlSetting";
 			this.Size = new System.Drawing.Size(324, 25);
 			this.ResumeLayout(false);
