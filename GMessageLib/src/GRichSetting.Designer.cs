@@ -6,7 +6,7 @@ namespace GMessageLib
 		private System.Windows.Forms.ToolStrip m_hToolStrip;
 		private System.Windows.Forms.ToolStripComboBox m_hToolComboFont;
 		private System.Windows.Forms.ToolStripComboBox m_hToolComboSize;
-		private System.Windows.Forms.ToolStripSplitButton m_hToolBtnColores;
+		private System.Windows.Forms.ToolStripSplitButton m_hToolBtnColors;
 		private System.Windows.Forms.ToolStripMenuItem m_hToolStripMenuItemBlack;
 		private System.Windows.Forms.ToolStripMenuItem m_hToolStripMenuItemBrown;
 		private System.Windows.Forms.ToolStripMenuItem m_hToolStripMenuItemGreen;
@@ -69,7 +69,7 @@ namespace GMessageLib
 			this.m_hToolStrip = new System.Windows.Forms.ToolStrip();
 			this.m_hToolComboFont = new System.Windows.Forms.ToolStripComboBox();
 			this.m_hToolComboSize = new System.Windows.Forms.ToolStripComboBox();
-			this.m_hToolBtnColores = new System.Windows.Forms.ToolStripSplitButton();
+			this.m_hToolBtnColors = new System.Windows.Forms.ToolStripSplitButton();
 			this.m_hToolStripMenuItemBlack = new System.Windows.Forms.ToolStripMenuItem();
 			this.m_hToolStripMenuItemBrown = new System.Windows.Forms.ToolStripMenuItem();
 			this.m_hToolStripMenuItemGreen = new System.Windows.Forms.ToolStripMenuItem();
@@ -98,7 +98,7 @@ namespace GMessageLib
 			this.m_hToolStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
 				this.m_hToolComboFont,
 				this.m_hToolComboSize,
-				this.m_hToolBtnColores,
+				this.m_hToolBtnColors,
 				this.m_hToolBtnBold,
 				this.m_hToolBtnItalic,
 				this.m_hToolBtnUnder});
@@ -138,10 +138,10 @@ namespace GMessageLib
 			this.m_hToolComboSize.SelectedIndexChanged += new System.EventHandler(this.OnSizeSelectionIndexChanged);
 			this.m_hToolComboSize.TextChanged += new System.EventHandler(this.OnSizeTextChanged);
 			// 
-			// m_hToolBtnColores
+			// m_hToolBtnColors
 			// 
-			this.m_hToolBtnColores.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-			this.m_hToolBtnColores.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+			this.m_hToolBtnColors.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
+			this.m_hToolBtnColors.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
 				this.m_hToolStripMenuItemBlack,
 				this.m_hToolStripMenuItemBrown,
 				this.m_hToolStripMenuItemGreen,
@@ -158,12 +158,12 @@ namespace GMessageLib
 				this.m_hToolStripMenuItemFuchsia,
 				this.m_hToolStripMenuItemCyan,
 				this.m_hToolStripMenuItemWhite});
-			this.m_hToolBtnColores.Image = ((System.Drawing.Image)(resources.GetObject("m_hToolBtnColores.Image")));
-			this.m_hToolBtnColores.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
-			this.m_hToolBtnColores.ImageTransparentColor = System.Drawing.Color.Magenta;
-			this.m_hToolBtnColores.Name = "m_hToolBtnColores";
-			this.m_hToolBtnColores.Size = new System.Drawing.Size(35, 22);
-			this.m_hToolBtnColores.Text = "色";
+			this.m_hToolBtnColors.Image = ((System.Drawing.Image)(resources.GetObject("m_hToolBtnColors.Image")));
+			this.m_hToolBtnColors.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
+			this.m_hToolBtnColors.ImageTransparentColor = System.Drawing.Color.Magenta;
+			this.m_hToolBtnColors.Name = "m_hToolBtnColors";
+			this.m_hToolBtnColors.Size = new System.Drawing.Size(35, 22);
+			this.m_hToolBtnColors.Text = "色";
 			// 
 			// m_hToolStripMenuItemBlack
 			// 
