@@ -16,10 +16,10 @@ namespace GMessageLib
         private Size m_szAutoSize;
         private GWindowContent m_hParentWindowContent;
 
-        public GContent(Control p_hControl, string p_sTitile, ImageList p_hImgList, int p_nImgIndex, int p_nWidth)
+        public GContent(Control p_hControl, string p_sTitle, ImageList p_hImgList, int p_nImgIndex, int p_nWidth)
         {
             this.m_hControl = p_hControl;
-            this.m_sTitle = p_sTitile;
+            this.m_sTitle = p_sTitle;
             this.m_szDisplaySize = new Size(p_nWidth, 150);
             this.m_szAutoSize = new Size(p_nWidth, 150);
             this.m_hImgList = p_hImgList;
