@@ -288,10 +288,9 @@ namespace GMessageLib
 		/// <param name="e"></param>
 		private void OnColorBlackClick(object sender, EventArgs e)
 		{
-			Color hColor = Color.Black;
 			// SelectionColor applies to the selected text, or to text typed at the caret when
 			// nothing is selected.
-			m_hRich.SelectionColor = hColor;
+			m_hRich.SelectionColor = Color.Black;
 		}
 
 		/// <summary>
@@ -301,8 +300,7 @@ namespace GMessageLib
 		/// <param name="e"></param>
 		private void OnColorBrownClick(object sender, EventArgs e)
 		{
-			Color hColor = Color.Brown;
-			m_hRich.SelectionColor = hColor;
+			m_hRich.SelectionColor = Color.Brown;
 		}
 
 		/// <summary>
@@ -312,8 +310,7 @@ namespace GMessageLib
 		/// <param name="e"></param>
 		private void OnColorGreenClick(object sender, EventArgs e)
 		{
-			Color hColor = Color.Green;
-			m_hRich.SelectionColor = hColor;
+			m_hRich.SelectionColor = Color.Green;
 		}
 
 		/// <summary>
@@ -323,8 +320,7 @@ namespace GMessageLib
 		/// <param name="e"></param>
 		private void OnColorOliveClick(object sender, EventArgs e)
 		{
-			Color hColor = Color.Olive;
-			m_hRich.SelectionColor = hColor;
+			m_hRich.SelectionColor = Color.Olive;
 		}
 
 		/// <summary>
@@ -334,8 +330,7 @@ namespace GMessageLib
 		/// <param name="e"></param>
 		private void OnColorNavyClick(object sender, EventArgs e)
 		{
-			Color hColor = Color.Navy;
-			m_hRich.SelectionColor = hColor;
+			m_hRich.SelectionColor = Color.Navy;
 		}
 
 		/// <summary>
@@ -345,8 +340,7 @@ namespace GMessageLib
 		/// <param name="e"></param>
 		private void OnColorPurpleClick(object sender, EventArgs e)
 		{
-			Color hColor = Color.Purple;
-			m_hRich.SelectionColor = hColor;
+			m_hRich.SelectionColor = Color.Purple;
 		}
 
 		/// <summary>
@@ -356,8 +350,7 @@ namespace GMessageLib
 		/// <param name="e"></param>
 		private void OnColorTealClick(object sender, EventArgs e)
 		{
-			Color hColor = Color.Teal;
-			m_hRich.SelectionColor = hColor;
+			m_hRich.SelectionColor = Color.Teal;
 		}
 
 		/// <summary>
@@ -367,8 +360,7 @@ namespace GMessageLib
 		/// <param name="e"></param>
 		private void OnColorGrayClick(object sender, EventArgs e)
 		{
-			Color hColor = Color.Gray;
-			m_hRich.SelectionColor = hColor;
+			m_hRich.SelectionColor = Color.Gray;
 		}
 
 		/// <summary>
@@ -378,8 +370,7 @@ namespace GMessageLib
 		/// <param name="e"></param>
 		private void OnColorSilverClick(object sender, EventArgs e)
 		{
-			Color hColor = Color.Silver;
-			m_hRich.SelectionColor = hColor;
+			m_hRich.SelectionColor = Color.Silver;
 		}
 
 		/// <summary>
@@ -389,8 +380,7 @@ namespace GMessageLib
 		/// <param name="e"></param>
 		private void OnColorRedClick(object sender, EventArgs e)
 		{
-			Color hColor = Color.Red;
-			m_hRich.SelectionColor = hColor;
+			m_hRich.SelectionColor = Color.Red;
 		}
 
 		/// <summary>
@@ -400,8 +390,7 @@ namespace GMessageLib
 		/// <param name="e"></param>
 		private void OnColorLimeClick(object sender, EventArgs e)
 		{
-			Color hColor = Color.Lime;
-			m_hRich.SelectionColor = hColor;
+			m_hRich.SelectionColor = Color.Lime;
 		}
 
 		/// <summary>
@@ -411,8 +400,7 @@ namespace GMessageLib
 		/// <param name="e"></param>
 		private void OnColorYellowClick(object sender, EventArgs e)
 		{
-			Color hColor = Color.Yellow;
-			m_hRich.SelectionColor = hColor;
+			m_hRich.SelectionColor = Color.Yellow;
 		}
 
 		/// <summary>
@@ -422,8 +410,7 @@ namespace GMessageLib
 		/// <param name="e"></param>
 		private void OnColorBlueClick(object sender, EventArgs e)
 		{
-			Color hColor = Color.Blue;
-			m_hRich.SelectionColor = hColor;
+			m_hRich.SelectionColor = Color.Blue;
 		}
 
 		/// <summary>
@@ -433,8 +420,7 @@ namespace GMessageLib
 		/// <param name="e"></param>
 		private void OnColorFuchsiaClick(object sender, EventArgs e)
 		{
-			Color hColor = Color.Fuchsia;
-			m_hRich.SelectionColor = hColor;
+			m_hRich.SelectionColor = Color.Fuchsia;
 		}
 
 		/// <summary>
@@ -444,8 +430,7 @@ namespace GMessageLib
 		/// <param name="e"></param>
 		private void OnColorCyanClick(object sender, EventArgs e)
 		{
-			Color hColor = Color.Cyan;
-			m_hRich.SelectionColor = hColor;
+			m_hRich.SelectionColor = Color.Cyan;
 		}
 
 		/// <summary>
@@ -455,8 +440,7 @@ namespace GMessageLib
 		/// <param name="e"></param>
 		private void OnColorWhiteClick(object sender, EventArgs e)
 		{
-			Color hColor = Color.White;
-			m_hRich.SelectionColor = hColor;
+			m_hRich.SelectionColor = Color.White;
 		}
 		#endregion
 
