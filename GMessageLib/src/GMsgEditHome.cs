@@ -166,8 +166,6 @@ namespace GMessageLib
 					m_hTextBody.HideSelection	= false;
 					m_hTextBody.KeyDown			+= new KeyEventHandler(this.OnTextKeyDown);
 
-					System.Windows.Forms.ContextMenuStrip hContext = m_hTextBody.ContextMenuStrip;
-
 					this.Controls.Add(m_hTextBody);
 				}
 				else if (ntype == GMsgEditBodyType.HtmlNoEdit)
