@@ -18,8 +18,7 @@ namespace GMessageLib
 			}
 			for(int i = 0; i < newRects.Length; i++)
 			{
-				System.Drawing.Color hColor = System.Drawing.Color.Gray;
-				ControlPaint.FillReversibleRectangle((System.Drawing.Rectangle)newRects[i], hColor);
+				ControlPaint.FillReversibleRectangle((System.Drawing.Rectangle)newRects[i], System.Drawing.Color.Gray);
 			}
 		}
 	}
