@@ -30,7 +30,7 @@ namespace GMessageLib
 
         private System.Windows.Forms.ContextMenuStrip m_hCharaContextMenu;
         private System.Windows.Forms.ToolStripMenuItem m_hToolStripMenuTalk;
-        private System.Windows.Forms.ToolStripMenuItem m_hTtoolStripMenuBack;
+        private System.Windows.Forms.ToolStripMenuItem m_hToolStripMenuBack;
         private System.Windows.Forms.ToolStripSeparator m_hToolStripSeparator1;
         private System.Windows.Forms.ToolStripMenuItem m_hToolStripMenuPre;
         private System.ComponentModel.IContainer components;
@@ -115,7 +115,7 @@ namespace GMessageLib
             this.components = new System.ComponentModel.Container();
             this.m_hCharaContextMenu = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.m_hToolStripMenuTalk = new System.Windows.Forms.ToolStripMenuItem();
-            this.m_hTtoolStripMenuBack = new System.Windows.Forms.ToolStripMenuItem();
+            this.m_hToolStripMenuBack = new System.Windows.Forms.ToolStripMenuItem();
             this.m_hToolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
             this.m_hToolStripMenuPre = new System.Windows.Forms.ToolStripMenuItem();
             this.m_hCharaContextMenu.SuspendLayout();
@@ -125,7 +125,7 @@ namespace GMessageLib
             // 
             this.m_hCharaContextMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.m_hToolStripMenuTalk,
-            this.m_hTtoolStripMenuBack,
+            this.m_hToolStripMenuBack,
             this.m_hToolStripSeparator1,
             this.m_hToolStripMenuPre});
             this.m_hCharaContextMenu.Name = "m_hCharaContextMenu";
@@ -140,12 +140,12 @@ namespace GMessageLib
             this.m_hToolStripMenuTalk.Text = "話せ(&T)";
             this.m_hToolStripMenuTalk.Click += new System.EventHandler(this.OnContextTalkClick);
             // 
-            // m_hTtoolStripMenuBack
+            // m_hToolStripMenuBack
             // 
-            this.m_hTtoolStripMenuBack.Name = "m_hTtoolStripMenuBack";
-            this.m_hTtoolStripMenuBack.Size = new System.Drawing.Size(127, 22);
-            this.m_hTtoolStripMenuBack.Text = "帰れ(&B)";
-            this.m_hTtoolStripMenuBack.Click += new System.EventHandler(this.OnContextBackClick);
+            this.m_hToolStripMenuBack.Name = "m_hToolStripMenuBack";
+            this.m_hToolStripMenuBack.Size = new System.Drawing.Size(127, 22);
+            this.m_hToolStripMenuBack.Text = "帰れ(&B)";
+            this.m_hToolStripMenuBack.Click += new System.EventHandler(this.OnContextBackClick);
             // 
             // m_hToolStripSeparator1
             // 
@@ -190,14 +190,14 @@ namespace GMessageLib
             switch (m_nStatus) {
                 case 5: {
                         m_hToolStripMenuTalk.Enabled  = true;
-                        m_hTtoolStripMenuBack.Enabled = true;
+                        m_hToolStripMenuBack.Enabled = true;
                         m_hToolStripMenuPre.Enabled   = false;
                         m_hToolStripMenuTalk.Text = "話せ(&T)";
                         break;
                     }
                 case 6: {
                         m_hToolStripMenuTalk.Enabled = true;
-                        m_hTtoolStripMenuBack.Enabled = true;
+                        m_hToolStripMenuBack.Enabled = true;
                         m_hToolStripMenuTalk.Text = "黙れ(&T)";
 
                         // Quoting needs a nonzero body type and a running process named GMessenger
@@ -229,13 +229,13 @@ namespace GMessageLib
                 case 13:
                 case 14: {
                         m_hToolStripMenuTalk.Enabled  = false;
-                        m_hTtoolStripMenuBack.Enabled = true;
+                        m_hToolStripMenuBack.Enabled = true;
                         m_hToolStripMenuPre.Enabled   = false;
                         break;
                     }
                 default: {
                         m_hToolStripMenuTalk.Enabled  = false;
-                        m_hTtoolStripMenuBack.Enabled = false;
+                        m_hToolStripMenuBack.Enabled = false;
                         m_hToolStripMenuPre.Enabled   = false;
                         break;
                     }

@@ -27,7 +27,7 @@ namespace GMessageLib
 		private System.ComponentModel.IContainer components;
 		private System.Windows.Forms.ContextMenuStrip m_hSecretContextMenu;
 		private System.Windows.Forms.ToolStripMenuItem m_hToolStripMenuPass;
-		private System.Windows.Forms.ToolStripMenuItem m_hTtoolStripMenuBack;
+		private System.Windows.Forms.ToolStripMenuItem m_hToolStripMenuBack;
 		public SecretContextMenuSelectHandler SecretContextSelect;
 		#endregion
 
@@ -127,7 +127,7 @@ namespace GMessageLib
 			components = new System.ComponentModel.Container();
 			m_hSecretContextMenu = new System.Windows.Forms.ContextMenuStrip(components);
 			m_hToolStripMenuPass = new System.Windows.Forms.ToolStripMenuItem();
-			m_hTtoolStripMenuBack = new System.Windows.Forms.ToolStripMenuItem();
+			m_hToolStripMenuBack = new System.Windows.Forms.ToolStripMenuItem();
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(GSecret));
 			m_hImageList = new System.Windows.Forms.ImageList(this.components);
 			m_hSecretContextMenu.SuspendLayout();
@@ -137,7 +137,7 @@ namespace GMessageLib
 			// 
 			this.m_hSecretContextMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.m_hToolStripMenuPass,
-            this.m_hTtoolStripMenuBack});
+            this.m_hToolStripMenuBack});
 			this.m_hSecretContextMenu.Name = "m_hSecretContextMenu";
 			this.m_hSecretContextMenu.ShowImageMargin = false;
 			this.m_hSecretContextMenu.Size = new System.Drawing.Size(128, 98);
@@ -149,12 +149,12 @@ namespace GMessageLib
 			this.m_hToolStripMenuPass.Text = "パスワード(&P)";
 			this.m_hToolStripMenuPass.Click += new System.EventHandler(this.OnContextPassClick);
 			// 
-			// m_hTtoolStripMenuBack
+			// m_hToolStripMenuBack
 			// 
-			this.m_hTtoolStripMenuBack.Name = "m_hTtoolStripMenuBack";
-			this.m_hTtoolStripMenuBack.Size = new System.Drawing.Size(127, 22);
-			this.m_hTtoolStripMenuBack.Text = "帰れ(&B)";
-			this.m_hTtoolStripMenuBack.Click += new System.EventHandler(this.OnContextBackClick);
+			this.m_hToolStripMenuBack.Name = "m_hToolStripMenuBack";
+			this.m_hToolStripMenuBack.Size = new System.Drawing.Size(127, 22);
+			this.m_hToolStripMenuBack.Text = "帰れ(&B)";
+			this.m_hToolStripMenuBack.Click += new System.EventHandler(this.OnContextBackClick);
 			// 
 			// m_hImageList
 			// 
