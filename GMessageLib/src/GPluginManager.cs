@@ -143,9 +143,9 @@ namespace GMessageLib
 		{
 			return (Stream)m_hType.InvokeMember("DoorSound", BindingFlags.GetProperty, null, m_hPlugin, null);
 		}
-		public int Initialize(int p_nStartX, int p_nEndY, int p_nWidth, int p_nHeight)
+		public int Initialize(int p_nStartX, int p_nEndX, int p_nWidth, int p_nHeight)
 		{
-			return (int)m_hType.InvokeMember("Initialize", BindingFlags.InvokeMethod, null, m_hPlugin, new System.Object[] {p_nStartX, p_nEndY, p_nWidth, p_nHeight});
+			return (int)m_hType.InvokeMember("Initialize", BindingFlags.InvokeMethod, null, m_hPlugin, new System.Object[] {p_nStartX, p_nEndX, p_nWidth, p_nHeight});
 		}
 		public Image DoorImage(ref Point p_ptMargin)
 		{
@@ -187,11 +187,11 @@ namespace GMessageLib
 			p_ptSecretMargin = (Point)oArg[1];
 			return hRetImage;
 		}
-		public Image MoveAppear(ref int p_x, ref int p_y, int p_nStantx, int p_nStandy, ref bool p_bEnd, ref Point p_ptSecretMargin)
+		public Image MoveAppear(ref int p_x, ref int p_y, int p_nStandX, int p_nStandY, ref bool p_bEnd, ref Point p_ptSecretMargin)
 		{
 			// Copy-back indices must match the plugin's parameter order: 0 and 1 are the position,
 			// 4 is the end flag, 5 is the secret margin; 2 and 3 are inputs only.
-			object[] oArg = new object[]{p_x, p_y, p_nStantx, p_nStandy, p_bEnd, p_ptSecretMargin};
+			object[] oArg = new object[]{p_x, p_y, p_nStandX, p_nStandY, p_bEnd, p_ptSecretMargin};
 			Image hRetImage = (Image)m_hType.InvokeMember("MoveAppear", BindingFlags.InvokeMethod, null, m_hPlugin, oArg);
 			p_x = (int)oArg[0];
 			p_y = (int)oArg[1];
