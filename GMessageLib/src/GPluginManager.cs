@@ -281,7 +281,7 @@ namespace GMessageLib
 					parCharaIndex[i] = hChara;
 				}
 
-				IComparer hComp = (IComparer)(new GCharaOrderComparer());
+				IComparer hComp = new GCharaOrderComparer();
 				Array.Sort(parCharaIndex, hComp);
 			}
 			catch(System.Exception e)
