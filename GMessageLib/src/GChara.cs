@@ -203,13 +203,13 @@ namespace GMessageLib
                         // Quoting needs a nonzero body type and a running process named GMessenger
                         // that has a main window. Otherwise the item stays disabled.
                         if (m_nBodyType != 0) {
-                            IntPtr p_hMainWindowHWND;
+                            IntPtr hMainWindowHWND;
                             Process[] p = Process.GetProcessesByName("GMessenger");
 
                             if (p.Length > 0) {
-                                p_hMainWindowHWND = p[0].MainWindowHandle;
+                                hMainWindowHWND = p[0].MainWindowHandle;
 
-                                if (p_hMainWindowHWND.ToInt32() != 0) {
+                                if (hMainWindowHWND.ToInt32() != 0) {
                                     m_hToolStripMenuPre.Enabled = true;
                                 } else {
                                     m_hToolStripMenuPre.Enabled = false;
