@@ -17,15 +17,15 @@ namespace GMessageLib
 
         public byte[] GetBytes()
         {
-            byte[] m_hArrayBuf = new byte[8];
-            using (MemoryStream hMemory = new MemoryStream(m_hArrayBuf))
+            byte[] hArrayBuf = new byte[8];
+            using (MemoryStream hMemory = new MemoryStream(hArrayBuf))
             using (BinaryWriter hBinWriter = new BinaryWriter(hMemory))
             {
                 hBinWriter.Write(GMessageLib.Module1.htonl((uint)m_nType));
                 hBinWriter.Write(GMessageLib.Module1.htonl((uint)m_nSize));
 
             }
-            return m_hArrayBuf;
+            return hArrayBuf;
         }
 
         public void SetBytes(byte[] p_hArrayByte)
@@ -60,15 +60,15 @@ namespace GMessageLib
         public int m_nBodySize;
         public byte[] GetBytes()
         {
-            byte[] m_hArrayBuf = new byte[16];
-            using (MemoryStream hMemory = new MemoryStream(m_hArrayBuf))
+            byte[] hArrayBuf = new byte[16];
+            using (MemoryStream hMemory = new MemoryStream(hArrayBuf))
             using (BinaryWriter hBinWriter = new BinaryWriter(hMemory))
             {
                 m_stMsgHeader.WriteBytes(hBinWriter);
                 hBinWriter.Write(GMessageLib.Module1.htonl((uint)m_nHeaderSize));
                 hBinWriter.Write(GMessageLib.Module1.htonl((uint)m_nBodySize));
             }
-            return m_hArrayBuf;
+            return hArrayBuf;
         }
 
         public void SetBytes(byte[] p_hArrayByte)
@@ -134,8 +134,8 @@ namespace GMessageLib
 
         public byte[] GetBytes()
         {
-            byte[] m_hArrayBuf = new byte[532];
-            using (MemoryStream hMemory = new MemoryStream(m_hArrayBuf))
+            byte[] hArrayBuf = new byte[532];
+            using (MemoryStream hMemory = new MemoryStream(hArrayBuf))
             using (BinaryWriter hBinWriter = new BinaryWriter(hMemory))
             {
                 m_stMsgHeader.WriteBytes(hBinWriter);
@@ -143,7 +143,7 @@ namespace GMessageLib
                 hBinWriter.Write(GMessageLib.Module1.htonl((uint)m_nAttachSize));
                 hBinWriter.Write(GMessageLib.Module1.htonl((uint)m_nAttachCryptoSize));
             }
-            return m_hArrayBuf;
+            return hArrayBuf;
         }
 
         public void SetBytes(byte[] p_hArrayByte)
