@@ -887,7 +887,7 @@ namespace GMessageLib
 		/// format that GetSelectedAddress reads first.
 		/// </summary>
 		public static bool SetSelectedAddress( ArrayList p_hAddresses ){
-			String szUdilPath;
+			String szSelectedAddressPath;
 			TextWriter hTextWriter = null;
 			GSelectedAddressCollection temp=null;
 			object[] vParams;
@@ -897,15 +897,15 @@ namespace GMessageLib
 
 			try {
 
-				szUdilPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)
+				szSelectedAddressPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)
 					+ "\\Data\\" + Environment.UserName + "\\Temporary";
-				if( !Directory.Exists( szUdilPath) ){ 
-					Directory.CreateDirectory(szUdilPath) ;
+				if( !Directory.Exists( szSelectedAddressPath) ){ 
+					Directory.CreateDirectory(szSelectedAddressPath) ;
 				}
-				szUdilPath += "\\selectaddr.xml";
+				szSelectedAddressPath += "\\selectaddr.xml";
 
 				XmlSerializer serializer = new XmlSerializer(typeof(GSelectedAddressCollection));      
-				hTextWriter = new StreamWriter( szUdilPath );
+				hTextWriter = new StreamWriter( szSelectedAddressPath );
 
 				temp = new GSelectedAddressCollection();
 				temp.Selects = p_hAddresses;
