@@ -51,7 +51,6 @@ namespace GMessageLib
 			CryptoStream hCryptoStream = null;
 			RijndaelManaged rm = null;
 			System.Security.Cryptography.ICryptoTransform trn = null;
-			Exception e2   = null;
 			GTrace.TraceDebug("GCrypto::Encrypto start");
 			try
 			{
@@ -70,8 +69,7 @@ namespace GMessageLib
 			}
 			catch(Exception e)
 			{
-				e2 = e;
-				GTrace.TraceError(0, "暗号化に失敗しました。{0}", e2.Message);
+				GTrace.TraceError(0, "暗号化に失敗しました。{0}", e.Message);
 				return false;
 			}
 			finally
@@ -149,7 +147,6 @@ namespace GMessageLib
 		System.Security.Cryptography.ICryptoTransform trn = null;
 		RijndaelManaged rm = null;
 		MemoryStream hMemStream = null;
-		Exception e2 = null;
 		
 		GTrace.TraceDebug("GCrypto::Decrypto start");
 		try
@@ -175,8 +172,7 @@ namespace GMessageLib
 		}
 		catch(Exception e)
 		{
-			e2 = e;
-			GTrace.TraceError(0, "復号化に失敗しました。{0}", e2.Message);
+			GTrace.TraceError(0, "復号化に失敗しました。{0}", e.Message);
 			return false;
 		}
 		finally
