@@ -256,7 +256,6 @@ namespace GMessageLib
                 if (m_hArrayListedIndex != null)
                 {
                     m_hArrayListedIndex = null;
-                    m_hArrayListedIndex = null;
                 }
 
                 //選択ノードがルートなら抜ける

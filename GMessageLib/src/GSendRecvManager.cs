@@ -519,7 +519,6 @@ namespace GMessageLib
 			sPath = sPath + "\\Data\\" + Environment.UserName + "\\Log\\History";
 
 			Mutex hMutex = null;
-			hMutex = null;
 			bool bLocked = false;
 			try
 			{
