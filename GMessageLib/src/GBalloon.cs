@@ -21,9 +21,9 @@ public class GBalloon : Form
         // Only 0, 1 and 4 are mapped to a read-only body type. Any other value is cast straight to
         // the enum, so callers must pass a valid member value.
         switch (p_nBodyType) {
-            case 0: hEditBodyType = GMsgEditHome.GMsgEditBodyType.HtmlNoEdit; break;
-            case 1: hEditBodyType = GMsgEditHome.GMsgEditBodyType.TextNoEdit; break;
-            case 4: hEditBodyType = GMsgEditHome.GMsgEditBodyType.RichNoEdit; break;
+            case (int)GMessage.MessageID.SENDHTML: hEditBodyType = GMsgEditHome.GMsgEditBodyType.HtmlNoEdit; break;
+            case (int)GMessage.MessageID.SENDTEXT: hEditBodyType = GMsgEditHome.GMsgEditBodyType.TextNoEdit; break;
+            case (int)GMessage.MessageID.SENDRICHTEXT: hEditBodyType = GMsgEditHome.GMsgEditBodyType.RichNoEdit; break;
             default:
                 hEditBodyType = (GMsgEditHome.GMsgEditBodyType)p_nBodyType;
                 break;

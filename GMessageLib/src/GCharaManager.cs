@@ -384,7 +384,7 @@ namespace GMessageLib
 			try
 			{
 				string sText = m_sBody;
-				if (m_hIndex.m_nBodyType == 4)
+				if (m_hIndex.m_nBodyType == (int)GMessage.MessageID.SENDRICHTEXT)
 				{
 					using (RichTextBox hRich = new RichTextBox())
 					{

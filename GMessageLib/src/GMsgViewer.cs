@@ -415,13 +415,13 @@ namespace GMessageLib
                     nStart = hSelectedItem[0];
                     switch (m_hArrayListedIndex[nStart].m_nBodyType)
                     {
-                        case 1:
+                        case (int)GMessage.MessageID.SENDTEXT:
                             if (m_hMsgEditText.Search(sSearch, p_nMode))
                             {
                                 return;
                             }
                             break;
-                        case 4:
+                        case (int)GMessage.MessageID.SENDRICHTEXT:
                             if (m_hMsgEditRich.Search(sSearch, p_nMode))
                             {
                                 return;
@@ -465,7 +465,7 @@ namespace GMessageLib
                     {
                         default:
                             break;
-                        case 1:
+                        case (int)GMessage.MessageID.SENDTEXT:
                             if (sBody.Length > 0)
                             {
                                 int nPos = -1;
@@ -498,7 +498,7 @@ namespace GMessageLib
                                 }
                             }
                             break;
-                        case 4:
+                        case (int)GMessage.MessageID.SENDRICHTEXT:
                             {
                                 // A rich body is loaded into a hidden RichTextBox, so Find returns
                                 // a position in the plain text rather than in the RTF markup. That
@@ -957,13 +957,13 @@ namespace GMessageLib
                             // selection of any known type adds its viewer again.
                             m_nPrevBodyType = -1;
                             return;
-                        case 0:
+                        case (int)GMessage.MessageID.SENDHTML:
                             hEdit = m_hMsgEditHtml;
                             break;
-                        case 1:
+                        case (int)GMessage.MessageID.SENDTEXT:
                             hEdit = m_hMsgEditText;
                             break;
-                        case 4:
+                        case (int)GMessage.MessageID.SENDRICHTEXT:
                             hEdit = m_hMsgEditRich;
                             break;
                     }
