@@ -14,8 +14,8 @@ namespace GMessageLib
                 GMsgHeader stHeader = new GMsgHeader();
                 stHeader.m_nType = 0;
                 stHeader.m_nSize = GMsgHeader.GetSize();
-                byte[] arryHead = stHeader.GetBytes();
-                p_hSock.Send(arryHead, GMsgHeader.GetSize(), SocketFlags.None);
+                byte[] arrayHead = stHeader.GetBytes();
+                p_hSock.Send(arrayHead, GMsgHeader.GetSize(), SocketFlags.None);
             }
             catch (Exception e)
             {
@@ -38,8 +38,8 @@ namespace GMessageLib
                 GMsgHeader stHeader = new GMsgHeader();
                 stHeader.m_nType = 1;
                 stHeader.m_nSize = arrayDesc.Length + GMsgHeader.GetSize();
-                byte[] arryHead = stHeader.GetBytes();
-                p_hSock.Send(arryHead);
+                byte[] arrayHead = stHeader.GetBytes();
+                p_hSock.Send(arrayHead);
                 p_hSock.Send(arrayDesc);
             }
             catch (Exception e)
@@ -69,8 +69,8 @@ namespace GMessageLib
                 GMsgHeader stHeader = new GMsgHeader();
                 stHeader.m_nType = 0;
                 stHeader.m_nSize = arrayGUID.Length + GMsgHeader.GetSize();
-                byte[] arryHead = stHeader.GetBytes();
-                p_hSock.Send(arryHead);
+                byte[] arrayHead = stHeader.GetBytes();
+                p_hSock.Send(arrayHead);
                 p_hSock.Send(arrayGUID);
             }
             catch (Exception e)
@@ -92,8 +92,8 @@ namespace GMessageLib
                 GMsgHeader stHeader = new GMsgHeader();
                 stHeader.m_nType = 4101;
                 stHeader.m_nSize = GMsgHeader.GetSize();
-                byte[] arryHead = stHeader.GetBytes();
-                p_hSock.Send(arryHead, GMsgHeader.GetSize(), SocketFlags.None);
+                byte[] arrayHead = stHeader.GetBytes();
+                p_hSock.Send(arrayHead, GMsgHeader.GetSize(), SocketFlags.None);
             }
             catch (Exception e)
             {
