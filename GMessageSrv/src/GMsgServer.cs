@@ -40,7 +40,7 @@ namespace GMessageSrv
         /// <summary>
         /// サーバを開始する
         /// </summary>
-        public bool StartServer( int p_Pport )
+        public bool StartServer( int p_nPort )
         {
             GMessageLib.GTrace.TraceDebug("GMsgServer::StartServer start");
 
@@ -55,7 +55,7 @@ namespace GMessageSrv
                     // Listen or BeginAccept fails.
                     m_hSocket = new Socket( AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp );
 
-                    ep = new IPEndPoint( IPAddress.Any, p_Pport );
+                    ep = new IPEndPoint( IPAddress.Any, p_nPort );
                     // IPAddress.Anyはすべてのインターフェイス（全IPアドレス）を指定したときのIPアド レスを表します
                     // ソケットにエンドポイントを設定します（ポートを開く）
                     m_hSocket.Bind( ep );
