@@ -143,7 +143,7 @@ namespace GMessageSrv
 
 				if(m_hMsgServer != null)
 				{
-					((IDisposable)m_hMsgServer).Dispose();
+					m_hMsgServer.Dispose();
 				}
 
 				if (components != null) 
@@ -219,7 +219,7 @@ namespace GMessageSrv
 				 Process [] pArray = Process.GetProcessesByName("GMessenger");
 				if(pArray.Length > 0)
 				{
-					m_hMessengerProc = (Process)pArray[0];
+					m_hMessengerProc = pArray[0];
 					//ウィンドウがアクティブになるようにフォーカス移動
 					IntPtr hWnd = m_hMessengerProc.MainWindowHandle;
 					// A running process without a main window, for example one still starting, is
