@@ -132,7 +132,7 @@ namespace GMessageSrv {
 			this.m_hTextAccount = new System.Windows.Forms.TextBox();
 			this.label5 = new System.Windows.Forms.Label();
 			this.m_hTextPort = new System.Windows.Forms.TextBox();
-			this.m_hChAPop = new System.Windows.Forms.CheckBox();
+			this.m_hChkAPop = new System.Windows.Forms.CheckBox();
 			this.m_hTextPOP = new System.Windows.Forms.TextBox();
 			this.label4 = new System.Windows.Forms.Label();
 			this.label3 = new System.Windows.Forms.Label();
@@ -166,7 +166,7 @@ namespace GMessageSrv {
 			this.m_hPopTabPage.Controls.Add(this.m_hTextAccount);
 			this.m_hPopTabPage.Controls.Add(this.label5);
 			this.m_hPopTabPage.Controls.Add(this.m_hTextPort);
-			this.m_hPopTabPage.Controls.Add(this.m_hChAPop);
+			this.m_hPopTabPage.Controls.Add(this.m_hChkAPop);
 			this.m_hPopTabPage.Controls.Add(this.m_hTextPOP);
 			this.m_hPopTabPage.Controls.Add(this.label4);
 			this.m_hPopTabPage.Controls.Add(this.label3);
@@ -284,16 +284,16 @@ namespace GMessageSrv {
 			this.m_hTextPort.TabIndex = 4;
 			this.m_hTextPort.Text = "110";
 			// 
-			// m_hChAPop
+			// m_hChkAPop
 			// 
-			this.m_hChAPop.AutoSize = true;
-			this.m_hChAPop.Enabled = false;
-			this.m_hChAPop.Location = new System.Drawing.Point(19, 154);
-			this.m_hChAPop.Name = "m_hChAPop";
-			this.m_hChAPop.Size = new System.Drawing.Size(78, 16);
-			this.m_hChAPop.TabIndex = 11;
-			this.m_hChAPop.Text = "APOP認証";
-			this.m_hChAPop.UseVisualStyleBackColor = true;
+			this.m_hChkAPop.AutoSize = true;
+			this.m_hChkAPop.Enabled = false;
+			this.m_hChkAPop.Location = new System.Drawing.Point(19, 154);
+			this.m_hChkAPop.Name = "m_hChkAPop";
+			this.m_hChkAPop.Size = new System.Drawing.Size(78, 16);
+			this.m_hChkAPop.TabIndex = 11;
+			this.m_hChkAPop.Text = "APOP認証";
+			this.m_hChkAPop.UseVisualStyleBackColor = true;
 			// 
 			// m_hTextPOP
 			// 
@@ -484,7 +484,7 @@ namespace GMessageSrv {
 		private System.Windows.Forms.TextBox			m_hTextAccount;
 		private System.Windows.Forms.Label				label5;
 		private System.Windows.Forms.TextBox			m_hTextPort;
-		private System.Windows.Forms.CheckBox			m_hChAPop;
+		private System.Windows.Forms.CheckBox			m_hChkAPop;
 		private System.Windows.Forms.TextBox			m_hTextPOP;
 		private System.Windows.Forms.Label				label4;
 		private System.Windows.Forms.Label				label3;
