@@ -8,15 +8,15 @@ internal class Module1 {
 
 	[System.Runtime.InteropServices.DllImport("USER32.dll", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall, EntryPoint = "ShowWindow")]
 	[System.Security.SuppressUnmanagedCodeSecurity]
-	public static extern int ShowWindow(int p0, int p1);
+	public static extern int ShowWindow(int p_hWnd, int p_nCmdShow);
 
 	[System.Runtime.InteropServices.DllImport("USER32.dll", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall, EntryPoint = "SetWindowPos")]
 	[System.Security.SuppressUnmanagedCodeSecurity]
-	public static extern int SetWindowPos(int p0, int p1, int p2, int p3, int p4, int p5, uint p6);
+	public static extern int SetWindowPos(int p_hWnd, int p_hWndInsertAfter, int p_nX, int p_nY, int p_nCx, int p_nCy, uint p_nFlags);
 
 	[System.Runtime.InteropServices.DllImport("USER32.dll", SetLastError = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall, EntryPoint = "SetForegroundWindow")]
 	[System.Security.SuppressUnmanagedCodeSecurity]
-	public static extern int SetForegroundWindow(int p0);
+	public static extern int SetForegroundWindow(int p_hWnd);
 
 	[System.Runtime.InteropServices.DllImport("KERNEL32.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall, EntryPoint = "GetLastError")]
 	[System.Security.SuppressUnmanagedCodeSecurity]
