@@ -25,21 +25,21 @@ internal class Module1 {
 	[System.STAThread]
 	internal static int Main(string[] args) {
 		System.Windows.Forms.Application.EnableVisualStyles();
-		System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(defaultValue: false);
-		global::GMessageLib.GSystemProfile gSystemProfile = new global::GMessageLib.GSystemProfile();
+		System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
+		GMessageLib.GSystemProfile hSystemProfile = new GMessageLib.GSystemProfile();
 		// If settings fail to load, tracing falls back to a fixed directory and level so the error
 		// can still be logged.
-		if (!global::GMessageLib.GConfig.GetSystemProfile(ref gSystemProfile)) {
-			global::GMessageLib.GTrace.SetTraceDirectory(".\\Trace");
-			global::GMessageLib.GTrace.SetTraceLogLevel(1);
-			global::GMessageLib.GTrace.TraceError(0, "システム設定情報読み込みでエラーが発生しました。");
+		if (!GMessageLib.GConfig.GetSystemProfile(ref hSystemProfile)) {
+			GMessageLib.GTrace.SetTraceDirectory(".\\Trace");
+			GMessageLib.GTrace.SetTraceLogLevel(1);
+			GMessageLib.GTrace.TraceError(0, "システム設定情報読み込みでエラーが発生しました。");
 			return -1;
 		}
-		global::GMessageLib.GTrace.SetTraceDirectory(gSystemProfile.TraceDirectory);
-		global::GMessageLib.GTrace.SetTraceLogLevel(gSystemProfile.TraceLevel);
-		global::GMessageLib.GTrace.TraceInformation("ψGenius Messenger サーバ起動。");
-		System.Windows.Forms.Application.Run(new global::GMessageSrv.GServer(gSystemProfile.PortNumber));
-		global::GMessageLib.GTrace.TraceInformation("ψGenius Messenger サーバ終了。");
+		GMessageLib.GTrace.SetTraceDirectory(hSystemProfile.TraceDirectory);
+		GMessageLib.GTrace.SetTraceLogLevel(hSystemProfile.TraceLevel);
+		GMessageLib.GTrace.TraceInformation("ψGenius Messenger サーバ起動。");
+		System.Windows.Forms.Application.Run(new GMessageSrv.GServer(hSystemProfile.PortNumber));
+		GMessageLib.GTrace.TraceInformation("ψGenius Messenger サーバ終了。");
 		return 0;
 	}
 }
