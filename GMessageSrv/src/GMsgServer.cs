@@ -291,7 +291,6 @@ namespace GMessageSrv
                         }
 
                         //─デコードして
-                        Encoding hEnc = Encoding.Unicode;
                         using (hCrypto = new GMessageLib.GCrypto())
                         {
                             // The header ciphertext starts right after the fixed part and the body
