@@ -258,7 +258,7 @@ namespace GMessenger
 		private System.Windows.Forms.ToolStrip _toolStrip;
 		private System.Windows.Forms.ToolStripButton m_hToolStripEdit;
 		private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
-		private System.Windows.Forms.ImageList m_hmageList;
+		private System.Windows.Forms.ImageList m_hImageList;
 		private System.Windows.Forms.ContextMenuStrip m_hContextMenuStrip;
 		private System.Windows.Forms.ToolStripMenuItem m_hPrimaryToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem m_hSecondaryToolStripMenuItem;
@@ -279,7 +279,7 @@ namespace GMessenger
 			this.m_hPrimaryToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.m_hSecondaryToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.m_hMailAddressToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-			this.m_hmageList = new System.Windows.Forms.ImageList(this.components);
+			this.m_hImageList = new System.Windows.Forms.ImageList(this.components);
 			this._toolStrip.SuspendLayout();
 			this.m_hContextMenuStrip.SuspendLayout();
 			this.SuspendLayout();
@@ -379,13 +379,13 @@ namespace GMessenger
 			this.m_hMailAddressToolStripMenuItem.Text = "メールアドレス";
 			this.m_hMailAddressToolStripMenuItem.Click += new System.EventHandler(this.OnContextMailClick);
 			// 
-			// m_hmageList
+			// m_hImageList
 			// 
-			this.m_hmageList.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("m_hmageList.ImageStream")));
-			this.m_hmageList.TransparentColor = System.Drawing.Color.Yellow;
-			this.m_hmageList.Images.SetKeyName(0, "Primary.bmp");
-			this.m_hmageList.Images.SetKeyName(1, "Secondary.bmp");
-			this.m_hmageList.Images.SetKeyName(2, "Mail.bmp");
+			this.m_hImageList.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("m_hImageList.ImageStream")));
+			this.m_hImageList.TransparentColor = System.Drawing.Color.Yellow;
+			this.m_hImageList.Images.SetKeyName(0, "Primary.bmp");
+			this.m_hImageList.Images.SetKeyName(1, "Secondary.bmp");
+			this.m_hImageList.Images.SetKeyName(2, "Mail.bmp");
 			// 
 			// GAddressPanel
 			// 
@@ -475,7 +475,7 @@ namespace GMessenger
 				Rectangle rImage	= e.Bounds;
 				// SendDefault is used directly as the image index. Images 0, 1 and 2 line up with
 				// ADDRESS_PRIMARY, ADDRESS_SECONDARY and ADDRESS_MAIL.
-				e.Graphics.DrawImage(this.m_hmageList.Images[hAddressCollection.SendDefault], rImage.X, rImage.Y);
+				e.Graphics.DrawImage(this.m_hImageList.Images[hAddressCollection.SendDefault], rImage.X, rImage.Y);
 
 				Rectangle m	= e.Bounds;
 				Rectangle n	= e.Bounds;
