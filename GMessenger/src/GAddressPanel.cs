@@ -19,12 +19,12 @@ namespace GMessenger
 		#region GAddressPanel()
 
 		/// <summary>
-		/// If anything before the last step of the try throws, b_fail stays false and the finally
+		/// If anything before the last step of the try throws, bSuccess stays false and the finally
 		/// disposes the half-built control before the exception propagates.
 		/// </summary>
 		public GAddressPanel(GForm p_hForm)
 		{
-			bool b_fail = false;
+			bool bSuccess = false;
 			try
 			{
 				this.m_hListAddress			= null;
@@ -40,11 +40,11 @@ namespace GMessenger
 				// IsExistPanel get a row, so the two indices differ whenever an entry is skipped.
 				this.m_hArrayPanelCollectionMap	= new System.Collections.ArrayList();
 
-				b_fail = true;
+				bSuccess = true;
 			}
 			finally
 			{
-				if (b_fail == false) base.Dispose(true);
+				if (bSuccess == false) base.Dispose(true);
 			}
 		}
 
