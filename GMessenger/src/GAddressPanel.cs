@@ -57,8 +57,6 @@ namespace GMessenger
 		/// </summary>
 		public void SetSelectedIndexCollection(ArrayList aryIndex)
 		{
-			ListBox m_hListAddress = this.m_hListAddress;
-
 			if (m_hListAddress != null && aryIndex != null)
 			{
 				int i,j;
