@@ -463,7 +463,7 @@ namespace GMessenger
 			if ( this.m_hListAddress.Items.Count > 0)
 			{
 				int nRealIndex = (int)m_hArrayPanelCollectionMap[e.Index];
-				GAddress hAddressCollection	= this.m_hAddressCollection[nRealIndex];
+				GAddress hAddress	= this.m_hAddressCollection[nRealIndex];
 				string sElement = (string)this.m_hListAddress.Items[e.Index];
 				if ( this.m_hAddressCollection[nRealIndex].Name != sElement )
 				{
@@ -473,7 +473,7 @@ namespace GMessenger
 				Rectangle rImage	= e.Bounds;
 				// SendDefault is used directly as the image index. Images 0, 1 and 2 line up with
 				// ADDRESS_PRIMARY, ADDRESS_SECONDARY and ADDRESS_MAIL.
-				e.Graphics.DrawImage(this.m_hImageList.Images[hAddressCollection.SendDefault], rImage.X, rImage.Y);
+				e.Graphics.DrawImage(this.m_hImageList.Images[hAddress.SendDefault], rImage.X, rImage.Y);
 
 				Rectangle m	= e.Bounds;
 				Rectangle n	= e.Bounds;
