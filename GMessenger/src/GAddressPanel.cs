@@ -475,13 +475,11 @@ namespace GMessenger
 				// ADDRESS_PRIMARY, ADDRESS_SECONDARY and ADDRESS_MAIL.
 				e.Graphics.DrawImage(this.m_hImageList.Images[hAddress.SendDefault], rImage.X, rImage.Y);
 
-				Rectangle m	= e.Bounds;
-				Rectangle n	= e.Bounds;
 				Color		TextColor = this.m_hListAddress.ForeColor;
 				// The text starts 16 pixels right to clear the icon, which matches ItemHeight 16.
 				// It is drawn 2 pixels down.
 				drawBrush = new SolidBrush( TextColor );
-				e.Graphics.DrawString(this.m_hListAddress.Items[e.Index].ToString(), e.Font, drawBrush, n.X + 16, m.Y + 2);
+				e.Graphics.DrawString(this.m_hListAddress.Items[e.Index].ToString(), e.Font, drawBrush, e.Bounds.X + 16, e.Bounds.Y + 2);
 				drawBrush.Dispose();
 			}
 			// If the ListBox has focus, draw a focus rectangle around the selected item.
