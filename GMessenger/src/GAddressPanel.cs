@@ -412,19 +412,19 @@ namespace GMessenger
 			try
 			{
 				ListBox hList					= (System.Windows.Forms.ListBox)sender;
-				ListBox.SelectedIndexCollection SelectedItems	= hList.SelectedIndices;
+				ListBox.SelectedIndexCollection hSelectedIndices	= hList.SelectedIndices;
 				ArrayList aryIndex				= new ArrayList();
 
-				for ( i = 0; i < SelectedItems.Count; i++)
+				for ( i = 0; i < hSelectedIndices.Count; i++)
 				{
-					sListAdd = sListAdd + hList.Items[SelectedItems[i]];
-					if ( i < SelectedItems.Count - 1 )
+					sListAdd = sListAdd + hList.Items[hSelectedIndices[i]];
+					if ( i < hSelectedIndices.Count - 1 )
 					{
 						sListAdd = sListAdd + sSeparate;
 					}
 					// aryIndex holds names rather than indices, which is the form
 					// SetSelectedIndexCollection expects back.
-					aryIndex.Add(hList.Items[SelectedItems[i]]);
+					aryIndex.Add(hList.Items[hSelectedIndices[i]]);
 				}
 
 				if ( ListSelectChanged != null )
@@ -519,11 +519,11 @@ namespace GMessenger
 
 				// Selected names are captured before ReadAddressList clears the items. Selection
 				// is then restored by name after the reload.
-				ListBox.SelectedIndexCollection SelectedItems	= this.m_hListAddress.SelectedIndices;
+				ListBox.SelectedIndexCollection hSelectedIndices	= this.m_hListAddress.SelectedIndices;
 				ArrayList aryIndex				= new ArrayList();
-				for ( i = 0; i < SelectedItems.Count; i++)
+				for ( i = 0; i < hSelectedIndices.Count; i++)
 				{
-					aryIndex.Add(this.m_hListAddress.Items[SelectedItems[i]]);
+					aryIndex.Add(this.m_hListAddress.Items[hSelectedIndices[i]]);
 				}
 
 				// false skips restoring the saved configuration selection, so the user's current
