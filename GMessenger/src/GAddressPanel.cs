@@ -165,7 +165,7 @@ namespace GMessenger
 		}
 
 		#endregion
-		#region GetCurrentSendAdress
+		#region GetCurrentSendAddress
 
 		/// <summary>
 		/// 現在送信先に設定されているアドレスを取得します。
