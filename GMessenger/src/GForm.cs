@@ -65,7 +65,7 @@ namespace GMessenger
         private System.Windows.Forms.ImageList m_hImageListPanel;
         private GDocMan m_hDocMan;
 
-        void ex()
+        void DisposeComponents()
         {
             if (components != null)
                 components.Dispose();
@@ -219,7 +219,7 @@ namespace GMessenger
                 {
                     // Frees components. The finally block makes sure base.Dispose runs even if
                     // that throws.
-                    ex();
+                    DisposeComponents();
                 }
                 finally
                 {
