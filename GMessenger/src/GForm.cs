@@ -296,7 +296,7 @@ namespace GMessenger
                                 // Uses the same body type value, 1, as the New Text menu. SetBody
                                 // then targets the selected tab, which assumes AddTabPage selects
                                 // the tab it adds.
-                                this.m_hTabCtrl.AddTabPage((GMessageLib.GMsgEditHome.GMsgEditBodyType)1);
+                                this.m_hTabCtrl.AddTabPage(GMessageLib.GMsgEditHome.GMsgEditBodyType.Text);
                                 ((GMsgEditHome)this.m_hTabCtrl.TabPages[m_hTabCtrl.SelectedIndex].Ctrl).SetBody(pszText);
                             }
                         }
@@ -799,15 +799,15 @@ namespace GMessenger
         void OnNewTextMenuClick(object sender, System.EventArgs e)
         {
             // Body type values used by the menus: 1 for text, 4 for rich text, 0 for HTML.
-            m_hTabCtrl.AddTabPage((GMsgEditHome.GMsgEditBodyType)(1));
+            m_hTabCtrl.AddTabPage(GMsgEditHome.GMsgEditBodyType.Text);
         }
         void OnNewRichMenuClick(object sender, System.EventArgs e)
         {
-            m_hTabCtrl.AddTabPage((GMsgEditHome.GMsgEditBodyType)(4));
+            m_hTabCtrl.AddTabPage(GMsgEditHome.GMsgEditBodyType.Rich);
         }
         void OnNewHtmlMenuClick(object sender, System.EventArgs e)
         {
-            m_hTabCtrl.AddTabPage((GMsgEditHome.GMsgEditBodyType)(0));
+            m_hTabCtrl.AddTabPage(GMsgEditHome.GMsgEditBodyType.Html);
         }
 
         void OnClearTextMenuClick(object sender, System.EventArgs e)
