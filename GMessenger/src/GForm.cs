@@ -247,10 +247,9 @@ namespace GMessenger
             }
             else if (m.Msg == m_nMsg)	// 自アプリケーションからの問い合わせに応答
             {
-                IntPtr tempIp = m.WParam;
                 // Only WParam 1 asks to quote text; any other value of m_nMsg is passed on to
                 // base.WndProc with no other action.
-                if (tempIp.ToInt32() == 1)
+                if (m.WParam.ToInt32() == 1)
                 { 
                     string pszText;
                     string s;
@@ -327,10 +326,8 @@ namespace GMessenger
             if (as0 != null)
                 m_hAddressPanel.SetSelectedIndexCollection(as0);
 
-            GMsgEditHome.GMsgEditBodyType type;
-            type = msgEditHome.BodyType;
             // Tells the panel the new tab's body type so it can adjust to that editor kind.
-            m_hAAPanel.ChangedTab(type);
+            m_hAAPanel.ChangedTab(msgEditHome.BodyType);
         }
 
         void OnAddressListSelectedChanged(
@@ -769,8 +766,6 @@ namespace GMessenger
                         }
                     }
                 }
-                string temp;
-                temp = msgEditHome.HeaderText;
                 string pszBody;
                 pszBody = msgEditHome.GetBody();
 
