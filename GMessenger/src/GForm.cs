@@ -316,15 +316,15 @@ namespace GMessenger
 
         void OnTabChanged(GTabPage tab, int nindex)
         {
-            ArrayList as0;
+            ArrayList aryIndex;
 
             GMsgEditHome msgEditHome = (GMsgEditHome)tab.Ctrl;
 
-            as0 = msgEditHome.SelectedIndexArray;
+            aryIndex = msgEditHome.SelectedIndexArray;
 
             // A null array from the tab leaves the address panel's current selection unchanged.
-            if (as0 != null)
-                m_hAddressPanel.SetSelectedIndexCollection(as0);
+            if (aryIndex != null)
+                m_hAddressPanel.SetSelectedIndexCollection(aryIndex);
 
             // Tells the panel the new tab's body type so it can adjust to that editor kind.
             m_hAAPanel.ChangedTab(msgEditHome.BodyType);
