@@ -83,7 +83,7 @@ namespace GMessenger
 		{
 			// A content already owned by this window returns early, so it is never added twice to
 			// the same window.
-			if ((object)c.ParentWindowContent == (object)wc) return wc;
+			if (c.ParentWindowContent == wc) return wc;
 
 			wc.Contents.Add(c);
 			return wc;
