@@ -17,10 +17,8 @@ internal class Module1 {
 
 	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 	internal static bool GMSmtpReceive(ref string[] p_hArraySplit, ref string p_sReceive, System.IO.StreamReader p_hSmtpReader) {
-		string text = p_sReceive;
-		if (text == null) {
-			object[] args = new object[0];
-			GMessageLib.GTrace.TraceError(0, "戻り値の取得に失敗しています。", args);
+		if (p_sReceive == null) {
+			GMessageLib.GTrace.TraceError(0, "戻り値の取得に失敗しています。");
 			return false;
 		}
 		// Loops until a final line is found. A line shorter than three characters, or a null from
@@ -29,18 +27,15 @@ internal class Module1 {
 			// A line of exactly three characters, for example "250", counts as final. Its split
 			// yields one element, so the result is false.
 			if (p_sReceive.Length <= 3 || p_sReceive[3] != '-') {
-				char[] array = new char[1] { ' ' };
-				p_hArraySplit = p_sReceive.Split(array);
+				p_hArraySplit = p_sReceive.Split(new char[1] { ' ' });
 				// Success needs at least a code and one more token. "250 OK" gives {"250","OK"}
 				// and returns true.
 				return p_hArraySplit.Length >= 2;
 			}
-			object[] args = new object[1] { p_sReceive };
-			GMessageLib.GTrace.TraceInformation("次に続く[{0}]", args);
+			GMessageLib.GTrace.TraceInformation("次に続く[{0}]", new object[1] { p_sReceive });
 			p_sReceive = p_hSmtpReader.ReadLine();
 		}
-		object[] errorArgs = new object[1] { p_sReceive };
-		GMessageLib.GTrace.TraceError(0, "戻り値が変です。{0}", errorArgs);
+		GMessageLib.GTrace.TraceError(0, "戻り値が変です。{0}", new object[1] { p_sReceive });
 		return false;
 	}
 
