@@ -55,14 +55,11 @@ internal class Module1 {
 			System.Diagnostics.Process currentProcess = System.Diagnostics.Process.GetCurrentProcess();
 			for (int i = 0; i < processesByName.Length; i++) {
 				if (currentProcess.Id != processesByName[i].Id) {
-					System.IntPtr mainWindowHandle = processesByName[i].MainWindowHandle;
-					ShowWindow(mainWindowHandle, 9);
-					mainWindowHandle = processesByName[i].MainWindowHandle;
+					ShowWindow(processesByName[i].MainWindowHandle, 9);
 					// Flags 3 keep the current size and position, so only the z-order changes, to
 					// the top.
-					SetWindowPos(mainWindowHandle, System.IntPtr.Zero, 0, 0, 0, 0, 3u);
-					mainWindowHandle = processesByName[i].MainWindowHandle;
-					SetForegroundWindow(mainWindowHandle);
+					SetWindowPos(processesByName[i].MainWindowHandle, System.IntPtr.Zero, 0, 0, 0, 0, 3u);
+					SetForegroundWindow(processesByName[i].MainWindowHandle);
 				}
 			}
 			return 0;
@@ -71,26 +68,21 @@ internal class Module1 {
 		// If settings fail to load, tracing falls back to a fixed directory and level so the error
 		// can still be logged.
 		if (!global::GMessageLib.GConfig.GetSystemProfile(ref gSystemProfile)) {
-			object[] args2 = new object[0];
-			global::GMessageLib.GTrace.SetTraceDirectory(".\\Trace", args2);
+			global::GMessageLib.GTrace.SetTraceDirectory(".\\Trace");
 			global::GMessageLib.GTrace.SetTraceLogLevel(1);
-			object[] args3 = new object[0];
-			global::GMessageLib.GTrace.TraceError(0, "システム設定情報読み込みでエラーが発生しました。", args3);
+			global::GMessageLib.GTrace.TraceError(0, "システム設定情報読み込みでエラーが発生しました。");
 			return -1;
 		}
-		object[] args1 = new object[0];
-		global::GMessageLib.GTrace.SetTraceDirectory(gSystemProfile.TraceDirectory, args1);
+		global::GMessageLib.GTrace.SetTraceDirectory(gSystemProfile.TraceDirectory);
 		global::GMessageLib.GTrace.SetTraceLogLevel(gSystemProfile.TraceLevel);
-		object[] args4 = new object[0];
-		global::GMessageLib.GTrace.TraceInformation("ψGenius Messenger 起動。がんばりま～す", args4);
+		global::GMessageLib.GTrace.TraceInformation("ψGenius Messenger 起動。がんばりま～す");
 		global::GMessenger.GForm gForm = new global::GMessenger.GForm();
 		// The message loop only starts when the form set itself up; either way the shutdown trace
 		// is written.
 		if (gForm.IsInitializeSuccess) {
 			System.Windows.Forms.Application.Run(gForm);
 		}
-		object[] args5 = new object[0];
-		global::GMessageLib.GTrace.TraceInformation("ψGenius Messenger 終了。おつかれさまでした～", args5);
+		global::GMessageLib.GTrace.TraceInformation("ψGenius Messenger 終了。おつかれさまでした～");
 		return 0;
 	}
 }
