@@ -30,7 +30,7 @@ namespace GMessenger
 		{			
 		}
 
-		private void ep()
+		private void ReleaseResources()
 		{
 		}
 
