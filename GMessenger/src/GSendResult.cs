@@ -43,7 +43,7 @@ namespace GMessenger
 		private ToolStripMenuItem			m_hPrimaryToolStripMenuItem			= null;
 		private ToolStripMenuItem			m_hSecondaryToolStripMenuItem		= null;
 		private ToolStripMenuItem			m_hMailAddressToolStripMenuItem		= null;
-		private ImageList					m_hmageList = null;
+		private ImageList					m_hImageList = null;
 		private ToolStripButton				m_hToolStripBtnReSend		= null;
 		private ImageList					m_hImageListIcon = null;
 
@@ -245,7 +245,7 @@ namespace GMessenger
 			this.m_hPrimaryToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.m_hSecondaryToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.m_hMailAddressToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-			this.m_hmageList = new System.Windows.Forms.ImageList( this.components );
+			this.m_hImageList = new System.Windows.Forms.ImageList( this.components );
 			this.m_hToolStripContainer = new System.Windows.Forms.ToolStripContainer();
 			this.m_hStatusStrip = new System.Windows.Forms.StatusStrip();
 			this.m_hToolStripProgressBar = new System.Windows.Forms.ToolStripProgressBar();
@@ -279,7 +279,7 @@ namespace GMessenger
 			this.m_hListResult.Name = "m_hListResult";
 			this.m_hListResult.OwnerDraw = true;
 			this.m_hListResult.Size = new System.Drawing.Size( 300 , 121 );
-			this.m_hListResult.SmallImageList = this.m_hmageList;
+			this.m_hListResult.SmallImageList = this.m_hImageList;
 			this.m_hListResult.TabIndex = 0;
 			this.m_hListResult.UseCompatibleStateImageBehavior = false;
 			this.m_hListResult.View = System.Windows.Forms.View.Details;
@@ -341,13 +341,13 @@ namespace GMessenger
 			this.m_hMailAddressToolStripMenuItem.Text = "メールアドレス";
 			this.m_hMailAddressToolStripMenuItem.Click += new System.EventHandler( this.OnContextMailAddressClick );
 			// 
-			// m_hmageList
+			// m_hImageList
 			// 
-			this.m_hmageList.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject( "m_hmageList.ImageStream" )));
-			this.m_hmageList.TransparentColor = System.Drawing.Color.Yellow;
-			this.m_hmageList.Images.SetKeyName( 0 , "Primary.bmp" );
-			this.m_hmageList.Images.SetKeyName( 1 , "Secondary.bmp" );
-			this.m_hmageList.Images.SetKeyName( 2 , "Mail.bmp" );
+			this.m_hImageList.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject( "m_hImageList.ImageStream" )));
+			this.m_hImageList.TransparentColor = System.Drawing.Color.Yellow;
+			this.m_hImageList.Images.SetKeyName( 0 , "Primary.bmp" );
+			this.m_hImageList.Images.SetKeyName( 1 , "Secondary.bmp" );
+			this.m_hImageList.Images.SetKeyName( 2 , "Mail.bmp" );
 			// 
 			// m_hToolStripContainer.BottomToolStripPanel
 			// 
@@ -542,7 +542,7 @@ namespace GMessenger
 			{
 				if( e.Item.ImageIndex >= 0 )
 				{
-					using( Image hImage = m_hmageList.Images[ e.Item.ImageIndex ] )
+					using( Image hImage = m_hImageList.Images[ e.Item.ImageIndex ] )
 					{
 						e.Graphics.DrawImage(	hImage ,
 											e.Bounds.X ,
