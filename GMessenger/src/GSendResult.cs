@@ -740,16 +740,16 @@ namespace GMessenger
 
 					m_hListResult.Focus();
 
-					int[] arraindex = new int[ indexes.Count ];
+					int[] arrayIndex = new int[ indexes.Count ];
 
-					for( int ii = 0 ; ii < arraindex.Length ; ii++ )
+					for( int ii = 0 ; ii < arrayIndex.Length ; ii++ )
 					{
-						arraindex[ii] = indexes[ii];
+						arrayIndex[ii] = indexes[ii];
 					}
 
 					GMessageSender	hSender = new GMessageSender();
 
-					hSender.Send( m_hAddresses , m_nWidth , m_nHeight , m_sBody , m_sPluginName , m_nBodyType , m_hArrayAttach , m_bSecret , m_hForm , this , arraindex );
+					hSender.Send( m_hAddresses , m_nWidth , m_nHeight , m_sBody , m_sPluginName , m_nBodyType , m_hArrayAttach , m_bSecret , m_hForm , this , arrayIndex );
 					m_bCanClose						= false;
 				}
 			}
@@ -773,15 +773,15 @@ namespace GMessenger
 
 				m_hListResult.Focus();
 
-				int[] arraindex = new int[ indexes.Count ];
+				int[] arrayIndex = new int[ indexes.Count ];
 
-				for( int ii = 0 ; ii < arraindex.Length ; ii++ )
+				for( int ii = 0 ; ii < arrayIndex.Length ; ii++ )
 				{
-					arraindex[ii] = indexes[ii];
+					arrayIndex[ii] = indexes[ii];
 				}
 
 				GMessageSender	hSender = new GMessageSender();
-				hSender.ConnectTest( m_hAddresses , m_hForm , this , arraindex );
+				hSender.ConnectTest( m_hAddresses , m_hForm , this , arrayIndex );
 				m_bCanClose							= false;
 			}
 			else
