@@ -465,8 +465,8 @@ namespace GMessenger
                                         {
                                                 m_hToolStripBtnUp.Enabled = true;
                                         }
-                                        int		iSellected = m_hAddressList.Items.Count - 1;
-                                        if( m_hAddressList.SelectedIndices[0] ==  iSellected)
+                                        int		iLastIndex = m_hAddressList.Items.Count - 1;
+                                        if( m_hAddressList.SelectedIndices[0] ==  iLastIndex)
                                         {
                                                 m_hToolStripBtnDown.Enabled = false;
                                         }
