@@ -184,7 +184,7 @@ namespace GMessenger {
          this.m_hToolStripBtnEdit.Name = "m_hToolStripBtnEdit";
          this.m_hToolStripBtnEdit.Size = new Size(0x17, 0x16);
          this.m_hToolStripBtnEdit.Text = "編集";
-         this.m_hToolStripBtnEdit.Click += new EventHandler(this.OnToolStrinBtnEditClick);
+         this.m_hToolStripBtnEdit.Click += new EventHandler(this.OnToolStripBtnEditClick);
          this.m_hSplitContainer.Dock = DockStyle.Fill;
          this.m_hSplitContainer.Location = new Point(0, 0x19);
          this.m_hSplitContainer.Name = "m_hSplitContainer";
@@ -420,7 +420,7 @@ namespace GMessenger {
       /// After the editor closes with OK, all three lists are reloaded, because the editor may have
       /// changed any collection. The editor is disposed whether or not OK was chosen.
       /// </summary>
-      private void OnToolStrinBtnEditClick(object sender, EventArgs e) {
+      private void OnToolStripBtnEditClick(object sender, EventArgs e) {
          string item = null;
          GAsciiArtList asciiList = new GAsciiArtList(this.m_nType);
          try {

@@ -241,7 +241,7 @@ namespace GMessenger
             this.m_hToolBtnPreview.Name = "m_hToolBtnPreview";
             this.m_hToolBtnPreview.Size = new System.Drawing.Size(23, 22);
             this.m_hToolBtnPreview.Text = "もう一回みる";
-            this.m_hToolBtnPreview.Click += new System.EventHandler(this.OnPrevierBtnClick);
+            this.m_hToolBtnPreview.Click += new System.EventHandler(this.OnPreviewBtnClick);
             // 
             // m_hContextMenu
             // 
@@ -523,7 +523,7 @@ namespace GMessenger
 
         }
 
-        private void OnPrevierBtnClick(object sender, System.EventArgs e)
+        private void OnPreviewBtnClick(object sender, System.EventArgs e)
         {
             CharaStart();
         }
