@@ -84,7 +84,7 @@ namespace GMessenger {
 		}
 		#endregion
 		#region "デストラクタ"
-		private void fc() {
+		private void ReleaseResources() {
 			if( m_hArrayIcon!= null) {
 				m_hArrayIcon = null;
 			}
@@ -495,7 +495,7 @@ namespace GMessenger {
 		protected override void Dispose(bool disposing) {
 			if( disposing ) {
 				try {
-					fc();
+					ReleaseResources();
 				} finally {
 					// The base Dispose runs even if releasing this form's own resources throws.
 					base.Dispose( true );
