@@ -322,7 +322,7 @@ namespace GMessenger.Tests
 						Click(f, sButton);
 					};
 					RunWithDialogs(null,
-						delegate { Click(Field(hForm, "m_hCharaPanel"), "m_hToolBtnAdd"); },
+						delegate { Click(Field(hForm, "m_hCharaPanel"), "m_hToolBtnEdit"); },
 						On("GCharaEdit", f => { Select(f, 0, "m_hToolBtnDown"); Select(f, 0, "m_hToolBtnRemove"); }),
 						On("MessageBoxForm", f => f.DialogResult = DialogResult.OK),
 						On("GCharaEdit", f => Click(f, "m_hBtnImport")),

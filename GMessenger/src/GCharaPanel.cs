@@ -11,7 +11,7 @@ namespace GMessenger
 	public class GCharaPanel : System.Windows.Forms.UserControl
 	{
 		private System.Windows.Forms.ToolStrip m_hToolStrip;					// ツールストリップ
-		private System.Windows.Forms.ToolStripButton m_hToolBtnAdd;				// 編集ボタン
+		private System.Windows.Forms.ToolStripButton m_hToolBtnEdit;				// 編集ボタン
 		private System.Windows.Forms.ListBox m_hCharaList;						// キャラクタリスト
 		private GMessageLib.GCharaIndex[] m_hArrayCharaIndex = null;			// キャラクタインデックス配列
 		private System.Drawing.Icon[] m_hArrayIcon = null;						// キャラクタアイコン
@@ -233,7 +233,7 @@ namespace GMessenger
 		{
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(GCharaPanel));
 			this.m_hToolStrip = new System.Windows.Forms.ToolStrip();
-			this.m_hToolBtnAdd = new System.Windows.Forms.ToolStripButton();
+			this.m_hToolBtnEdit = new System.Windows.Forms.ToolStripButton();
 			this.m_hCharaList = new System.Windows.Forms.ListBox();
 			this.m_hToolStrip.SuspendLayout();
 			this.SuspendLayout();
@@ -241,22 +241,22 @@ namespace GMessenger
 			// m_hToolStrip
 			// 
 			this.m_hToolStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.m_hToolBtnAdd});
+            this.m_hToolBtnEdit});
 			this.m_hToolStrip.Location = new System.Drawing.Point(0, 0);
 			this.m_hToolStrip.Name = "m_hToolStrip";
 			this.m_hToolStrip.Size = new System.Drawing.Size(150, 25);
 			this.m_hToolStrip.TabIndex = 0;
 			this.m_hToolStrip.Text = "toolStrip1";
 			// 
-			// m_hToolBtnAdd
+			// m_hToolBtnEdit
 			// 
-			this.m_hToolBtnAdd.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-			this.m_hToolBtnAdd.Image = ((System.Drawing.Image)(resources.GetObject("m_hToolBtnAdd.Image")));
-			this.m_hToolBtnAdd.ImageTransparentColor = System.Drawing.Color.Red;
-			this.m_hToolBtnAdd.Name = "m_hToolBtnAdd";
-			this.m_hToolBtnAdd.Size = new System.Drawing.Size(23, 22);
-			this.m_hToolBtnAdd.Text = "編集";
-			this.m_hToolBtnAdd.Click += new System.EventHandler(this.OnToolBtnAddClick);
+			this.m_hToolBtnEdit.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
+			this.m_hToolBtnEdit.Image = ((System.Drawing.Image)(resources.GetObject("m_hToolBtnEdit.Image")));
+			this.m_hToolBtnEdit.ImageTransparentColor = System.Drawing.Color.Red;
+			this.m_hToolBtnEdit.Name = "m_hToolBtnEdit";
+			this.m_hToolBtnEdit.Size = new System.Drawing.Size(23, 22);
+			this.m_hToolBtnEdit.Text = "編集";
+			this.m_hToolBtnEdit.Click += new System.EventHandler(this.OnToolBtnEditClick);
 			// 
 			// m_hCharaList
 			// 
@@ -343,7 +343,7 @@ namespace GMessenger
 		/// <summary>
 		/// 編集ボタンを押したときの処理
 		/// </summary>
-		private void OnToolBtnAddClick(object sender, System.EventArgs e)
+		private void OnToolBtnEditClick(object sender, System.EventArgs e)
 		{
 			using( GCharaEdit gCharaEdit = new GCharaEdit() )
 			{
