@@ -117,12 +117,11 @@ namespace GMessenger
 				int iValue = 0;
 				// Each call replaces the icon array, so the draw handler and TabIcon see icons
 				// only for the current plugin set.
-				GMessageLib.GCharaIndex[] hArrayArrayCharaIndex = m_hArrayCharaIndex;
-				m_hArrayIcon = new Icon[ hArrayArrayCharaIndex.Length ];
+				m_hArrayIcon = new Icon[ m_hArrayCharaIndex.Length ];
 				// m_hArrayIcon, m_hArrayCharaIndex and the list items share one index, so an
 				// item's list position selects its icon and plugin name; if a plugin fails to
 				// open, the method returns early and the list holds only the items added so far.
-				foreach( GMessageLib.GCharaIndex hCharaIndex in hArrayArrayCharaIndex )
+				foreach( GMessageLib.GCharaIndex hCharaIndex in m_hArrayCharaIndex )
 				{
 					// キャラクタ名も同時に取得
 					if( !hPlugin.OpenPlugin( hCharaIndex.m_sName ) )
@@ -314,26 +313,23 @@ namespace GMessenger
 			{
 				hBrush = new SolidBrush(m_hCharaList.BackColor);					// 通常色（白）
 			}
-			Rectangle hRect = e.Bounds;
-			e.Graphics.FillRectangle(hBrush, hRect);
+			e.Graphics.FillRectangle(hBrush, e.Bounds);
 			hBrush.Dispose();
 
 			if( e.Index >= 0 )
 			{
 				Rectangle hEventBounds = e.Bounds;
 				Rectangle hRectIconBounds = e.Bounds;
-				Color hColor = m_hCharaList.ForeColor;
 				// The 18-pixel text offset leaves room for the icon, which is drawn 2 pixels in
 				// from the left edge.
-				hBrush = new SolidBrush(hColor);
+				hBrush = new SolidBrush(m_hCharaList.ForeColor);
 				e.Graphics.DrawString(m_hCharaList.Items[e.Index].ToString(), e.Font, hBrush, hEventBounds.X + 18, hEventBounds.Y + 6);
 				hBrush.Dispose();
 
 				// アイコンを表示する
 				if( m_hArrayIcon[ e.Index ] != null )
 				{
-					Rectangle hRectIconCalc = e.Bounds;
-					e.Graphics.DrawIcon( m_hArrayIcon[ e.Index ], hRectIconBounds.X + 2, hRectIconCalc.Y + 4 );
+					e.Graphics.DrawIcon( m_hArrayIcon[ e.Index ], hRectIconBounds.X + 2, e.Bounds.Y + 4 );
 				}
 			}
 
