@@ -124,7 +124,6 @@ namespace GMessenger
 
         private void DisposeComponents()
         {
-            IContainer components = this.components;
             if (components != null)
             {
                 components.Dispose();
@@ -383,8 +382,7 @@ namespace GMessenger
             {
                 hBackBrush = new SolidBrush(m_hListHistory.BackColor);
             }
-            Rectangle src = e.Bounds;
-            e.Graphics.FillRectangle(hBackBrush, src);
+            e.Graphics.FillRectangle(hBackBrush, e.Bounds);
             hBackBrush.Dispose();
             // Index is -1 when the list is empty, and then only the background and focus rectangle
             // are drawn.
@@ -403,20 +401,17 @@ namespace GMessenger
                     hTextBrush = new SolidBrush(this.m_hListHistory.ForeColor);
                 }
 
-                Rectangle srcr = e.Bounds;
                 // The text is drawn 18 pixels in to leave room for the 2-pixel-offset direction
                 // icon.
                 e.Graphics.DrawString(this.m_hListHistory.Items[e.Index].ToString(),
                     e.Font,
                     hTextBrush,
                     e.Bounds.X + 18,
-                    srcr.Y + 2);
+                    e.Bounds.Y + 2);
 
-                Rectangle srcr2 = e.Bounds;
-                Rectangle dest = e.Bounds;
                 // The direction value doubles as the image index: 0 is the send image and 1 is the
                 // receive image.
-                e.Graphics.DrawImage(m_hImageList.Images[m_hArrayIndex[nIndex].m_nSendRecv], dest.X + 2, srcr2.Y);
+                e.Graphics.DrawImage(m_hImageList.Images[m_hArrayIndex[nIndex].m_nSendRecv], e.Bounds.X + 2, e.Bounds.Y);
                 if (hTextBrush != null)
                 {
                     hTextBrush.Dispose();
