@@ -287,7 +287,6 @@ namespace GMessenger {
 		#endregion
 		#region "キャラクタ一覧描画イベント"
 		private void OnDrawCharaList(object sender, System.Windows.Forms.DrawItemEventArgs e) {
-			Rectangle rBounds = e.Bounds;
 			Brush bColor;
 			// A selected item is filled with a fixed highlight colour; any other item uses the
 			// list background.
@@ -296,7 +295,7 @@ namespace GMessenger {
 			} else {
 				bColor = new SolidBrush( m_hCharaList.BackColor );
 			}
-			e.Graphics.FillRectangle( bColor, rBounds );
+			e.Graphics.FillRectangle( bColor, e.Bounds );
 			bColor.Dispose();
 			// An index of -1 means there is no item to draw, so only the background and focus are
 			// painted.
@@ -306,8 +305,7 @@ namespace GMessenger {
 				// the 20-pixel item height.
 				e.Graphics.DrawString( m_hCharaList.Items[e.Index].ToString(), e.Font, bText, e.Bounds.X+18, e.Bounds.Y+6 );	// 文字描画
 				bText.Dispose();
-				Rectangle rIcon = e.Bounds;
-				e.Graphics.DrawIcon( m_hArrayIcon[e.Index], rIcon.X+2, e.Bounds.Y+4 );				// アイコン描画
+				e.Graphics.DrawIcon( m_hArrayIcon[e.Index], e.Bounds.X+2, e.Bounds.Y+4 );				// アイコン描画
 			}
 			e.DrawFocusRectangle();
 		}
