@@ -319,7 +319,6 @@ namespace GMessenger
 			if( e.Index >= 0 )
 			{
 				Rectangle hEventBounds = e.Bounds;
-				Rectangle hRectIconBounds = e.Bounds;
 				// The 18-pixel text offset leaves room for the icon, which is drawn 2 pixels in
 				// from the left edge.
 				hBrush = new SolidBrush(m_hCharaList.ForeColor);
@@ -329,7 +328,7 @@ namespace GMessenger
 				// アイコンを表示する
 				if( m_hArrayIcon[ e.Index ] != null )
 				{
-					e.Graphics.DrawIcon( m_hArrayIcon[ e.Index ], hRectIconBounds.X + 2, e.Bounds.Y + 4 );
+					e.Graphics.DrawIcon( m_hArrayIcon[ e.Index ], e.Bounds.X + 2, e.Bounds.Y + 4 );
 				}
 			}
 
