@@ -139,7 +139,7 @@ namespace GMessenger {
             stream.Read(buffer, 0, (int) stream.Length);
             stream.Close();
             Encoding unicode = Encoding.Unicode;
-            Encoding encoding2 = Encoding.GetEncoding(0x3a4);
+            Encoding encoding2 = Encoding.GetEncoding(932);
             // A leading FF FE byte-order mark means UTF-16 little-endian, and those two bytes are
             // skipped. Any other file is decoded with the fixed code page.
             return (((buffer[0] == 0xff) && (buffer[1] == 0xfe)) ? unicode.GetString(buffer, 2, buffer.Length - 2) : encoding2.GetString(buffer));
@@ -175,18 +175,18 @@ namespace GMessenger {
          this.m_hToolStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.m_hToolStripBtnEdit });
          this.m_hToolStrip.Location = new Point(0, 0);
          this.m_hToolStrip.Name = "m_hToolStrip";
-         this.m_hToolStrip.Size = new Size(150, 0x19);
+         this.m_hToolStrip.Size = new Size(150, 25);
          this.m_hToolStrip.TabIndex = 0;
          this.m_hToolStrip.Text = "toolStrip1";
          this.m_hToolStripBtnEdit.DisplayStyle = ToolStripItemDisplayStyle.Image;
          this.m_hToolStripBtnEdit.Image = (Image) resources.GetObject("m_hToolStripBtnEdit.Image");
          this.m_hToolStripBtnEdit.ImageTransparentColor = Color.Red;
          this.m_hToolStripBtnEdit.Name = "m_hToolStripBtnEdit";
-         this.m_hToolStripBtnEdit.Size = new Size(0x17, 0x16);
+         this.m_hToolStripBtnEdit.Size = new Size(23, 22);
          this.m_hToolStripBtnEdit.Text = "編集";
          this.m_hToolStripBtnEdit.Click += new EventHandler(this.OnToolStripBtnEditClick);
          this.m_hSplitContainer.Dock = DockStyle.Fill;
-         this.m_hSplitContainer.Location = new Point(0, 0x19);
+         this.m_hSplitContainer.Location = new Point(0, 25);
          this.m_hSplitContainer.Name = "m_hSplitContainer";
          this.m_hSplitContainer.Orientation = Orientation.Horizontal;
          this.m_hSplitContainer.Panel1.Controls.Add(this.m_hAAHtmlList);
@@ -195,8 +195,8 @@ namespace GMessenger {
          this.m_hSplitContainer.Panel2.Controls.Add(this.m_hPreviewHtmlText);
          this.m_hSplitContainer.Panel2.Controls.Add(this.m_hPreviewRichText);
          this.m_hSplitContainer.Panel2.Controls.Add(this.m_hPreviewText);
-         this.m_hSplitContainer.Size = new Size(150, 0x7d);
-         this.m_hSplitContainer.SplitterDistance = 0x3e;
+         this.m_hSplitContainer.Size = new Size(150, 125);
+         this.m_hSplitContainer.SplitterDistance = 62;
          this.m_hSplitContainer.TabIndex = 1;
          this.m_hAAHtmlList.BorderStyle = BorderStyle.None;
          this.m_hAAHtmlList.Dock = DockStyle.Fill;
@@ -205,7 +205,7 @@ namespace GMessenger {
          this.m_hAAHtmlList.IntegralHeight = false;
          this.m_hAAHtmlList.Location = new Point(0, 0);
          this.m_hAAHtmlList.Name = "m_hAAHtmlList";
-         this.m_hAAHtmlList.Size = new Size(150, 0x3e);
+         this.m_hAAHtmlList.Size = new Size(150, 62);
          this.m_hAAHtmlList.TabIndex = 2;
          this.m_hAAHtmlList.Visible = false;
          this.m_hAAHtmlList.DrawItem += new DrawItemEventHandler(this.OnHtmlListDrawItem);
@@ -218,7 +218,7 @@ namespace GMessenger {
          this.m_hAARichList.IntegralHeight = false;
          this.m_hAARichList.Location = new Point(0, 0);
          this.m_hAARichList.Name = "m_hAARichList";
-         this.m_hAARichList.Size = new Size(150, 0x3e);
+         this.m_hAARichList.Size = new Size(150, 62);
          this.m_hAARichList.TabIndex = 1;
          this.m_hAARichList.Visible = false;
          this.m_hAARichList.DrawItem += new DrawItemEventHandler(this.OnRichListDrawItem);
@@ -231,7 +231,7 @@ namespace GMessenger {
          this.m_hAAList.IntegralHeight = false;
          this.m_hAAList.Location = new Point(0, 0);
          this.m_hAAList.Name = "m_hAAList";
-         this.m_hAAList.Size = new Size(150, 0x3e);
+         this.m_hAAList.Size = new Size(150, 62);
          this.m_hAAList.TabIndex = 0;
          this.m_hAAList.DrawItem += new DrawItemEventHandler(this.OnListDrawItem);
          this.m_hAAList.DoubleClick += new EventHandler(this.OnListDoubleClick);
@@ -244,7 +244,7 @@ namespace GMessenger {
          this.m_hPreviewHtmlText.Multiline = true;
          this.m_hPreviewHtmlText.Name = "m_hPreviewHtmlText";
          this.m_hPreviewHtmlText.ReadOnly = true;
-         this.m_hPreviewHtmlText.Size = new Size(150, 0x3b);
+         this.m_hPreviewHtmlText.Size = new Size(150, 59);
          this.m_hPreviewHtmlText.TabIndex = 2;
          this.m_hPreviewHtmlText.Visible = false;
          this.m_hPreviewHtmlText.WordWrap = false;
@@ -255,7 +255,7 @@ namespace GMessenger {
          this.m_hPreviewRichText.Name = "m_hPreviewRichText";
          this.m_hPreviewRichText.ReadOnly = true;
          this.m_hPreviewRichText.ScrollBars = RichTextBoxScrollBars.None;
-         this.m_hPreviewRichText.Size = new Size(150, 0x3b);
+         this.m_hPreviewRichText.Size = new Size(150, 59);
          this.m_hPreviewRichText.TabIndex = 1;
          this.m_hPreviewRichText.Text = "";
          this.m_hPreviewRichText.Visible = false;
@@ -268,7 +268,7 @@ namespace GMessenger {
          this.m_hPreviewText.Multiline = true;
          this.m_hPreviewText.Name = "m_hPreviewText";
          this.m_hPreviewText.ReadOnly = true;
-         this.m_hPreviewText.Size = new Size(150, 0x3b);
+         this.m_hPreviewText.Size = new Size(150, 59);
          this.m_hPreviewText.TabIndex = 0;
          this.m_hPreviewText.WordWrap = false;
          this.AutoScaleDimensions = new SizeF(6f, 12f);
@@ -303,7 +303,7 @@ namespace GMessenger {
       private void OnHtmlListDrawItem(object sender, DrawItemEventArgs e) {
          Brush brush2;
          if ((e.State & DrawItemState.Selected) == DrawItemState.Selected) {
-            brush2 = new SolidBrush(Color.FromArgb(0xaf, 0xc4, 0xf8));
+            brush2 = new SolidBrush(Color.FromArgb(175, 196, 248));
          }
          else {
             brush2 = new SolidBrush(this.m_hAAHtmlList.BackColor);
@@ -345,7 +345,7 @@ namespace GMessenger {
       private void OnListDrawItem(object sender, DrawItemEventArgs e) {
          Brush brush2;
          if ((e.State & DrawItemState.Selected) == DrawItemState.Selected) {
-            brush2 = new SolidBrush(Color.FromArgb(0xaf, 0xc4, 0xf8));
+            brush2 = new SolidBrush(Color.FromArgb(175, 196, 248));
          }
          else {
             brush2 = new SolidBrush(this.m_hAAList.BackColor);
@@ -387,7 +387,7 @@ namespace GMessenger {
       private void OnRichListDrawItem(object sender, DrawItemEventArgs e) {
          Brush brush2;
          if ((e.State & DrawItemState.Selected) == DrawItemState.Selected) {
-            brush2 = new SolidBrush(Color.FromArgb(0xaf, 0xc4, 0xf8));
+            brush2 = new SolidBrush(Color.FromArgb(175, 196, 248));
          }
          else {
             brush2 = new SolidBrush(this.m_hAARichList.BackColor);
