@@ -317,7 +317,7 @@ namespace GMessenger {
             // The 2-pixel left inset keeps the text off the selection edge.
             e.Graphics.DrawString(this.m_hAAHtmlList.Items[e.Index].ToString(), e.Font, brush, (float) (bounds.X + 2),(float) bounds.Y);
             if (brush != null) {
-               ((IDisposable) brush).Dispose();
+               brush.Dispose();
             }
          }
          e.DrawFocusRectangle();
@@ -359,7 +359,7 @@ namespace GMessenger {
             e.Graphics.DrawString(this.m_hAAList.Items[e.Index].ToString(), e.Font, brush, (float) (bounds.X +2),
                (float) bounds.Y);
             if (brush != null) {
-               ((IDisposable) brush).Dispose();
+               brush.Dispose();
             }
          }
          e.DrawFocusRectangle();
@@ -400,7 +400,7 @@ namespace GMessenger {
             Rectangle bounds = e.Bounds;
             e.Graphics.DrawString(this.m_hAARichList.Items[e.Index].ToString(), e.Font, brush, (float) (bounds.X + 2), (float) bounds.Y);
             if (brush != null) {
-               ((IDisposable) brush).Dispose();
+               brush.Dispose();
             }
          }
          e.DrawFocusRectangle();
@@ -496,11 +496,10 @@ namespace GMessenger {
             p_hList.Items.Clear();
             string[] files = Directory.GetFiles(path);
             p_hList.BeginUpdate();
-            string[] strArray = files;
             int index = 0;
-            while (index < strArray.Length) {
+            while (index < files.Length) {
                int num2;
-               string str2 = strArray[index];
+               string str2 = files[index];
                if ((num2 = str2.LastIndexOfAny(new char[] { '\\', '/' })) >= 0) {
                   str2 = str2.Substring(num2 + 1);
                }
@@ -515,8 +514,7 @@ namespace GMessenger {
             return false;
          }
          finally {
-            object[] p = new object[0];
-            GTrace.TraceDebug("GAsciiArtPanel::ReloadList end", p);
+            GTrace.TraceDebug("GAsciiArtPanel::ReloadList end", new object[0]);
          }
       }
 
