@@ -51,7 +51,7 @@ namespace GMessenger {
       public GAsciiArtPanel() {
          // The flag stays false if any step below throws, so the finally block disposes the
          // half-built control instead of leaving it undisposed.
-         bool flag = false;
+         bool bInitialized = false;
          try {
             this.SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.DoubleBuffer, true);
             this.InitializeComponent();
@@ -61,10 +61,10 @@ namespace GMessenger {
             this.ReloadTextList();
             this.ReloadRichList();
             this.ReloadHtmlList();
-            flag = true;
+            bInitialized = true;
          }
          finally {
-            if (!flag) {
+            if (!bInitialized) {
                base.Dispose(true);
             }
          }
