@@ -301,23 +301,23 @@ namespace GMessenger {
       /// drawn so the control repaints cleanly.
       /// </summary>
       private void OnHtmlListDrawItem(object sender, DrawItemEventArgs e) {
-         Brush brush2;
+         Brush hBackBrush;
          if ((e.State & DrawItemState.Selected) == DrawItemState.Selected) {
-            brush2 = new SolidBrush(Color.FromArgb(175, 196, 248));
+            hBackBrush = new SolidBrush(Color.FromArgb(175, 196, 248));
          }
          else {
-            brush2 = new SolidBrush(this.m_hAAHtmlList.BackColor);
+            hBackBrush = new SolidBrush(this.m_hAAHtmlList.BackColor);
          }
-         e.Graphics.FillRectangle(brush2, e.Bounds);
-         brush2.Dispose();
+         e.Graphics.FillRectangle(hBackBrush, e.Bounds);
+         hBackBrush.Dispose();
          if (e.Index >= 0) {
-            Brush brush;
-            brush = new SolidBrush(this.m_hAAHtmlList.ForeColor);
+            Brush hTextBrush;
+            hTextBrush = new SolidBrush(this.m_hAAHtmlList.ForeColor);
             Rectangle bounds =  e.Bounds;
             // The 2-pixel left inset keeps the text off the selection edge.
-            e.Graphics.DrawString(this.m_hAAHtmlList.Items[e.Index].ToString(), e.Font, brush, (float) (bounds.X + 2),(float) bounds.Y);
-            if (brush != null) {
-               brush.Dispose();
+            e.Graphics.DrawString(this.m_hAAHtmlList.Items[e.Index].ToString(), e.Font, hTextBrush, (float) (bounds.X + 2),(float) bounds.Y);
+            if (hTextBrush != null) {
+               hTextBrush.Dispose();
             }
          }
          e.DrawFocusRectangle();
@@ -343,23 +343,23 @@ namespace GMessenger {
       }
 
       private void OnListDrawItem(object sender, DrawItemEventArgs e) {
-         Brush brush2;
+         Brush hBackBrush;
          if ((e.State & DrawItemState.Selected) == DrawItemState.Selected) {
-            brush2 = new SolidBrush(Color.FromArgb(175, 196, 248));
+            hBackBrush = new SolidBrush(Color.FromArgb(175, 196, 248));
          }
          else {
-            brush2 = new SolidBrush(this.m_hAAList.BackColor);
+            hBackBrush = new SolidBrush(this.m_hAAList.BackColor);
          }
-         e.Graphics.FillRectangle(brush2, e.Bounds);
-         brush2.Dispose();
+         e.Graphics.FillRectangle(hBackBrush, e.Bounds);
+         hBackBrush.Dispose();
          if (e.Index >= 0) {
-            Brush brush;
-            brush = new SolidBrush(this.m_hAAList.ForeColor);
+            Brush hTextBrush;
+            hTextBrush = new SolidBrush(this.m_hAAList.ForeColor);
             Rectangle bounds =  e.Bounds;
-            e.Graphics.DrawString(this.m_hAAList.Items[e.Index].ToString(), e.Font, brush, (float) (bounds.X +2),
+            e.Graphics.DrawString(this.m_hAAList.Items[e.Index].ToString(), e.Font, hTextBrush, (float) (bounds.X +2),
                (float) bounds.Y);
-            if (brush != null) {
-               brush.Dispose();
+            if (hTextBrush != null) {
+               hTextBrush.Dispose();
             }
          }
          e.DrawFocusRectangle();
@@ -385,22 +385,22 @@ namespace GMessenger {
       }
 
       private void OnRichListDrawItem(object sender, DrawItemEventArgs e) {
-         Brush brush2;
+         Brush hBackBrush;
          if ((e.State & DrawItemState.Selected) == DrawItemState.Selected) {
-            brush2 = new SolidBrush(Color.FromArgb(175, 196, 248));
+            hBackBrush = new SolidBrush(Color.FromArgb(175, 196, 248));
          }
          else {
-            brush2 = new SolidBrush(this.m_hAARichList.BackColor);
+            hBackBrush = new SolidBrush(this.m_hAARichList.BackColor);
          }
-         e.Graphics.FillRectangle(brush2, e.Bounds);
-         brush2.Dispose();
+         e.Graphics.FillRectangle(hBackBrush, e.Bounds);
+         hBackBrush.Dispose();
          if (e.Index >= 0) {
-            Brush brush;
-            brush = new SolidBrush(this.m_hAARichList.ForeColor);
+            Brush hTextBrush;
+            hTextBrush = new SolidBrush(this.m_hAARichList.ForeColor);
             Rectangle bounds = e.Bounds;
-            e.Graphics.DrawString(this.m_hAARichList.Items[e.Index].ToString(), e.Font, brush, (float) (bounds.X + 2), (float) bounds.Y);
-            if (brush != null) {
-               brush.Dispose();
+            e.Graphics.DrawString(this.m_hAARichList.Items[e.Index].ToString(), e.Font, hTextBrush, (float) (bounds.X + 2), (float) bounds.Y);
+            if (hTextBrush != null) {
+               hTextBrush.Dispose();
             }
          }
          e.DrawFocusRectangle();
