@@ -329,9 +329,9 @@ namespace GMessenger {
       /// </summary>
       private void OnHtmlListSelectedIndexChanged(object sender, EventArgs e) {
          GTrace.TraceDebug("GAsciiArtPanel::OnHtmlListSelectedIndexChanged start", new object[0]);
-         string str = GetAA(this.m_hAAHtmlList, "Html");
-         if (str != null) {
-            this.m_hPreviewHtmlText.Text = str;
+         string sAA = GetAA(this.m_hAAHtmlList, "Html");
+         if (sAA != null) {
+            this.m_hPreviewHtmlText.Text = sAA;
             GTrace.TraceDebug("GAsciiArtPanel::OnHtmlListSelectedIndexChanged end", new object[0]);
          }
       }
@@ -367,9 +367,9 @@ namespace GMessenger {
 
       private void OnListSelectedIndexChanged(object sender, EventArgs e) {
          GTrace.TraceDebug("GAsciiArtPanel::OnListSelectedIndexChanged start", new object[0]);
-         string str = GetAA(this.m_hAAList, "Text");
-         if (str != null) {
-            this.m_hPreviewText.Text = str;
+         string sAA = GetAA(this.m_hAAList, "Text");
+         if (sAA != null) {
+            this.m_hPreviewText.Text = sAA;
             GTrace.TraceDebug("GAsciiArtPanel::OnListSelectedIndexChanged end", new object[0]);
          }
       }
@@ -408,10 +408,10 @@ namespace GMessenger {
 
       private void OnRichListSelectedIndexChanged(object sender, EventArgs e) {
          GTrace.TraceDebug("GAsciiArtPanel::OnRichListSelectedIndexChanged start", new object[0]);
-         string str = GetAA(this.m_hAARichList, "Rich");
-         if (str != null) {
+         string sAA = GetAA(this.m_hAARichList, "Rich");
+         if (sAA != null) {
             // Assigning Rtf requires the file to hold valid RTF. The set can throw if it does not.
-            this.m_hPreviewRichText.Rtf = str;
+            this.m_hPreviewRichText.Rtf = sAA;
             GTrace.TraceDebug("GAsciiArtPanel::OnRichListSelectedIndexChanged end", new object[0]);
          }
       }
@@ -424,9 +424,9 @@ namespace GMessenger {
          string item = null;
          GAsciiArtList asciiList = new GAsciiArtList(this.m_nType);
          try {
-            int num;
-            int num2;
-            int num3;
+            int nTextIndex;
+            int nRichIndex;
+            int nHtmlIndex;
             if (asciiList.ShowDialog() != DialogResult.OK) {
                return;
             }
@@ -440,9 +440,9 @@ namespace GMessenger {
                // FindString matches by prefix and returns the first hit. If the old name was
                // removed, a longer name starting with it may be selected instead. If nothing
                // matches, no selection is made.
-               num = this.m_hAAList.FindString(item);
-               if (num >= 0) {
-                  this.m_hAAList.SelectedIndex = num;
+               nTextIndex = this.m_hAAList.FindString(item);
+               if (nTextIndex >= 0) {
+                  this.m_hAAList.SelectedIndex = nTextIndex;
                }
             }
             // Reset so a name from the Text list is never looked up in the Rich list.
@@ -452,9 +452,9 @@ namespace GMessenger {
             }
             this.ReloadRichList();
             if (item != null) {
-               num2 = this.m_hAARichList.FindString(item);
-               if (num2 >= 0) {
-                  this.m_hAARichList.SelectedIndex = num2;
+               nRichIndex = this.m_hAARichList.FindString(item);
+               if (nRichIndex >= 0) {
+                  this.m_hAARichList.SelectedIndex = nRichIndex;
                }
             }
             item = null;
@@ -463,9 +463,9 @@ namespace GMessenger {
             }
             this.ReloadHtmlList();
             if (item != null) {
-               num3 = this.m_hAAHtmlList.FindString(item);
-               if (num3 >= 0) {
-                  this.m_hAAHtmlList.SelectedIndex = num3;
+               nHtmlIndex = this.m_hAAHtmlList.FindString(item);
+               if (nHtmlIndex >= 0) {
+                  this.m_hAAHtmlList.SelectedIndex = nHtmlIndex;
                }
             }
          }
@@ -498,12 +498,12 @@ namespace GMessenger {
             p_hList.BeginUpdate();
             int index = 0;
             while (index < files.Length) {
-               int num2;
-               string str2 = files[index];
-               if ((num2 = str2.LastIndexOfAny(new char[] { '\\', '/' })) >= 0) {
-                  str2 = str2.Substring(num2 + 1);
+               int nSeparator;
+               string sFileName = files[index];
+               if ((nSeparator = sFileName.LastIndexOfAny(new char[] { '\\', '/' })) >= 0) {
+                  sFileName = sFileName.Substring(nSeparator + 1);
                }
-               p_hList.Items.Add(str2);
+               p_hList.Items.Add(sFileName);
                index++;
             }
             p_hList.EndUpdate();
