@@ -36,7 +36,7 @@ namespace GMessenger
         {
             // Set only once construction completes, so a throw inside InitializeComponent disposes
             // the half-built control in finally.
-            bool bterm = false;
+            bool bInitialized = false;
 
             try
             {
@@ -49,11 +49,11 @@ namespace GMessenger
                 m_hArrayIndex = null;
                 // Starts the splitter at half the height, giving list and preview equal space.
                 m_hSplitContainer.SplitterDistance = (m_hSplitContainer.Height / 2);
-                bterm = true;
+                bInitialized = true;
             }
             finally
             {
-                if (!bterm)
+                if (!bInitialized)
                 {
                     base.Dispose(true);
                 }
