@@ -315,7 +315,7 @@ namespace GMessenger {
             hTextBrush = new SolidBrush(this.m_hAAHtmlList.ForeColor);
             Rectangle bounds =  e.Bounds;
             // The 2-pixel left inset keeps the text off the selection edge.
-            e.Graphics.DrawString(this.m_hAAHtmlList.Items[e.Index].ToString(), e.Font, hTextBrush, (float) (bounds.X + 2),(float) bounds.Y);
+            e.Graphics.DrawString(this.m_hAAHtmlList.Items[e.Index].ToString(), e.Font, hTextBrush, bounds.X + 2,bounds.Y);
             if (hTextBrush != null) {
                hTextBrush.Dispose();
             }
@@ -356,8 +356,8 @@ namespace GMessenger {
             Brush hTextBrush;
             hTextBrush = new SolidBrush(this.m_hAAList.ForeColor);
             Rectangle bounds =  e.Bounds;
-            e.Graphics.DrawString(this.m_hAAList.Items[e.Index].ToString(), e.Font, hTextBrush, (float) (bounds.X +2),
-               (float) bounds.Y);
+            e.Graphics.DrawString(this.m_hAAList.Items[e.Index].ToString(), e.Font, hTextBrush, bounds.X +2,
+               bounds.Y);
             if (hTextBrush != null) {
                hTextBrush.Dispose();
             }
@@ -398,7 +398,7 @@ namespace GMessenger {
             Brush hTextBrush;
             hTextBrush = new SolidBrush(this.m_hAARichList.ForeColor);
             Rectangle bounds = e.Bounds;
-            e.Graphics.DrawString(this.m_hAARichList.Items[e.Index].ToString(), e.Font, hTextBrush, (float) (bounds.X + 2), (float) bounds.Y);
+            e.Graphics.DrawString(this.m_hAARichList.Items[e.Index].ToString(), e.Font, hTextBrush, bounds.X + 2, bounds.Y);
             if (hTextBrush != null) {
                hTextBrush.Dispose();
             }
