@@ -25,12 +25,12 @@ namespace GMessenger {
          [MethodImpl(MethodImplOptions.Synchronized)]
          remove { this.ev = (AsciiDoubleClickHandler) Delegate.Remove(this.ev, value); }
       }[SpecialName]
-      protected virtual void raise_AsciiDoubleClick(string value0) {
+      protected virtual void raise_AsciiDoubleClick(string p_sAA) {
          // The handler is copied to a local first, so an unsubscribe between the null test and the
          // call cannot cause a null invocation.
          AsciiDoubleClickHandler handler = this.ev;
          if (handler != null) {
-            handler.Invoke(value0);
+            handler.Invoke(p_sAA);
          }
       }
       // Fields

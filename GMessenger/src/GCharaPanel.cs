@@ -46,12 +46,12 @@ namespace GMessenger
 		/// <summary>
 		/// パネル選択変更イベントを発生させる
 		/// </summary>
-		protected virtual void raise_CharaPanelSelectedChanged(System.Drawing.Icon value0, string value1, string value2)
+		protected virtual void raise_CharaPanelSelectedChanged(System.Drawing.Icon p_hIcon, string p_sFromSuffix, string p_sToSuffix)
 		{
 			CharPanelSelectedChangedHandler handler = CharaPanelSelectedChanged;
 			if (handler != null)
 			{
-				handler(value0, value1, value2);
+				handler(p_hIcon, p_sFromSuffix, p_sToSuffix);
 			}
 		}
 
