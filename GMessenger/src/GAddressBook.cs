@@ -346,7 +346,7 @@ namespace GMessenger
                 private void OnToolStripAddClick(object sender, System.EventArgs e)
                 {
                         GAddressEdit gAddressAdd = new GAddressEdit( m_hAddressCollection );
-                        DialogResult		dialog = gAddressAdd.ShowDialog();;
+                        DialogResult		dialog = gAddressAdd.ShowDialog();
                         if( dialog == DialogResult.OK )
                         {
                                 GAddress		gAddress = new GAddress();
