@@ -111,10 +111,8 @@ public class GMsgChara  : IGMChara, IDisposable
       get
       {
 	  System.Reflection.Assembly assem = System.Reflection.Assembly.GetExecutingAssembly();
-	  string nmspace = assem.GetName().Name;
-	  string assemname = nmspace + ".GMPSugitaro";
 	  ResourceManager r = 
-	    new ResourceManager(assemname, assem);
+	    new ResourceManager(assem.GetName().Name + ".GMPSugitaro", assem);
 	  return 
 	    ((System.IO.Stream)r.GetObject("open"));
       }
