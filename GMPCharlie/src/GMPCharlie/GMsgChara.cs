@@ -236,7 +236,7 @@ namespace GMPCharlie
             p_ptSecretMargin.X = 0;
             p_ptSecretMargin.Y = -8;
             
-            Image m_hImage;
+            Image hImage;
  
             // Moves at most 4 pixels per call on each axis and stops exactly on the target. From
             // x=10 to x=19 the steps are 14, 18, 19. When x already equals the target, the
@@ -252,7 +252,7 @@ namespace GMPCharlie
 
                 // The walk counter is shared with MoveDisappear and wraps after the index is used,
                 // so it must stay below 8 when this method is entered.
-                m_hImage = m_hArrayImageRChara[m_nCharaSequence++];
+                hImage = m_hArrayImageRChara[m_nCharaSequence++];
             }
             else
             {
@@ -263,7 +263,7 @@ namespace GMPCharlie
                 else 
          	        p_x -= nWay;
 
-                m_hImage = m_hArrayImageLChara[m_nCharaSequence++];
+                hImage = m_hArrayImageLChara[m_nCharaSequence++];
             }
  
             if(p_y < p_nStandY)
@@ -292,14 +292,14 @@ namespace GMPCharlie
             if(p_x == p_nStandX && p_y == p_nStandY) p_bEnd = true;
             else p_bEnd = false;
  
-            return m_hImage;
+            return hImage;
         }
         public virtual Image MoveDisappear(ref int p_x, ref int p_y, int p_nDoorX, int p_nDoorY, ref bool p_bEnd, ref Point p_ptSecretMargin)
         {
             p_ptSecretMargin.X = 0;
             p_ptSecretMargin.Y = -8;
             
-            Image m_hImage;
+            Image hImage;
  
             // Same 4-pixel stepping as MoveAppear, but the target is the door. The frame counter
             // carries over, so the walk cycle continues without restarting.
@@ -312,7 +312,7 @@ namespace GMPCharlie
                 else 
                     p_x += nWay;
 
-                m_hImage = m_hArrayImageRChara[m_nCharaSequence++];
+                hImage = m_hArrayImageRChara[m_nCharaSequence++];
             }
             else
             {
@@ -323,7 +323,7 @@ namespace GMPCharlie
                 else 
                     p_x -= nWay;
 
-                m_hImage = m_hArrayImageLChara[m_nCharaSequence++];
+                hImage = m_hArrayImageLChara[m_nCharaSequence++];
             }
  
             if(p_y < p_nDoorY)
@@ -352,7 +352,7 @@ namespace GMPCharlie
             else
                 p_bEnd = false;
  
-            return m_hImage;
+            return hImage;
         }
  
         public virtual Image Talk(ref Point p_ptMargin, ref Point p_ptSecretMargin)
