@@ -254,19 +254,19 @@ namespace GMPKetty
 			p_ptSecretMargin.Y = -8;
 			int nChipX;
 			int nChipY;
-			Image p_imgRet;
+			Image hImgRet;
 			/// キャラを横移動させる
 			if (p_x < p_nStandX)
 			{
 				nChipX = (p_nStandX - p_x > 4) ? 4 : p_nStandX - p_x;
 				p_x += nChipX;
-				p_imgRet = m_hArrayImageRChara[m_nCharaSequence++];
+				hImgRet = m_hArrayImageRChara[m_nCharaSequence++];
 			}
 			else
 			{
 				nChipX = (p_x - p_nStandX > 4) ? 4 : p_x - p_nStandX;
 				p_x -= nChipX;
-				p_imgRet = m_hArrayImageLChara[m_nCharaSequence++];
+				hImgRet = m_hArrayImageLChara[m_nCharaSequence++];
 			}
 			/// キャラを縦移動させる
 			if (p_y < p_nStandY)
@@ -293,7 +293,7 @@ namespace GMPKetty
 				p_bEnd = false;
 			}
 			/// 直前に移動させた後の画像を返す
-			return p_imgRet;
+			return hImgRet;
 		}
 
 		/// <summary>
@@ -306,19 +306,19 @@ namespace GMPKetty
 			p_ptSecretMargin.Y = -8;
 			int nChipX;
 			int nChipY;
-			Image p_imgRet;
+			Image hImgRet;
 			/// キャラを横移動させる
 			if (p_x < p_nDoorX)
 			{
 				nChipX = (p_nDoorX - p_x > 4) ? 4 : p_nDoorX - p_x;
 				p_x += nChipX;
-				p_imgRet = m_hArrayImageRChara[m_nCharaSequence++];
+				hImgRet = m_hArrayImageRChara[m_nCharaSequence++];
 			}
 			else
 			{
 				nChipX = (p_x - p_nDoorX > 4) ? 4 : p_x - p_nDoorX;
 				p_x -= nChipX;
-				p_imgRet = m_hArrayImageLChara[m_nCharaSequence++];
+				hImgRet = m_hArrayImageLChara[m_nCharaSequence++];
 			}
 			/// キャラを縦移動させる
 			if (p_y < p_nDoorY)
@@ -345,7 +345,7 @@ namespace GMPKetty
 				p_bEnd = false;
 			}
 			/// 直前に移動させた後の画像を返す
-			return p_imgRet;
+			return hImgRet;
 		}
 
 		public virtual Image Talk(ref Point p_ptMargin, ref Point p_ptSecretMargin)
