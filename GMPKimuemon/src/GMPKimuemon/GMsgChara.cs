@@ -112,8 +112,8 @@ namespace GMPKimuemon
             {
                 // A new ResourceManager is built on every get, so each read fetches the icon
                 // again.
-                Assembly m_hExecute = Assembly.GetExecutingAssembly();
-                System.Resources.ResourceManager hResMgr = new System.Resources.ResourceManager(m_hExecute.GetName().Name + ".GMPKimuemon", m_hExecute);
+                Assembly hExecute = Assembly.GetExecutingAssembly();
+                System.Resources.ResourceManager hResMgr = new System.Resources.ResourceManager(hExecute.GetName().Name + ".GMPKimuemon", hExecute);
 		        return (Icon)(hResMgr.GetObject("kimuemon"));
 	        } 
         }
@@ -126,8 +126,8 @@ namespace GMPKimuemon
             {
                 // Each get fetches the sound resource again. The stream comes from GetObject, with
                 // no sharing across calls that this class manages.
-                Assembly m_hExecute = Assembly.GetExecutingAssembly();
-                System.Resources.ResourceManager hResMgr = new System.Resources.ResourceManager(m_hExecute.GetName().Name + ".GMPKimuemon", m_hExecute);
+                Assembly hExecute = Assembly.GetExecutingAssembly();
+                System.Resources.ResourceManager hResMgr = new System.Resources.ResourceManager(hExecute.GetName().Name + ".GMPKimuemon", hExecute);
 		        return (System.IO.Stream)(hResMgr.GetObject("open"));
 	        } 
 
@@ -157,8 +157,8 @@ namespace GMPKimuemon
 	        // its spots.
 	        m_nEndY   = m_nStartY;				// 消失位置指定（y）
 
-            Assembly m_hExecute = Assembly.GetExecutingAssembly();
-            System.Resources.ResourceManager hResMgr = new System.Resources.ResourceManager(m_hExecute.GetName().Name + ".GMPKimuemon", m_hExecute);
+            Assembly hExecute = Assembly.GetExecutingAssembly();
+            System.Resources.ResourceManager hResMgr = new System.Resources.ResourceManager(hExecute.GetName().Name + ".GMPKimuemon", hExecute);
 
             // ドア画像
             m_hImageDoorBack = (Image)hResMgr.GetObject("backdoor");
