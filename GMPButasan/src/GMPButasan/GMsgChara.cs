@@ -205,10 +205,9 @@ namespace GMPButasan
 				// The resource base name is the assembly name plus ".GMPButasan"; renaming either
 				// one makes every lookup fail.
 				ResourceManager	resourceManager = new ResourceManager(strNameSpace, assembly);
-				object obj = resourceManager.GetObject("butasan");
 				// A missing resource gives null here, so the cast returns null rather than
 				// throwing.
-				return (Icon)obj;
+				return (Icon)resourceManager.GetObject("butasan");
 			}
 		}
 
@@ -226,8 +225,7 @@ namespace GMPButasan
 				ResourceManager	resourceManager = new ResourceManager(strNameSpace, assembly);
 				// The resource is cast straight to Stream, so the "open" entry must be stored as
 				// audio or stream data.
-				object obj = resourceManager.GetObject("open");
-				return (Stream)obj;
+				return (Stream)resourceManager.GetObject("open");
 			}
 		}
 
@@ -264,8 +262,7 @@ namespace GMPButasan
 				// Resources are named door1 to door8, one-based, while the array is zero-based.
 				for(int nIndex = 0; nIndex < 8; nIndex ++)
 				{
-					string s = "door" + (nIndex + 1).ToString();
-					m_hArrayImageDoor[nIndex] = (Image)resourceManager.GetObject(s);
+					m_hArrayImageDoor[nIndex] = (Image)resourceManager.GetObject("door" + (nIndex + 1).ToString());
 				}
 			}
 
@@ -363,8 +360,7 @@ namespace GMPButasan
 			{
 				m_nDoorSequence = 0;
 			}
-			int	nSequence = m_nDoorSequence;
-			Image	hImage = m_hArrayImageDoor[nSequence];
+			Image	hImage = m_hArrayImageDoor[m_nDoorSequence];
 			m_nDoorSequence ++;
 			return hImage;
 		}
@@ -381,10 +377,9 @@ namespace GMPButasan
 			{
 				m_nDoorSequence = 0;
 			}
-			int	nSequence = m_nDoorSequence;
 			// Closing reads the same frames in reverse: counter 0 gives door8 and counter 7 gives
 			// door1.
-			Image	hImage = m_hArrayImageDoor[7 - nSequence];
+			Image	hImage = m_hArrayImageDoor[7 - m_nDoorSequence];
 			m_nDoorSequence ++;
 			return hImage;
 		}
@@ -425,8 +420,7 @@ namespace GMPButasan
 				int	nPointGap = p_nStandX - nX;
 				nPointGap = nPointGap <= 4 ? nPointGap : 4;
 				p_x = nX + nPointGap;
-				int	nSequence = m_nCharaSequence;
-				hImage = m_hArrayImageRChara[nSequence];
+				hImage = m_hArrayImageRChara[m_nCharaSequence];
 				// This counter indexes the 8-slot walk arrays, so the wrap below must follow the
 				// increment before the next call.
 				m_nCharaSequence++;
@@ -436,8 +430,7 @@ namespace GMPButasan
 				int	nPointGap = nX - p_nStandX;
 				nPointGap = nPointGap <= 4 ? nPointGap : 4;
 				p_x = nX - nPointGap;
-				int	nSequence = m_nCharaSequence;
-				hImage = m_hArrayImageLChara[nSequence];
+				hImage = m_hArrayImageLChara[m_nCharaSequence];
 				m_nCharaSequence++;
 			}
 			if(nY < p_nStandY)
