@@ -101,23 +101,22 @@ namespace GMPOMouseOS {
         public virtual int Initialize(int p_nStartX, int p_nEndX, int p_nWidth, int p_nHeight) {
             m_nCharaSequence = 0;
             m_nDoorSequence = 0;
-            int num = p_nHeight - 128;
-            m_nStartY = num;
-            m_nEndY = num;
+            int nY = p_nHeight - 128;
+            m_nStartY = nY;
+            m_nEndY = nY;
             Assembly assembly = Assembly.GetExecutingAssembly();
             // Every resource is looked up in the embedded set named after the assembly plus
             // ".GMPOMouseOS"; a missing name gives null, not an exception.
             ResourceManager resources = new ResourceManager(assembly.GetName().Name + ".GMPOMouseOS", assembly);
             m_hImageDoorBack = (Image)resources.GetObject("backdoor");
             m_hArrayImageDoor = new Image[8];
-            int num2 = 0;
+            int i = 0;
             // Loads door frames 0 to 7 from names built by appending one digit, so the names only
             // stay well formed while the count is at most 10.
             do {
-                int index = num2;
-                m_hArrayImageDoor[num2] = (Image)resources.GetObject("osamudoor00" + index.ToString());
-                num2 = num2 + 1;
-            } while (num2 < 8);
+                m_hArrayImageDoor[i] = (Image)resources.GetObject("osamudoor00" + i.ToString());
+                i = i + 1;
+            } while (i < 8);
             m_hArrayImageRChara = new Image[4];
             m_hArrayImageRChara[0] = (Image)resources.GetObject("OsamuMouseR000");
             m_hArrayImageRChara[1] = (Image)resources.GetObject("OsamuMouseR001");
