@@ -100,9 +100,9 @@ namespace GMPSummerMS
 		{
 			// The character stands 128 pixels above the bottom of the given area, e.g. a height of
 			// 600 gives a Y of 472; this Y is also returned to the host.
-			int num = p_nHeight - 128;
-			m_nStartY = num;
-			m_nEndY = num;
+			int nY = p_nHeight - 128;
+			m_nStartY = nY;
+			m_nEndY = nY;
 			m_nCharaSequence = 0;
 			m_nDoorSequence = 0;
 			Assembly executingAssembly = Assembly.GetExecutingAssembly();
@@ -111,15 +111,14 @@ namespace GMPSummerMS
 			// Door frames are named door1 to door8 but stored at indexes 0 to 7, so the name is
 			// always one more than the index.
 			m_hArrayImageDoor = new Image[8];
-			int num2 = 0;
+			int i = 0;
 			do
 			{
-				int num3 = num2 + 1;
-				int num4 = num3;
-				m_hArrayImageDoor[num2] = (Image)resourceManager.GetObject("door" + num4);
-				num2 = num3;
+				int next = i + 1;
+				m_hArrayImageDoor[i] = (Image)resourceManager.GetObject("door" + next);
+				i = next;
 			}
-			while (num2 < 8);
+			while (i < 8);
 			// Walk cycle of four frames that reuses frame 000 between 001 and 002, so the stride
 			// goes 000, 001, 000, 002.
 			m_hArrayImageRChara = new Image[4];
@@ -167,9 +166,9 @@ namespace GMPSummerMS
 			{
 				m_nDoorSequence = 0;
 			}
-			int num = m_nDoorSequence;
-			Image image = m_hArrayImageDoor[num];
-			m_nDoorSequence = num + 1;
+			int nSequence = m_nDoorSequence;
+			Image image = m_hArrayImageDoor[nSequence];
+			m_nDoorSequence = nSequence + 1;
 			return image;
 		}
 
@@ -181,10 +180,10 @@ namespace GMPSummerMS
 			{
 				m_nDoorSequence = 0;
 			}
-			int num = m_nDoorSequence;
+			int nSequence = m_nDoorSequence;
 			// Plays the frames in reverse, door8 down to door1.
-			Image image = m_hArrayImageDoor[7 - num];
-			m_nDoorSequence = num + 1;
+			Image image = m_hArrayImageDoor[7 - nSequence];
+			m_nDoorSequence = nSequence + 1;
 			return image;
 		}
 
@@ -208,50 +207,50 @@ namespace GMPSummerMS
 			p_nStandY -= 32;
 			// Each walk frame lasts four calls; the counter resets at 16, so the index stays
 			// within 0 to 3.
-			int num = m_nCharaSequence / 4;
+			int nFrame = m_nCharaSequence / 4;
 			Image image;
 			// When the character is already at the target X, the left-facing frame is used.
 			if (p_x < p_nStandX)
 			{
-				int num2 = p_nStandX - p_x;
+				int nMoveX = p_nStandX - p_x;
 				// Moves at most 4 pixels per call on each axis, so from 10 pixels away the steps
 				// are 4, 4, 2.
-				if (num2 > 4)
+				if (nMoveX > 4)
 				{
-					num2 = 4;
+					nMoveX = 4;
 				}
-				p_x += num2;
-				image = m_hArrayImageRChara[num];
+				p_x += nMoveX;
+				image = m_hArrayImageRChara[nFrame];
 				m_nCharaSequence++;
 			}
 			else
 			{
-				int num2 = p_x - p_nStandX;
-				if (num2 > 4)
+				int nMoveX = p_x - p_nStandX;
+				if (nMoveX > 4)
 				{
-					num2 = 4;
+					nMoveX = 4;
 				}
-				p_x -= num2;
-				image = m_hArrayImageLChara[num];
+				p_x -= nMoveX;
+				image = m_hArrayImageLChara[nFrame];
 				m_nCharaSequence++;
 			}
 			if (p_y < p_nStandY)
 			{
-				int num3 = p_nStandY - p_y;
-				if (num3 > 4)
+				int nMoveY = p_nStandY - p_y;
+				if (nMoveY > 4)
 				{
-					num3 = 4;
+					nMoveY = 4;
 				}
-				p_y += num3;
+				p_y += nMoveY;
 			}
 			else
 			{
-				int num3 = p_y - p_nStandY;
-				if (num3 > 4)
+				int nMoveY = p_y - p_nStandY;
+				if (nMoveY > 4)
 				{
-					num3 = 4;
+					nMoveY = 4;
 				}
-				p_y -= num3;
+				p_y -= nMoveY;
 			}
 			if (m_nCharaSequence >= 16)
 			{
@@ -277,47 +276,47 @@ namespace GMPSummerMS
 			// Same walk as MoveAppear, aimed at the door with the same 32-pixel lift; the two
 			// methods share one frame counter.
 			p_nDoorY -= 32;
-			int num = m_nCharaSequence / 4;
+			int nFrame = m_nCharaSequence / 4;
 			Image image;
 			if (p_x < p_nDoorX)
 			{
-				int num2 = p_nDoorX - p_x;
-				if (num2 > 4)
+				int nMoveX = p_nDoorX - p_x;
+				if (nMoveX > 4)
 				{
-					num2 = 4;
+					nMoveX = 4;
 				}
-				p_x += num2;
-				image = m_hArrayImageRChara[num];
+				p_x += nMoveX;
+				image = m_hArrayImageRChara[nFrame];
 				m_nCharaSequence++;
 			}
 			else
 			{
-				int num2 = p_x - p_nDoorX;
-				if (num2 > 4)
+				int nMoveX = p_x - p_nDoorX;
+				if (nMoveX > 4)
 				{
-					num2 = 4;
+					nMoveX = 4;
 				}
-				p_x -= num2;
-				image = m_hArrayImageLChara[num];
+				p_x -= nMoveX;
+				image = m_hArrayImageLChara[nFrame];
 				m_nCharaSequence++;
 			}
 			if (p_y < p_nDoorY)
 			{
-				int num3 = p_nDoorY - p_y;
-				if (num3 > 4)
+				int nMoveY = p_nDoorY - p_y;
+				if (nMoveY > 4)
 				{
-					num3 = 4;
+					nMoveY = 4;
 				}
-				p_y += num3;
+				p_y += nMoveY;
 			}
 			else
 			{
-				int num3 = p_y - p_nDoorY;
-				if (num3 > 4)
+				int nMoveY = p_y - p_nDoorY;
+				if (nMoveY > 4)
 				{
-					num3 = 4;
+					nMoveY = 4;
 				}
-				p_y -= num3;
+				p_y -= nMoveY;
 			}
 			if (m_nCharaSequence >= 16)
 			{
@@ -340,11 +339,11 @@ namespace GMPSummerMS
 			p_ptMargin.Y = 0;
 			p_ptSecretMargin.X = 0;
 			p_ptSecretMargin.Y = 0;
-			int num = m_nTalkSequence + 1;
-			m_nTalkSequence = num;
+			int nSequence = m_nTalkSequence + 1;
+			m_nTalkSequence = nSequence;
 			// Twelve-call cycle: counter values 0 to 5 show the first talk frame and 6 to 11 the
 			// second, so each frame lasts six calls.
-			if (num == 12)
+			if (nSequence == 12)
 			{
 				m_nTalkSequence = 0;
 			}
@@ -361,9 +360,9 @@ namespace GMPSummerMS
 			p_ptMargin.Y = 0;
 			p_ptSecretMargin.X = 0;
 			p_ptSecretMargin.Y = 0;
-			int num = m_nStandSequence + 1;
-			m_nStandSequence = num;
-			if (num == 16)
+			int nSequence = m_nStandSequence + 1;
+			m_nStandSequence = nSequence;
+			if (nSequence == 16)
 			{
 				m_nStandSequence = 0;
 			}
