@@ -17,7 +17,7 @@ namespace GMPPyosokichi
 		private int m_nTalkSequence;
 		private int m_nStandSequence;
 		private int m_nSequence;
-		private bool m_bFirstDisapper;
+		private bool m_bFirstDisappear;
 		private Image[] m_hArrayImageDoor;
 		private Image[] m_hArrayImageRChara;
 		private Image[] m_hArrayImageLChara;
@@ -32,7 +32,7 @@ namespace GMPPyosokichi
 			m_nTalkSequence = 0;
 			m_nStandSequence = 0;
 			m_nSequence = 1;
-			m_bFirstDisapper = true;
+			m_bFirstDisappear = true;
 		}
 		public virtual string Name
 		{
@@ -316,13 +316,13 @@ namespace GMPPyosokichi
 			// This branch runs only on the first call for this instance. The phase restarts at 1
 			// so the first step is measured from the ground (previous s=0, height 0). The stand
 			// counter is capped at 15.
-			if (this.m_bFirstDisapper)
+			if (this.m_bFirstDisappear)
 			{
 				if (this.m_nStandSequence > 15)
 				{
 					this.m_nStandSequence = 15;
 				}
-				this.m_bFirstDisapper = false;
+				this.m_bFirstDisappear = false;
 				this.m_nSequence = 1;
 			}
 			// Same hop as MoveAppear, aimed at the door plus the same (8,16) offset.
