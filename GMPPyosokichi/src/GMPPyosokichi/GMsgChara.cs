@@ -113,8 +113,7 @@ namespace GMPPyosokichi
 			m_nStartX = p_nStartX;
 			m_nEndX = p_nEndX;
 			this.m_nEndY = p_nHeight - 128;
-			int num = this.m_nEndY;
-			this.m_nStartY = num;
+			this.m_nStartY = this.m_nEndY;
 			Assembly executingAssembly = Assembly.GetExecutingAssembly();
 			ResourceManager resourceManager = new ResourceManager(executingAssembly.GetName().Name + ".GMPPyosokichi", executingAssembly);
 			this.m_hImageDoorBack = (Image)resourceManager.GetObject("backdoor");
@@ -209,82 +208,80 @@ namespace GMPPyosokichi
 			p_nStandY += 16;
 			p_ptSecretMargin.X = -8;
 			p_ptSecretMargin.Y = -8;
-			int num;
+			int nNextSequence;
 			Image result;
 			// Facing follows the direction of travel. When p_x already equals the target, the step
 			// is 0 and the left-facing frames are used.
 			if (p_x < p_nStandX)
 			{
-				int num2 = p_nStandX - p_x;
-				int num3;
-				if (num2 > 4)
+				int nDistance = p_nStandX - p_x;
+				int nStep;
+				if (nDistance > 4)
 				{
-					num3 = 4;
+					nStep = 4;
 				}
 				else
 				{
-					num3 = num2;
+					nStep = nDistance;
 				}
-				p_x += num3;
-				int nCharaSequence = this.m_nCharaSequence;
+				p_x += nStep;
 				// m_nCharaSequence runs 0..7, so each of the four walk frames is shown for two
 				// calls: 000,000,001,001,002,002,001,001.
-				result = this.m_hArrayImageRChara[nCharaSequence / 2];
+				result = this.m_hArrayImageRChara[this.m_nCharaSequence / 2];
 			}
 			else
 			{
-				int num4 = p_x - p_nStandX;
-				int num5;
-				if (num4 > 4)
+				int nDistance = p_x - p_nStandX;
+				int nStep;
+				if (nDistance > 4)
 				{
-					num5 = 4;
+					nStep = 4;
 				}
 				else
 				{
-					num5 = num4;
+					nStep = nDistance;
 				}
-				p_x -= num5;
-				int nCharaSequence = this.m_nCharaSequence;
-				result = this.m_hArrayImageLChara[nCharaSequence / 2];
+				p_x -= nStep;
+				result = this.m_hArrayImageLChara[this.m_nCharaSequence / 2];
 			}
 			this.m_nCharaSequence = this.m_nCharaSequence + 1;
 			// Hop arc: height h(s) = (64 - 4s) * 4s * 3 / 64 for s in 0..15. It is 0 at s=0 and
 			// peaks at s=8 with 32*32*3/64 = 48. The frame before s=0 wraps to s=15.
 			int nSequence = this.m_nSequence;
-			int num6 = nSequence - 1;
-			if (num6 < 0)
+			int nPrevSequence = nSequence - 1;
+			if (nPrevSequence < 0)
 			{
-				num6 = 15;
+				nPrevSequence = 15;
 			}
-			int num7 = num6 * 4 % 64;
-			int num8 = nSequence * 4 % 64;
-			int num9 = (num8 - 64) * num8 * 3 / -64;
+			int nPrevPhase = nPrevSequence * 4 % 64;
+			int nPhase = nSequence * 4 % 64;
+			int nHeight = (nPhase - 64) * nPhase * 3 / -64;
 			// p_y moves by the change in height since the previous frame, so p_y + h(s) stays on a
 			// ground line that only the clamp below moves.
-			p_y += -num9 - (num7 - 64) * num7 * 3 / 64;
-			int num10 = p_y;
+			p_y += -nHeight - (nPrevPhase - 64) * nPrevPhase * 3 / 64;
+			int nY = p_y;
 			// The ground line creeps toward the target Y by at most 2 px per call. When it is
 			// within 2 px, it snaps to the target.
-			if (num9 + num10 < p_nStandY)
+			if (nHeight + nY < p_nStandY)
 			{
-				if (p_nStandY - num10 - num9 > 2)
+				if (p_nStandY - nY - nHeight > 2)
 				{
-					p_y = num10 + 2;
+					p_y = nY + 2;
 				}
 				else
 				{
-					p_y = p_nStandY - num9;
+					p_y = p_nStandY - nHeight;
 				}
 			}
-			else if (num9 + num10 > p_nStandY)
+			else if (nHeight + nY > p_nStandY)
 			{
-				if (num10 - p_nStandY + num9 > 2)
+				if (nY - p_nStandY + nHeight > 2)
 				{
-					p_y = num10 - 2;
+					p_y = nY - 2;
 				}
 				else
 				{
-					p_y = p_nStandY - num9;
+					p_y = p_nStandY - nHeight;
 				}
 			}
 			if (this.m_nCharaSequence >= 8)
@@ -302,10 +299,10 @@ namespace GMPPyosokichi
 			{
 				p_bEnd = false;
 			}
-			num = this.m_nSequence + 1;
-			this.m_nSequence = num;
+			nNextSequence = this.m_nSequence + 1;
+			this.m_nSequence = nNextSequence;
 			// The hop phase wraps at 16, matching the 16-step arc above.
-			if (num >= 16)
+			if (nNextSequence >= 16)
 			{
 				this.m_nSequence = 0;
 			}
@@ -330,72 +327,70 @@ namespace GMPPyosokichi
 			p_nDoorY += 16;
 			p_ptSecretMargin.X = -8;
 			p_ptSecretMargin.Y = -8;
-			int num;
+			int nNextSequence;
 			Image result;
 			if (p_x < p_nDoorX)
 			{
-				int num2 = p_nDoorX - p_x;
-				int num3;
-				if (num2 > 4)
+				int nDistance = p_nDoorX - p_x;
+				int nStep;
+				if (nDistance > 4)
 				{
-					num3 = 4;
+					nStep = 4;
 				}
 				else
 				{
-					num3 = num2;
+					nStep = nDistance;
 				}
-				p_x += num3;
-				int nCharaSequence = this.m_nCharaSequence;
-				result = this.m_hArrayImageRChara[nCharaSequence / 2];
+				p_x += nStep;
+				result = this.m_hArrayImageRChara[this.m_nCharaSequence / 2];
 			}
 			else
 			{
-				int num4 = p_x - p_nDoorX;
-				int num5;
-				if (num4 > 4)
+				int nDistance = p_x - p_nDoorX;
+				int nStep;
+				if (nDistance > 4)
 				{
-					num5 = 4;
+					nStep = 4;
 				}
 				else
 				{
-					num5 = num4;
+					nStep = nDistance;
 				}
-				p_x -= num5;
-				int nCharaSequence = this.m_nCharaSequence;
-				result = this.m_hArrayImageLChara[nCharaSequence / 2];
+				p_x -= nStep;
+				result = this.m_hArrayImageLChara[this.m_nCharaSequence / 2];
 			}
 			this.m_nCharaSequence = this.m_nCharaSequence + 1;
 			int nSequence = this.m_nSequence;
-			int num6 = nSequence - 1;
-			if (num6 < 0)
+			int nPrevSequence = nSequence - 1;
+			if (nPrevSequence < 0)
 			{
-				num6 = 15;
+				nPrevSequence = 15;
 			}
-			int num7 = num6 * 4 % 64;
-			int num8 = nSequence * 4 % 64;
-			int num9 = (num8 - 64) * num8 * 3 / -64;
-			p_y += -num9 - (num7 - 64) * num7 * 3 / 64;
-			int num10 = p_y;
-			if (num9 + num10 < p_nDoorY)
+			int nPrevPhase = nPrevSequence * 4 % 64;
+			int nPhase = nSequence * 4 % 64;
+			int nHeight = (nPhase - 64) * nPhase * 3 / -64;
+			p_y += -nHeight - (nPrevPhase - 64) * nPrevPhase * 3 / 64;
+			int nY = p_y;
+			if (nHeight + nY < p_nDoorY)
 			{
-				if (p_nDoorY - num10 - num9 > 2)
+				if (p_nDoorY - nY - nHeight > 2)
 				{
-					p_y = num10 + 2;
+					p_y = nY + 2;
 				}
 				else
 				{
-					p_y = p_nDoorY - num9;
+					p_y = p_nDoorY - nHeight;
 				}
 			}
-			else if (num9 + num10 > p_nDoorY)
+			else if (nHeight + nY > p_nDoorY)
 			{
-				if (num10 - p_nDoorY + num9 > 2)
+				if (nY - p_nDoorY + nHeight > 2)
 				{
-					p_y = num10 - 2;
+					p_y = nY - 2;
 				}
 				else
 				{
-					p_y = p_nDoorY - num9;
+					p_y = p_nDoorY - nHeight;
 				}
 			}
 			if (this.m_nCharaSequence >= 8)
@@ -410,9 +405,9 @@ namespace GMPPyosokichi
 			{
 				p_bEnd = false;
 			}
-			num = this.m_nSequence + 1;
-			this.m_nSequence = num;
-			if (num >= 16)
+			nNextSequence = this.m_nSequence + 1;
+			this.m_nSequence = nNextSequence;
+			if (nNextSequence >= 16)
 			{
 				this.m_nSequence = 0;
 			}
@@ -440,13 +435,13 @@ namespace GMPPyosokichi
 			}
 			// Bob offset: with n = 2s for s in 0..31, Y = (n - 64) * n * 3 / 64. This is 0 at s=0
 			// and reaches -48 (upward) at s=16.
-			int num = this.m_nSequence * 2 % 64;
-			p_ptMargin.Y = (num - 64) * num * 3 / 64;
-			int num2 = this.m_nTalkSequence + 1;
-			this.m_nTalkSequence = num2;
+			int nPhase = this.m_nSequence * 2 % 64;
+			p_ptMargin.Y = (nPhase - 64) * nPhase * 3 / 64;
+			int nTalkSequence = this.m_nTalkSequence + 1;
+			this.m_nTalkSequence = nTalkSequence;
 			// The mouth cycle is 12 calls: closed frame for counts 0..5, open frame for counts
 			// 6..11.
-			if (num2 == 12)
+			if (nTalkSequence == 12)
 			{
 				this.m_nTalkSequence = 0;
 			}
@@ -474,8 +469,8 @@ namespace GMPPyosokichi
 			{
 				this.m_nSequence = 0;
 			}
-			int num = this.m_nSequence * 2 % 64;
-			p_ptMargin.Y = (num - 64) * num * 3 / 64;
+			int nPhase = this.m_nSequence * 2 % 64;
+			p_ptMargin.Y = (nPhase - 64) * nPhase * 3 / 64;
 			// m_nStandSequence is always below 32 here, so the index is always 0.
 			return this.m_hArrayImageCharStand[this.m_nStandSequence / 32];
 		}
