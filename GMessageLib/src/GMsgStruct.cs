@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.IO;
+using System.Net;
 
 namespace GMessageLib
 {
@@ -21,8 +22,8 @@ namespace GMessageLib
             using (MemoryStream hMemory = new MemoryStream(hArrayBuf))
             using (BinaryWriter hBinWriter = new BinaryWriter(hMemory))
             {
-                hBinWriter.Write(GMessageLib.Module1.htonl((uint)m_nType));
-                hBinWriter.Write(GMessageLib.Module1.htonl((uint)m_nSize));
+                hBinWriter.Write(IPAddress.HostToNetworkOrder(m_nType));
+                hBinWriter.Write(IPAddress.HostToNetworkOrder(m_nSize));
 
             }
             return hArrayBuf;
@@ -30,8 +31,8 @@ namespace GMessageLib
 
         public void SetBytes(byte[] p_hArrayByte)
         {
-            m_nType = (int)Module1.ntohl((uint)BitConverter.ToInt32(p_hArrayByte, 0));
-            m_nSize = (int)Module1.ntohl((uint)BitConverter.ToInt32(p_hArrayByte, 4));
+            m_nType = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(p_hArrayByte, 0));
+            m_nSize = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(p_hArrayByte, 4));
         }
         public static int GetSize()
         {
@@ -39,8 +40,8 @@ namespace GMessageLib
         }
         public void WriteBytes(BinaryWriter p_hBinWriter)
         {
-            p_hBinWriter.Write(GMessageLib.Module1.htonl((uint)m_nType));
-            p_hBinWriter.Write(GMessageLib.Module1.htonl((uint)m_nSize));
+            p_hBinWriter.Write(IPAddress.HostToNetworkOrder(m_nType));
+            p_hBinWriter.Write(IPAddress.HostToNetworkOrder(m_nSize));
         }
     }
 
@@ -65,8 +66,8 @@ namespace GMessageLib
             using (BinaryWriter hBinWriter = new BinaryWriter(hMemory))
             {
                 m_stMsgHeader.WriteBytes(hBinWriter);
-                hBinWriter.Write(GMessageLib.Module1.htonl((uint)m_nHeaderSize));
-                hBinWriter.Write(GMessageLib.Module1.htonl((uint)m_nBodySize));
+                hBinWriter.Write(IPAddress.HostToNetworkOrder(m_nHeaderSize));
+                hBinWriter.Write(IPAddress.HostToNetworkOrder(m_nBodySize));
             }
             return hArrayBuf;
         }
@@ -74,8 +75,8 @@ namespace GMessageLib
         public void SetBytes(byte[] p_hArrayByte)
         {
             m_stMsgHeader.SetBytes(p_hArrayByte);
-            m_nHeaderSize = (int)Module1.ntohl((uint)BitConverter.ToInt32(p_hArrayByte, 8));
-            m_nBodySize = (int)Module1.ntohl((uint)BitConverter.ToInt32(p_hArrayByte, 12));
+            m_nHeaderSize = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(p_hArrayByte, 8));
+            m_nBodySize = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(p_hArrayByte, 12));
         }
 
         public static int GetSize()
@@ -106,7 +107,7 @@ namespace GMessageLib
         public string SetFromBytesLen(byte[] p_hArrayByte, int p_nOffset)
         {
             System.Text.Encoding hEncode = System.Text.Encoding.Unicode;
-            int nLen = (int)Module1.ntohl((uint)BitConverter.ToInt32(p_hArrayByte, p_nOffset));
+            int nLen = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(p_hArrayByte, p_nOffset));
             return hEncode.GetString(p_hArrayByte, p_nOffset + 4, nLen);
         }
 
@@ -127,7 +128,7 @@ namespace GMessageLib
             {
                 nLen = p_nMax;
             }
-            p_hBinWriter.Write(GMessageLib.Module1.htonl((uint)nLen));
+            p_hBinWriter.Write(IPAddress.HostToNetworkOrder(nLen));
             Array.Resize<byte>(ref hArrayBytes, p_nMax);
             p_hBinWriter.Write(hArrayBytes);
         }
@@ -140,8 +141,8 @@ namespace GMessageLib
             {
                 m_stMsgHeader.WriteBytes(hBinWriter);
                 WriteBytesLen(hBinWriter, 512, m_sFileName);
-                hBinWriter.Write(GMessageLib.Module1.htonl((uint)m_nAttachSize));
-                hBinWriter.Write(GMessageLib.Module1.htonl((uint)m_nAttachCryptoSize));
+                hBinWriter.Write(IPAddress.HostToNetworkOrder(m_nAttachSize));
+                hBinWriter.Write(IPAddress.HostToNetworkOrder(m_nAttachCryptoSize));
             }
             return hArrayBuf;
         }
@@ -150,10 +151,10 @@ namespace GMessageLib
         {
             m_stMsgHeader.SetBytes(p_hArrayByte);
             System.Text.Encoding hEncode = System.Text.Encoding.Unicode;
-            int nLen = (int)Module1.ntohl((uint)BitConverter.ToInt32(p_hArrayByte, 8));
+            int nLen = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(p_hArrayByte, 8));
             m_sFileName = hEncode.GetString(p_hArrayByte, 12, nLen);
-            m_nAttachSize = (int)Module1.ntohl((uint)BitConverter.ToInt32(p_hArrayByte, 524));
-            m_nAttachCryptoSize = (int)Module1.ntohl((uint)BitConverter.ToInt32(p_hArrayByte, 528));
+            m_nAttachSize = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(p_hArrayByte, 524));
+            m_nAttachCryptoSize = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(p_hArrayByte, 528));
         }
 
         public static int GetSize()
