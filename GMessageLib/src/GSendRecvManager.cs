@@ -422,10 +422,10 @@ namespace GMessageLib
 						{
 							const char GADR_CONNECTION_BEFORE  = '(';
 							const char GADR_CONNECTION_AFTER   = ')';
-							char[] sQuotationMark = new Char[]{','};
+							char[] sComma = new Char[]{','};
 							// Each comma-separated recipient contributes only its parenthesised
 							// part, joined with "、". Entries without a pair are dropped.
-							SplitString1 = sValue.Split(sQuotationMark);
+							SplitString1 = sValue.Split(sComma);
 							hOutIndex.m_sTo = "";
 							for( nNTok = 0 ; nNTok < SplitString1.Length ; nNTok++ )
 							{
@@ -444,8 +444,8 @@ namespace GMessageLib
 						}
 						else if( string.Compare( sTag , "X-GMessenger-Size" , true) == 0 )
 						{
-							char[] sQuotationMark = new Char[]{','};
-							SplitString2 = sValue.Split(sQuotationMark);
+							char[] sComma = new Char[]{','};
+							SplitString2 = sValue.Split(sComma);
 							// Expects exactly "width,height". Any other count leaves the balloon
 							// size unchanged.
 							if( SplitString2.Length == 2 )
